@@ -1,0 +1,8 @@
+namespace ValdeTec.Network.UDPSDK;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+public class RecieveScreencapMessage
+{
+}

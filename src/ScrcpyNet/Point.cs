@@ -1,0 +1,9 @@
+namespace ValdeTec.ScrcpyNet;
+/// <summary>
+/// Point define.
+/// </summary>
+public record Point
+{
+    public int X;
+    public int Y;
+}
