@@ -151,9 +151,9 @@ public partial class ILInterpreter
             return inner.AsByte();
         }
 
-        public override UIntPtr GetUIntPtr()
+        public override UIntPtr AsUIntPtr()
         {
-            return inner.GetUIntPtr();
+            return inner.AsUIntPtr();
         }
 
         public override double AsDouble()

@@ -47,7 +47,7 @@ public partial class ILInterpreter
             return new Int64Constant(x ^ y);
         }
 
-        public override nuint ToUIntPtr()
+        public override nuint AsUIntPtr()
         {
             // On a 32-bit process only the low 32 bits are kept, so 0x1_0000_0005 becomes 5. On a
             // 64-bit process the value is reinterpreted as unsigned with all its bits intact.
@@ -330,7 +330,7 @@ public partial class ILInterpreter
             return (char)(ushort)floatValue;
         }
 
-        public override nuint ToUIntPtr()
+        public override nuint AsUIntPtr()
         {
             ulong value;
             // Uses a 32-bit conversion on 32-bit processes, so values of 2^32 or more do not map
@@ -415,7 +415,7 @@ public partial class ILInterpreter
             return (long)doubleValue;
         }
 
-        public override nuint ToUIntPtr()
+        public override nuint AsUIntPtr()
         {
             ulong value;
             if (IntPtr.Size == 4)

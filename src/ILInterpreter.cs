@@ -53,7 +53,7 @@ public partial class ILInterpreter
 			return new IntValue(value);
 		}
 
-		public override nuint ToUIntPtr()
+		public override nuint AsUIntPtr()
 		{
 			// The value is zero-extended, so -1 gives 0xFFFFFFFF on 64-bit hosts, not all ones.
 			return new UIntPtr((uint)int32Value);
@@ -305,11 +305,9 @@ public partial class ILInterpreter
 				long result = isUnsigned ? (long)(uint)int32Value : int32Value;
 				return result;
 			}
-			// The value is returned boxed as a uint, not a ulong. A caller that unboxes it as
-			// ulong gets an InvalidCastException.
 			case TypeCode.UInt64:
 			{
-				uint result = isUnsigned ? (uint)int32Value : checked((uint)int32Value);
+				ulong result = isUnsigned ? (uint)int32Value : checked((uint)int32Value);
 				return result;
 			}
 			case TypeCode.Double:

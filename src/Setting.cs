@@ -212,5 +212,11 @@ namespace ValdeTec
         public string IsStartAdbServerPort { get; set; } //是否开启ADB端SERVER端口
 
         public string IsAutoPasteFile { get; set; } //自动分发APK自动粘贴到设备安装
+
+        /// <summary>
+        /// Base address of the account API (e.g. http://127.0.0.1:5000). Empty means the
+        /// VALDETEC_API_URL environment variable is used instead.
+        /// </summary>
+        public string apiUrl { get; set; } = "";
     }
 }

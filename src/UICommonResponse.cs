@@ -30,6 +30,13 @@ namespace ValdeTec
         }
     }
 
+    public enum UIResponseCode
+    {
+        Failed = 0,
+        Success = 1,
+        TokenError = 2
+    }
+
     public class UIResponse
     {
         /// <summary>
@@ -48,7 +55,7 @@ namespace ValdeTec
 
         public string Message { get; set; }
 
-        public object Data { get; set; }
+        public dynamic Data { get; set; }
 
         public int ServiceCode { get; set; }
 

@@ -4,7 +4,6 @@ using ValdeTec.Api.Decode;
 using ValdeTec.Api.FFmpeg;
 using ValdeTec.Model;
 using ValdeTec.Tools;
-using ValdeTec.Types;
 using ValdeTec.UIHandle;
 using ValdeTec.Views.Pages;
 using ValdeTec.Views.Windows;

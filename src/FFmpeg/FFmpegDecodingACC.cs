@@ -83,13 +83,16 @@ namespace ValdeTec.FFmpeg
         {
             //音频格式转换
             convert = ffmpeg.swr_alloc();
-            // swr_alloc_set_opts may return a new context, so its result replaces the earlier
-            // allocation before the null check.
-            convert = ffmpeg.swr_alloc_set_opts(convert, occ, osf, osr, icc, isf, isr, 0, null);
-            if ((IntPtr)this.convert == IntPtr.Zero)
+            // The channel layouts come as masks; swr_alloc_set_opts2 sets them on the context.
+            AVChannelLayout ocl, icl;
+            ffmpeg.av_channel_layout_from_mask(&ocl, (ulong)occ);
+            ffmpeg.av_channel_layout_from_mask(&icl, (ulong)icc);
+            SwrContext* context = convert;
+            if (ffmpeg.swr_alloc_set_opts2(&context, &ocl, osf, osr, &icl, isf, isr, 0, null) < 0 || (IntPtr)context == IntPtr.Zero)
             {
                 return false;
             }
+            convert = context;
             ffmpeg.swr_init(this.convert);
             return true;
         }
@@ -109,7 +112,7 @@ namespace ValdeTec.FFmpeg
             }
         }
 
-        private WaveOut speaker = null;
+        private WaveOutEvent speaker = null;
         private BufferedWaveProvider _BWP;
 
         private nint audioBuffer;
@@ -120,6 +123,71 @@ namespace ValdeTec.FFmpeg
         }
 
         private long BitsPerSample;
+
+        /// <summary>
+        /// Decodes one Opus packet and plays it: the samples are converted to 16-bit stereo at
+        /// 48 kHz and queued on the speaker, which is opened with the first packet.
+        /// </summary>
+        public unsafe void AddBuff(byte[] data)
+        {
+            lock (obj)
+            {
+                if (isStop || disposed || data == null || data.Length == 0)
+                {
+                    return;
+                }
+                fixed (byte* ptr = data)
+                {
+                    pkt->data = ptr;
+                    pkt->size = data.Length;
+                    ret = ffmpeg.avcodec_send_packet(c, pkt);
+                    pkt->data = null;
+                    pkt->size = 0;
+                }
+                if (ret < 0)
+                {
+                    return;
+                }
+                while (ffmpeg.avcodec_receive_frame(c, frame) == 0)
+                {
+                    if (is_first_time)
+                    {
+                        is_first_time = false;
+                        if (!InitConvert((int)ffmpeg.AV_CH_LAYOUT_STEREO, AVSampleFormat.AV_SAMPLE_FMT_S16, 48000,
+                            frame->ch_layout.nb_channels == 1 ? (int)ffmpeg.AV_CH_LAYOUT_MONO : (int)ffmpeg.AV_CH_LAYOUT_STEREO, (AVSampleFormat)frame->format, frame->sample_rate))
+                        {
+                            return;
+                        }
+                        var format = new WaveFormat(48000, 16, 2);
+                        BitsPerSample = format.BitsPerSample;
+                        _BWP = new BufferedWaveProvider(format) { DiscardOnBufferOverflow = true, BufferDuration = TimeSpan.FromSeconds(1) };
+                        speaker = new WaveOutEvent();
+                        speaker.Init(_BWP);
+                        speaker.Play();
+                    }
+                    int outSamples = ffmpeg.swr_get_out_samples(convert, frame->nb_samples);
+                    data_size = outSamples * 2 * 2;
+                    if (audioBuffer == 0 || readLen < data_size)
+                    {
+                        if (audioBuffer != 0)
+                        {
+                            Marshal.FreeHGlobal(audioBuffer);
+                        }
+                        audioBuffer = Marshal.AllocHGlobal(data_size);
+                        readLen = data_size;
+                    }
+                    bufferPtr = (byte*)audioBuffer;
+                    byte* outPtr = bufferPtr;
+                    int converted = ffmpeg.swr_convert(convert, &outPtr, outSamples, frame->extended_data, frame->nb_samples);
+                    if (converted > 0)
+                    {
+                        var samples = new byte[converted * 2 * 2];
+                        Marshal.Copy(audioBuffer, samples, 0, samples.Length);
+                        _BWP.AddSamples(samples, 0, samples.Length);
+                    }
+                }
+            }
+        }
         /// <summary>
         /// Stops the speaker first so playback no longer reads audio while the codec objects are
         /// being released. The disposed flag makes repeated calls do nothing.

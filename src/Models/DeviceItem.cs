@@ -10,22 +10,16 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using ValdeTec.Api.Common;
-using ValdeTec.Api.ConstData;
-using ValdeTec.Api.Service;
-using ValdeTec.Handle;
-using ValdeTec.Helpers.Rect;
 using ValdeTec.Helpers;
 using ValdeTec.Model;
 using ValdeTec.UIHandle;
 using ValdeTec.ViewModels;
 using ValdeTec.Views.Pages;
 using ValdeTec.Views.Windows;
-using ScrcpyEx;
 using Clipboard = System.Windows.Clipboard;
 using FileInfo = ValdeTec.Model.FileInfo;
 using Size = System.Windows.Size;
 using ValdeTec.Network;
-using ValdeTec.Api.Service.Interface;
 
 namespace ValdeTec.Models
 {
@@ -531,11 +525,11 @@ namespace ValdeTec.Models
 
             if (stopShareList.Count > 0)
             {
-                await UIShare.Instance.removeShareDevices(stopShareList);
+                await UIShare.Instance.removeShareDevices(stopShareList, true);
             }
             if (beshareIds.Count > 0)
             {
-                await UIShare.Instance.removeShareDevices(beshareIds);
+                await UIShare.Instance.removeShareDevices(beshareIds, false);
             }
             // The success notice is shown even when neither list had any devices.
             PublicVar.ShouTitle(MultiLanguageForXAML.LanService.Get("system.share.stopdeviceShareSuccess"));

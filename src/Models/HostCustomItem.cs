@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ValdeTec.Sqllite.Entities;
 using ValdeTec.UIHandle;
-using ValdeTec.Views.Controls;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,4 +1,3 @@
-using DotNetty.Common.Utilities;
 using ValdeTec.Api.Common;
 using ValdeTec.Api.Network;
 using ValdeTec.Controls;

@@ -1,4 +1,3 @@
-using ValdeTec.Api.Decode.Network.UDP;
 using ValdeTec.Api.Disruptor;
 using ValdeTec.Network.UDPSDK;
 using ValdeTec.Tools;

@@ -1,13 +1,10 @@
-using modulecorelib;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Threading.Tasks;
-using uamtree.Control.Alert;
 using System.Windows.Forms;
 using ValdeTec.Api.Common;
-using ValdeTec.Classes;
 using ValdeTec.Controls;
 using ValdeTec.Api.Tools;
 using ValdeTec.UIHandle;

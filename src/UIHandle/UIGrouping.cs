@@ -1,10 +1,8 @@
 using ValdeTec;
-using ValdeTec.Dto;
 using ValdeTec.Models;
-using ValdeTec.public_helper.DB;
 using ValdeTec.Sqllite.Entities;
 using ValdeTec.Sqllite.Model;
-using ValdeTec.Sqllite.Session;
+using static ValdeTec.Sqllite.Session;
 using ValdeTec.Tools;
 using ValdeTec.ViewModels;
 using ValdeTec.Views.Windows;

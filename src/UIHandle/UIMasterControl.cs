@@ -1,16 +1,13 @@
 using ValdeTec.Api.Model;
-using ValdeTec.AppFeature;
 using ValdeTec.Controls;
-using ValdeTec.Extensions;
 using ValdeTec.Model;
 using ValdeTec.Models;
 using ValdeTec.Network;
-using ValdeTec.Network.OpenWebSocket;
-using ValdeTec.ScrcpyNet.GameKeyboard;
+using UDPSDK = ValdeTec.Network.UDPSDK;
+using static ValdeTec.ScrcpyNet.GameKeyboard;
 using ValdeTec.Sqllite.Entities;
 using ValdeTec.Tools;
 using ValdeTec.Views.Windows;
-using ValdeTec.Windows;
 using log4net;
 using ScrcpyNet;
 using System.Collections.Concurrent;

@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading.Tasks;
-using DotNetty.Common.Utilities;
 using ValdeTec.Api.Common;
 using ValdeTec.Models;
 using ValdeTec.ProtoBuf;
-using static ValdeTec.Network.UDPSDK;
+using ValdeTec.Network.UDPSDK;
 using static log4net.Appender.RollingFileAppender;
 
 namespace ValdeTec.UIHandle
@@ -165,7 +164,7 @@ namespace ValdeTec.UIHandle
                 {
                     if (Network.BackWebSocket.BackWebSocketDic.TryRemove(item, out Network.BackWebSocket wb))
                     {
-                        await wb.SendStop();
+                        await wb.SendStop(true);
                         wb.Stop();
                     }
                 }
@@ -197,7 +196,7 @@ namespace ValdeTec.UIHandle
             {
                 if (Network.BackWebSocket.BackWebSocketDic.TryRemove(shareid, out Network.BackWebSocket wb))
                 {
-                    await wb.SendStop();
+                    await wb.SendStop(true);
                     wb.Stop();
                 }
                 if (Network.ShareService.ShareServiceDic.TryRemove(shareid, out Network.ShareService shareService))
@@ -236,7 +235,7 @@ namespace ValdeTec.UIHandle
             // yet been given a session are not stopped by mistake.
             if (Network.BackWebSocket.BackSessionIdWebSocketDic.TryRemove(backSessisonid, out Network.BackWebSocket wb))
             {
-                await wb.SendStop();
+                await wb.SendStop(true);
                 wb.Stop();
             }
             else
@@ -247,7 +246,7 @@ namespace ValdeTec.UIHandle
                     {
                         if (item.BackSessionId == backSessisonid)
                         {
-                            await item.SendStop();
+                            await item.SendStop(true);
                             item.Stop();
                         }
                     }

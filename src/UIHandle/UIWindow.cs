@@ -21,7 +21,6 @@ using FFmpeg.AutoGen;
 using MultiLanguageForXAML;
 using ValdeTec.Controls;
 using System.Threading;
-using ValdeTec.Runtime;
 using Path = System.IO.Path;
 using File = System.IO.File;
 using FileInfo = System.IO.FileInfo;

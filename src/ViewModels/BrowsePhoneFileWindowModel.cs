@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ValdeTec.Classes.CodeBehind;
 using ValdeTec.Model;
 using ValdeTec.Models;
 using ValdeTec.UIHandle;

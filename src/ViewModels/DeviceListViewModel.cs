@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using ValdeTec.Controls;
 using ValdeTec.Models;
 using ValdeTec.UIHandle;
-using ValdeTec.Windows;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading;

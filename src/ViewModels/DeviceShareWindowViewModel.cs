@@ -3,7 +3,6 @@ using ValdeTec.Controls;
 using ValdeTec.Models;
 using ValdeTec.Tools;
 using ValdeTec.UIHandle;
-using ValdeTec_Message;
 using MultiLanguageForXAML;
 using Newtonsoft.Json;
 using System;

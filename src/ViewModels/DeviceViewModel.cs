@@ -2,9 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Disruptor;
 using ValdeTec.Api;
 using ValdeTec.Api.Common;
-using ValdeTec.Api.Packet;
-using ValdeTec.Api.Socket;
-using ValdeTec.Api.Socket.EventArg;
 using ValdeTec.Controls;
 using ValdeTec.Models;
 using ValdeTec.Tools;
@@ -12,7 +9,6 @@ using ValdeTec.UIHandle;
 using ValdeTec.Views.Pages;
 using ValdeTec.Views.Windows;
 using Google.Protobuf;
-using MuMu.Phone.Control.WPF.Modle.EnumClass;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -24,7 +20,6 @@ using System.Reflection;
 using System.Security.Policy;
 using System.Windows;
 using System.Xml.Linq;
-using static ValdeTec.UIHandle.Enum;
 using Point = System.Windows.Point;
 
 namespace ValdeTec.ViewModels;
@@ -689,7 +684,7 @@ public partial class DeviceViewModel : ObservableObject
                     UIMasterControl.EnableDevice.TryRemove(deviceItem.DeviceId, out var temp);
                     UIMasterControl.EnableDeviceHashSet = new HashSet<string>(UIMasterControl.EnableDevice.Keys);
 
-                    ValdeTec.Api.FFmpeg.Render.RefreshCanvas(false);
+                    ValdeTec.Api.FFmpeg.Render.RefreshCanvas();
                 }
                 else
                 {

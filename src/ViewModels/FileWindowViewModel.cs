@@ -63,7 +63,7 @@ namespace ValdeTec.ViewModels
         /// <summary>
         /// 上传文件弹窗ViewModel
         /// </summary>
-        public FileWindowViewModel(List<Model.FileInfo> _fileInfos, bool _isAutoInstall, List<string> inputDeviceIds = null)
+        public FileWindowViewModel(List<Model.FileInfo> _fileInfos, bool _isAutoInstall = false, List<string> inputDeviceIds = null)
         {
             // Must be set before InitLang, which picks install or transfer texts from it.
             isAutoInstall = _isAutoInstall;

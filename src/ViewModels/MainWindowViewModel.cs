@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ValdeTec.Attributes;
 using ValdeTec.Sqllite;
 using ValdeTec.Tools;
 using ValdeTec.UIHandle;
@@ -14,18 +13,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
-using ValdeTec.Views.UsersControl;
 using ValdeTec.Controls;
 using MultiLanguageForXAML;
 using Wpf.Ui.Mvvm.Contracts;
 using System.Threading;
 using Wpf.Ui.Common;
-using ValdeTec.Views.Windows.ControlGuide;
 using Wpf.Ui.Appearance;
 using System.Net.Http;
 using ValdeTec.Sqllite.Model;
-using ValdeTec.Sqllite.Logic;
-using ValdeTec.Controls.Manager;
 
 namespace ValdeTec.ViewModels
 {
@@ -112,7 +107,7 @@ namespace ValdeTec.ViewModels
             {
                 // The banner request is tied to the selected UI language; with no saved language
                 // the query value is empty.
-                string lang = UIWindow.Instance.getSetting("selectedLang", "");
+                string lang = PublicVar.Setting.currentCulture ?? "";
                 string baseurl = await GrpcAgentService.RequestHelper.GetAPI();
                 string url = $"{baseurl}/web/ads?lang={lang}";
                 HttpClient client = new HttpClient();

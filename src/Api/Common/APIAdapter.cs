@@ -5,10 +5,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using ValdeTec.CallBack;
 using ValdeTec.Controls;
-using ValdeTec.Core.Application;
-using ValdeTec.Helper;
 using ValdeTec.Model;
 using ValdeTec.Models;
 using ValdeTec.Network;
@@ -980,6 +977,14 @@ namespace ValdeTec.Api.Common
                 // false.
                 PublicVar.DevicePage.ViewModel.OnUdpBreak(ret, deviceId,isRemoveDis); 
             }); 
+        }
+
+        public static void onUdpBreak(int ret, List<string> deviceIds, bool isRemoveDis = false)
+        {
+            foreach (var deviceId in deviceIds)
+            {
+                onUdpBreak(ret, deviceId, isRemoveDis);
+            }
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.Windows.Threading;
 
 namespace ValdeTec.Api.Common

@@ -1,7 +1,5 @@
 using ValdeTec.Api.FFmpeg;
-using ValdeTec.Common;
 using ValdeTec.FFmpeg;
-using ValdeTec.UIHandle.Tool;
 using ValdeTec.Views.Windows;
 using System.Threading;
 using System;

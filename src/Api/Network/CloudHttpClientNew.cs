@@ -1,4 +1,3 @@
-using ValdeTec.Logic.IService;
 using ValdeTec.Model;
 using ValdeTec.Tools;
 using System;

@@ -1,5 +1,4 @@
 using ValdeTec.Api.Model;
-using ValdeTec.Logic.IService;
 using ValdeTec.Network;
 using ValdeTec.UIHandle;
 

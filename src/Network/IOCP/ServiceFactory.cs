@@ -1,5 +1,6 @@
 using ValdeTec.Tcp;
 using ValdeTec.Tcp.Server;
+using TcpConfiguration = ValdeTec.Tcp.TcpConfiguration;
 using ValdeTec.Tools;
 using System.Collections.Concurrent;
 using System.Net;
@@ -60,7 +61,7 @@ public class ServiceFactory
             {
                 var port = PortHelper.GetUnUsePort();
                 var tcpConfig = new TcpConfiguration.TcpSocketSaeaServerConfiguration();
-                var server = TcpSocketsFactory.CreateServerAgent(TcpSocketSaeaSessionType.Packet, tcpConfig);
+                var server = TcpSocketsFactory.CreateServerAgent(TcpSocketSaeaSessionType.Packet, tcpConfig, AppService.OnNotify);
                 // Binds on all IPv4 interfaces.
                 server.Listen(new IPEndPoint(IPAddress.Parse("0.0.0.0"), port));
                 return server;

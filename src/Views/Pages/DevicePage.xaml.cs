@@ -13,12 +13,15 @@ using log4net;
 using MultiLanguageForXAML;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Threading;
 using Wpf.Ui.Common;
 using Wpf.Ui.Common.Interfaces;
 using Wpf.Ui.Controls;
-using static mac.net.transmitter.SocketListener;
 using Application = System.Windows.Application;
 using Button = Wpf.Ui.Controls.Button;
 using Color = System.Windows.Media.Color;
@@ -34,6 +37,7 @@ using ListView = System.Windows.Controls.ListView;
 using MenuItem = Wpf.Ui.Controls.MenuItem;
 using ListViewItem = System.Windows.Controls.ListViewItem;
 using TextBlock = System.Windows.Controls.TextBlock;
+using GroupItem = ValdeTec.Models.GroupItem;
 using System.Windows.Interop;
 
 namespace ValdeTec.Views.Pages

@@ -39,6 +39,7 @@ using ClickNode = ValdeTec.ScrcpyNet.GameKeyboard.ClickNode;
 using KeyMapNode = ValdeTec.ScrcpyNet.GameKeyboard.KeyMapNode;
 using KeyMapNodeType = ValdeTec.ScrcpyNet.GameKeyboard.KeyMapNodeType;
 using Position = ValdeTec.ScrcpyNet.GameKeyboard.Position;
+using Point = System.Windows.Point;
 
 namespace ValdeTec.Views.Pages;
 
@@ -1851,7 +1852,7 @@ public partial class HostDevicePage : UiPage, INavigableView<HostDeviceViewModel
         }
         if (isChangeHost)
         {
-            UIMasterControl.Instance.controlChange(ViewModel.DeviceId);
+            UIMasterControl.Instance.controlChange(ViewModel.DeviceId, false);
         }
         ClearContentControl();
         if (UIMasterControl.devicePhoneDic.TryGetValue(ViewModel.DeviceId, out var phoneControl) && !phoneControl.isStop && phoneControl.ffmpegDecoding != null)

@@ -1,5 +1,4 @@
 using ValdeTec.ViewModels;
-using DeviceService.Helpers;
 using ValdeTec.Helpers;
 using ValdeTec.Models;
 using ValdeTec.Tools;

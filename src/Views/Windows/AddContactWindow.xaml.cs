@@ -1,5 +1,6 @@
 using ValdeTec.Helpers;
 using ValdeTec.Model;
+using ValdeTec.UIHandle;
 using ValdeTec.ViewModels;
 using System;
 using System.Collections.Generic;

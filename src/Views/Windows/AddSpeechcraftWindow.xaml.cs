@@ -92,9 +92,9 @@ namespace ValdeTec.Views.Windows
             {
                 result = await UISpeechcraft.Instance.updateSpeechcraft(
                     id: this.id,
-                    value: this.tbremark.Text,
-                    address: this.tbaddress.Text,
-                    screen: ""
+                    text: this.tbremark.Text,
+                    keyword: this.tbaddress.Text,
+                    color: ""
                     );
                 if (result.Code != UIResponseCode.Success)
                 {
@@ -159,7 +159,7 @@ namespace ValdeTec.Views.Windows
                     );
                 }
 
-                result = await UISpeechcraft.Instance.createSpeechcraft(value: this.tbremark.Text, address: this.tbaddress.Text, screen: "",keyaddress: hotkey);
+                result = await UISpeechcraft.Instance.createSpeechcraft(text: this.tbremark.Text, keyword: this.tbaddress.Text, color: "",hotkey: hotkey);
                 if (result.Code != UIResponseCode.Success)
                 {
                     PublicVar.ShowMeg(result.Message);

@@ -1,9 +1,7 @@
 using System;
 using ValdeTec.Controls;
-using ValdeTec.HttpHandle;
 using ValdeTec.Models;
 using ValdeTec.ScrcpyNet;
-using ValdeTec.ScrcpyNet.Device.Enums;
 using ValdeTec.UIHandle;
 using ValdeTec.ViewModels;
 using FFmpeg.AutoGen;
@@ -21,13 +19,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Threading;
 using System.Security.Policy;
-using static ValdeTec.ViewModels.StreamWindowModel;
-using static MyTreeView.LayoutHelper;
-using MyTreeView.Local.ViewModels;
 using Microsoft.Win32;
 using System.IO;
 using static Microsoft.Win32.SafeHandles.SafeFileHandle;
-using static MyTreeView.Local.TreeExtension;
 using System.Text.RegularExpressions;
 using System.ComponentModel.Design;
 

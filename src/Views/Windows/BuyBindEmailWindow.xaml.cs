@@ -129,7 +129,7 @@ namespace ValdeTec.Views.Windows
             // binds at once, so the dialog refreshes the user window and closes without ever
             // reaching the verify step.
             var result = await UIHandle.UILogin.Instance.activeDevice(cdkey, tbemail.Text, "");
-            if (result.Code == Core.Model.UIResponseCode.Success)
+            if (result.Code == UIResponseCode.Success)
             { 
                 //更新信息
                 var _activationInfo = await UIHandle.UILogin.Instance.getCurrentBindInfo();
@@ -208,7 +208,7 @@ namespace ValdeTec.Views.Windows
         private async void Verify_Click(object sender, RoutedEventArgs e)
         {
             var result = await UIHandle.UILogin.Instance.activeDevice(cdkey, tbemail.Text, tbcode.Text);
-            if (result.Code== Core.Model.UIResponseCode.Success)
+            if (result.Code== UIResponseCode.Success)
             {
                 PublicVar.ShouTitle(MultiLanguageForXAML.LanService.Get("bindEmailDialog.success"));
                 this.Close();

@@ -1,9 +1,7 @@
 using ValdeTec.Api.Model;
 using ValdeTec.Network;
-using ValdeTec.Service;
 using ValdeTec.Tools;
 using ValdeTec.UIHandle;
-using ValdeTec.Views.Controls;
 using MultiLanguageForXAML;
 using System;
 using System.Data.Common;

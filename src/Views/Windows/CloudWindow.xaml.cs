@@ -1,4 +1,3 @@
-using ValdeTec.IPCClients;
 using ValdeTec.Models;
 using ValdeTec.UIHandle;
 using ValdeTec.ViewModels;

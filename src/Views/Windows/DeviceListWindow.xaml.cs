@@ -1,4 +1,3 @@
-using DotNetty.Common.Utilities;
 using log4net;
 using MultiLanguageForXAML;
 using System;
@@ -18,9 +17,7 @@ using Clipboard = System.Windows.Clipboard;
 using Control = System.Windows.Controls.Control;
 using ValdeTec.Views.Pages;
 using ValdeTec.Api.Common;
-using ValdeTec.Cache;
 using ValdeTec.Models;
-using ValdeTec.Models.Report;
 using ValdeTec.Tools;
 using ValdeTec.UIHandle;
 using Wpf.Ui.Controls;

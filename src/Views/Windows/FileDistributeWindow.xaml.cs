@@ -87,7 +87,7 @@ namespace ValdeTec.Views.Windows
                     var result = await _dialogControl.ShowAndWaitAsync(ViewModel.StopSendTitle, content)
                         .WaitAsync(_cancellationTokenSource.Token);
                     _dialogControl.Hide();
-                    if (result == MessageBoxResult.Primary)
+                    if (result == MessageBoxResult.Left)
                     {
                         // The flag is cleared before Close() so the second Closing pass skips the
                         // prompt and falls through to the close callbacks.
@@ -184,7 +184,7 @@ namespace ValdeTec.Views.Windows
                 var result = await _dialogControl.ShowAndWaitAsync(ViewModel.StopSendTitle, content)
                     .WaitAsync(_cancellationTokenSource.Token);
                 _dialogControl.Hide();
-                if (result == MessageBoxResult.Primary)
+                if (result == MessageBoxResult.Left)
                 {
                     isSendIng = false;
                     UIMasterControl.Instance.stopSendFile(ViewModel.FileItem.Select(x => x.DeviceId).ToList(), "");

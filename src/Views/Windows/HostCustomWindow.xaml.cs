@@ -1,7 +1,6 @@
 using ValdeTec.Models;
 using ValdeTec.Tools;
 using ValdeTec.UIHandle;
-using ValdeTec.Utility;
 using ValdeTec.ViewModels;
 using ValdeTec.Views.Pages;
 using System;

@@ -1,16 +1,11 @@
 using ValdeTec.Api.Common;
 using ValdeTec.Api.Decode;
 using ValdeTec.Api.FFmpeg;
-using ValdeTec.Api.MApiNet;
-using ValdeTec.Api.MApiNet.WebSocket;
-using ValdeTec.Assist;
 using ValdeTec.Controls;
-using ValdeTec.Mouse;
 using ValdeTec.Network;
 using ValdeTec.Tools;
 using ValdeTec.UIHandle;
 using ValdeTec.Views.Pages;
-using ValdeTec.Views.UserControls;
 using log4net;
 using System;
 using System.Collections.Concurrent;
@@ -28,7 +23,6 @@ using Wpf.Ui.Controls.Interfaces;
 using Wpf.Ui.Mvvm.Contracts;
 using Wpf.Ui.Mvvm.Services;
 using AdvancedSharpAdbClient;
-using ValdeTec.Api.Common.ScreenInfo;
 using AdvancedSharpAdbClient.Exceptions;
 using Screen = System.Windows.Forms.Screen;
 

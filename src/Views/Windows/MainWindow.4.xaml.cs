@@ -1,21 +1,10 @@
 using AdvancedSharpAdbClient;
-using ValdeTec.Adb;
-using ValdeTec.BackMessageHandler;
-using ValdeTec.Bean;
-using ValdeTec.Constants;
 using ValdeTec.Controls;
-using ValdeTec.Extensions;
 using ValdeTec.Models;
-using ValdeTec.Reactive.Bases;
 using ValdeTec.Tools;
 using ValdeTec.UIHandle;
-using ValdeTec.Untils;
-using ValdeTec.ViewModels.Pages.Control;
-using ValdeTec.ViewModels.Windows;
+using ValdeTec.ViewModels;
 using ValdeTec.Views.Pages;
-using ValdeTec.Views.Pages.Control;
-using ValdeTec.Vsync;
-using OnlideWin.untils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -26,6 +15,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using Wpf.Ui.Mvvm.Contracts;
 
 namespace ValdeTec.Views.Windows
 {

@@ -1,10 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using ValdeTec.Api.Common;
 using ValdeTec.Controls;
-using ValdeTec.Entitys;
-using ValdeTec.Handlers;
 using ValdeTec.Helpers;
-using ValdeTec.Hubs;
 using ValdeTec.Models;
 using ValdeTec.Tools;
 using ValdeTec.UIHandle;
@@ -42,6 +39,7 @@ using UserControl = System.Windows.Controls.UserControl;
 using static ValdeTec.Helpers.MultiLanguageServiceHelper;
 
 using static MultiLanguageForXAML.MultiLanguageServiceHelper;
+using MultiLanguageForXAML;
 using System.Windows.Shapes;
 using System.IO;
 using static System.Net.Mime.MediaTypeNames;

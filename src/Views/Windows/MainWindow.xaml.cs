@@ -1,16 +1,9 @@
 using AdvancedSharpAdbClient;
-using ValdeTec.FloatingButton;
-using ValdeTec.Help;
-using ValdeTec.Help.AutoGreenDot;
 using ValdeTec.Helpers;
 using ValdeTec.Models;
-using ValdeTec.Models.Custom;
-using ValdeTec.Models.Groups;
-using ValdeTec.Models.Plugins;
 using ValdeTec.UIHandle;
 using ValdeTec.ViewModels;
 using ValdeTec.Views.Pages;
-using ValdeTec.Views.UserControls;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using ValdeTec.ContextMenus;
 using ValdeTec.Helpers;
 using ValdeTec.Models;
 using ValdeTec.UIHandle;

@@ -1,5 +1,3 @@
-using ValdeTec.Model.ConfigFileModel;
-using ValdeTec.Models.DeviceConfig;
 using ValdeTec.UIHandle;
 using System;
 using System.Linq;

@@ -241,7 +241,7 @@ namespace ValdeTec.Views.Windows
         
         private void ScreencapSave_Click(object sender, RoutedEventArgs e)
         {
-            string path = UIWindow.Instance.openFile(ViewModel.ScreencapSaveText);
+            string path = UIWindow.Instance.openFile(ViewModel.ScreencapSaveText, "");
 
             if (!string.IsNullOrEmpty(path))
             {
@@ -255,7 +255,7 @@ namespace ValdeTec.Views.Windows
         }
         private void ImageSave_Click(object sender, RoutedEventArgs e)
         {
-            string path = UIWindow.Instance.openFile(ViewModel.ImageSaveText);
+            string path = UIWindow.Instance.openFile(ViewModel.ImageSaveText, "");
 
             if (!string.IsNullOrEmpty(path))
             {

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Collections.Generic;
 using ValdeTec.Helpers;
 using System;
-using ValdeTec.Interfaces;
 using ValdeTec.UIHandle;
 
 namespace ValdeTec.Views.Windows;

@@ -1,0 +1,1282 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using AdvancedSharpAdbClient;
+using Newtonsoft.Json;
+using ValdeTec.Api.Common;
+using ValdeTec.Api.Model;
+using ValdeTec.Disruptor.Connect;
+using ValdeTec.Model;
+using ValdeTec.Models;
+using ValdeTec.ScrcpyNet;
+using ValdeTec.Tools;
+using ValdeTec.Views.Windows;
+using static ValdeTec.ScrcpyNet.GameKeyboard;
+
+namespace ValdeTec.UIHandle
+{
+    /// <summary>
+    /// The phones: connecting them, and the operations that run on many phones at once.
+    /// </summary>
+    public partial class UIMasterControl
+    {
+        public static UIMasterControl Instance { get; } = new UIMasterControl();
+
+        /// <summary>
+        /// Every phone by its id (the adb serial).
+        /// </summary>
+        public static ConcurrentDictionary<string, PhoneControl> devicePhoneDic = new();
+        /// <summary>
+        /// Phones whose preview is on screen (drawn by the Render loop).
+        /// </summary>
+        public static ConcurrentDictionary<string, PhoneControl> EnableDevice = new();
+        public static HashSet<string> EnableDeviceHashSet = new();
+        /// <summary>
+        /// Preview positions that arrived before the phone's decoder existed.
+        /// </summary>
+        public static ConcurrentDictionary<string, (double, double, double, double)> setParCache = new();
+        public static ConcurrentDictionary<string, bool> StopScreenDic = new();
+        /// <summary>
+        /// Real serial (ro.serialno) to phone id.
+        /// </summary>
+        public static ConcurrentDictionary<string, string> RealDeviceId = new();
+        /// <summary>
+        /// Serials the user blocked from connecting.
+        /// </summary>
+        public static ConcurrentDictionary<string, bool> NoAllowDeviceId = new();
+        /// <summary>
+        /// "WxH" screen size of each phone.
+        /// </summary>
+        public static ConcurrentDictionary<string, string> WMSize = new();
+        public static ConcurrentDictionary<string, List<AutojsOperateItem>> excuteDevicesTask = new();
+        /// <summary>
+        /// Errors seen per serial while connecting.
+        /// </summary>
+        public static ConcurrentDictionary<string, DeviceBrokenModel> DeviceBrokenDic = new();
+        /// <summary>
+        /// The folder of the bundled adb.
+        /// </summary>
+        public static string adbPath = Path.Combine(PublicVar.AppPath, "tools");
+        /// <summary>
+        /// Side of the square host surface used when the host renderer is not supported.
+        /// </summary>
+        public static int MaxHostHeight => (int)(System.Windows.SystemParameters.PrimaryScreenHeight * Math.Max(DpiHelper.yAdapter, 1));
+
+        private object locChange = new();
+        private bool isbeginRecord;
+        private List<RecordOperateModel> RecordOperateModelList = new();
+        private Stopwatch recordStartTime = new();
+        private CancellationTokenSource deviceListCts;
+        private readonly ConcurrentDictionary<string, CancellationTokenSource> sendFileCts = new();
+
+        static UIMasterControl()
+        {
+            if (!string.IsNullOrEmpty(PublicVar.Setting?.noAllowDeviceIds))
+            {
+                foreach (var id in PublicVar.Setting.noAllowDeviceIds.Split(',', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    NoAllowDeviceId[id] = true;
+                }
+            }
+        }
+
+        #region 连接
+        /// <summary>
+        /// Called every second for every phone adb lists: an online phone that is not connected
+        /// (or whose connection broke) is connected; blocked serials are skipped.
+        /// </summary>
+        public static void ADBConnect(DeviceData deviceData)
+        {
+            if (deviceData == null || string.IsNullOrEmpty(deviceData.Serial) || NoAllowDeviceId.ContainsKey(deviceData.Serial))
+            {
+                return;
+            }
+            if (deviceData.State != DeviceState.Online)
+            {
+                DeviceBrokenDic.AddOrUpdate(deviceData.Serial, new DeviceBrokenModel { errCount = 1, State = deviceData.State },
+                    (_, old) => { old.errCount++; old.State = deviceData.State; return old; });
+                return;
+            }
+            if (deviceData.ADBServicePort == 0)
+            {
+                deviceData.ADBServicePort = AdbClient.AdbServerPort;
+            }
+            if (devicePhoneDic.TryGetValue(deviceData.Serial, out var phone) && !phone.isStop && !phone.isBreak)
+            {
+                return;
+            }
+            if (phone != null && phone.isStart && !phone.isStop)
+            {
+                return;
+            }
+            DeviceBrokenDic.TryRemove(deviceData.Serial, out _);
+            // A serial with a port is a phone reached over the network.
+            var connectType = deviceData.Serial.Contains(':') ? ConnectType.OTG : ConnectType.USB;
+            // Cloud phones are the adb addresses of the subscribed cloud devices.
+            if (UICloud.DeviceIdAuthUrlClients.Values.Any(x => x.ListItem?.server == deviceData.Serial))
+            {
+                connectType = ConnectType.Cloud;
+            }
+            var newPhone = new PhoneControl(deviceData, connectType, false);
+            using (var context = ConnectClient.Instance.disruptor.PublishEvent())
+            {
+                context.Event().devideId = newPhone.deviceId;
+            }
+        }
+
+        /// <summary>
+        /// The adb server on this port is gone: its phones are stopped and removed.
+        /// </summary>
+        public static void RemoveAllPhone(int adbServerPort)
+        {
+            foreach (var item in devicePhoneDic.Where(x => x.Value.adbServicePort == adbServerPort && !x.Value.isBeShare).ToList())
+            {
+                item.Value.Stop();
+                devicePhoneDic.TryRemove(item.Key, out _);
+                APIAdapter.onUdpBreak(1, item.Key);
+            }
+        }
+
+        public static void RemoveDeviceBroken()
+        {
+            DeviceBrokenDic.Clear();
+        }
+
+        /// <summary>
+        /// Connects the phone again (stop, then start with the same settings).
+        /// </summary>
+        public void ReConnect(string deviceId)
+        {
+            if (devicePhoneDic.TryGetValue(deviceId, out var phone))
+            {
+                // A stopped phone is not restarted by the connect worker, so a new one is made.
+                if (phone.isStop)
+                {
+                    phone = new PhoneControl(phone.deviceData, phone.connectType, phone.isBeShare);
+                }
+                using (var context = ConnectClient.Instance.disruptor.PublishEvent())
+                {
+                    context.Event().devideId = phone.deviceId;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Allows or blocks a serial; a blocked phone is disconnected.
+        /// </summary>
+        public void AllowConnect(string serial, bool isAllow)
+        {
+            if (isAllow)
+            {
+                NoAllowDeviceId.TryRemove(serial, out _);
+                return;
+            }
+            NoAllowDeviceId[serial] = true;
+            if (devicePhoneDic.TryRemove(serial, out var phone))
+            {
+                phone.isRemoveDis = true;
+                phone.Stop();
+                APIAdapter.onUdpBreak(1, serial, true);
+            }
+        }
+
+        /// <summary>
+        /// The known phones, shown while adb is asked for the current list.
+        /// </summary>
+        public List<DeviceInfoItem> GetDefaultDevice()
+        {
+            return devicePhoneDic.Values.OrderBy(x => x.markNo).Select(ToDeviceInfo).ToList();
+        }
+
+        private static DeviceInfoItem ToDeviceInfo(PhoneControl phone)
+        {
+            return new DeviceInfoItem
+            {
+                Serial = phone.deviceId,
+                MarkNo = phone.markNo,
+                MarkName = phone.markName,
+                State = phone.IsOnline ? "Online" : "Offline",
+                IsAllow = !NoAllowDeviceId.ContainsKey(phone.deviceId),
+                ADBServicePort = phone.adbServicePort,
+            };
+        }
+
+        /// <summary>
+        /// Every serial the adb server lists, with the phone's number and Android version.
+        /// </summary>
+        public async Task<List<DeviceInfoItem>> GetDeviceList()
+        {
+            deviceListCts?.Cancel();
+            var cts = deviceListCts = new CancellationTokenSource();
+            var devices = await Task.Run(() => ADBFactory.GetAdbClient().GetDevices(), cts.Token);
+            var list = new List<DeviceInfoItem>();
+            int id = 1;
+            foreach (var device in devices)
+            {
+                cts.Token.ThrowIfCancellationRequested();
+                var item = new DeviceInfoItem
+                {
+                    Id = id++,
+                    Serial = device.Serial,
+                    State = device.State.ToString(),
+                    IsAllow = !NoAllowDeviceId.ContainsKey(device.Serial),
+                    ADBServicePort = device.ADBServicePort == 0 ? AdbClient.AdbServerPort : device.ADBServicePort,
+                };
+                if (devicePhoneDic.TryGetValue(device.Serial, out var phone))
+                {
+                    item.MarkNo = phone.markNo;
+                    item.MarkName = phone.markName;
+                    if (device.State == DeviceState.Online)
+                    {
+                        item.Version = (await phone.ExecuteRemoteCommand2("getprop ro.build.version.release")).Output.FirstOrDefault();
+                    }
+                }
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public void StopDeviceListTask()
+        {
+            deviceListCts?.Cancel();
+        }
+
+        /// <summary>
+        /// Connects every address of a range: "a.b.c.x" scans x = 1..255 of that subnet.
+        /// </summary>
+        public void beginScanner(string address, bool isAuto, int port, int adbServicePort)
+        {
+            if (string.IsNullOrEmpty(address))
+            {
+                return;
+            }
+            var parts = address.Split('.');
+            var prefix = string.Join(".", parts.Take(3));
+            _ = Task.Run(async () =>
+            {
+                int successCount = 0;
+                var option = new ParallelOptions { MaxDegreeOfParallelism = 32 };
+                await Parallel.ForEachAsync(Enumerable.Range(1, 255), option, async (i, _) =>
+                {
+                    try
+                    {
+                        var result = await Task.Run(() => ADBFactory.ConnectDevice($"{prefix}.{i}:{port}", adbServicePort == 0 ? AdbClient.AdbServerPort : adbServicePort)).WaitAsync(TimeSpan.FromSeconds(5));
+                        if (result != null && result.Contains("connected"))
+                        {
+                            Interlocked.Increment(ref successCount);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                });
+                if (!isAuto)
+                {
+                    APIAdapter.OnScanComple(successCount, prefix + ".1-255");
+                }
+            });
+        }
+
+        /// <summary>
+        /// Makes sure the helper app runs on the phone and has connected to the PC.
+        /// </summary>
+        public static async Task<bool> CheckAndStartAppService(string deviceId)
+        {
+            if (!devicePhoneDic.TryGetValue(deviceId, out var phone))
+            {
+                return false;
+            }
+            if (phone.isBeShare || MainWindow.AppService.TcpSocketSaeaSessions.ContainsKey(phone.GetRealSerial()))
+            {
+                return true;
+            }
+            if (!await phone.StartKeyboardServices())
+            {
+                return false;
+            }
+            for (int i = 0; i < 30; i++)
+            {
+                await Task.Delay(200);
+                if (MainWindow.AppService.TcpSocketSaeaSessions.ContainsKey(phone.GetRealSerial()))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Restarts every phone's server, so new stream settings take effect.
+        /// </summary>
+        public static void SendAllPhoneRefush(bool isMust)
+        {
+            foreach (var phone in devicePhoneDic.Values.Where(x => !x.isBeShare && !x.isStop && (isMust || !x.isHost)))
+            {
+                phone.ffmpegDecoding?.SetQuality();
+                phone.ReStartServer();
+            }
+        }
+
+        /// <summary>
+        /// Restarts the host phones' servers with the host settings.
+        /// </summary>
+        public static void SetHostSetting()
+        {
+            foreach (var phone in devicePhoneDic.Values.Where(x => x.isHost && !x.isBeShare && !x.isStop))
+            {
+                phone.ffmpegDecoding?.SetQuality();
+                phone.ReStartServer();
+            }
+        }
+
+        /// <summary>
+        /// Sound is part of the server's start options, so the host servers start again.
+        /// </summary>
+        public void SetIsVoiceTips(string value)
+        {
+            SetHostSetting();
+        }
+        #endregion
+
+        #region 显示
+        public void setPar(string deviceId, double x, double y, double width, double height)
+        {
+            if (devicePhoneDic.TryGetValue(deviceId, out var phone) && phone.ffmpegDecoding != null)
+            {
+                phone.ffmpegDecoding.setPar(x, y, width, height);
+            }
+            else
+            {
+                setParCache[deviceId] = (x, y, width, height);
+            }
+        }
+
+        /// <summary>
+        /// The previews now on screen: only these are drawn.
+        /// </summary>
+        public void displayStatusChange(HashSet<string> displayIds)
+        {
+            EnableDeviceHashSet = new HashSet<string>(displayIds);
+            foreach (var id in EnableDevice.Keys.Where(x => !displayIds.Contains(x)).ToList())
+            {
+                EnableDevice.TryRemove(id, out _);
+            }
+            foreach (var id in displayIds)
+            {
+                if (devicePhoneDic.TryGetValue(id, out var phone))
+                {
+                    EnableDevice[id] = phone;
+                }
+            }
+        }
+
+        public bool getDeviceIsHor(string deviceId)
+        {
+            return devicePhoneDic.TryGetValue(deviceId, out var phone) && phone.ffmpegDecoding != null && phone.ffmpegDecoding.CurrentIsHorizontal;
+        }
+
+        /// <summary>
+        /// Preview size: the setting "size" (1 and up, default 3) scales a 9:16 thumbnail of
+        /// 60 x 107.
+        /// </summary>
+        public int getSmallWidth()
+        {
+            return (int)(60 * ParseSize(PublicVar.Setting?.size, 3));
+        }
+
+        public int getSmallHeight()
+        {
+            return (int)(60 * 16 / 9.0 * ParseSize(PublicVar.Setting?.size, 3));
+        }
+
+        private static double ParseSize(string value, double defaultValue)
+        {
+            return double.TryParse(value?.Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var size) && size > 0 ? size : defaultValue;
+        }
+
+        /// <summary>
+        /// Host view size: the phone scaled to fit the work area height ("hostsize" shrinks it),
+        /// keeping its aspect.
+        /// </summary>
+        public int getDeviceHostWidth(int width, int height)
+        {
+            if (width <= 0 || height <= 0)
+            {
+                return getSmallWidth();
+            }
+            return (int)(width * HostScale(width, height));
+        }
+
+        public int getDeviceHostHeight(int width, int height)
+        {
+            if (width <= 0 || height <= 0)
+            {
+                return getSmallHeight();
+            }
+            return (int)(height * HostScale(width, height));
+        }
+
+        private static double HostScale(int width, int height)
+        {
+            double maxHeight = System.Windows.SystemParameters.WorkArea.Height / ParseSize(PublicVar.Setting?.hostsize, 1.8) * 1.5;
+            return maxHeight / Math.Max(width, height);
+        }
+
+        /// <summary>
+        /// The small previews restart their servers with the small size settings.
+        /// </summary>
+        public void setDecodeSmallScreenSize()
+        {
+            foreach (var phone in devicePhoneDic.Values.Where(x => !x.isHost && !x.isBeShare && !x.isStop))
+            {
+                phone.ffmpegDecoding?.SetQuality();
+            }
+        }
+
+        public void setDecodeHostScreenSize()
+        {
+            foreach (var phone in devicePhoneDic.Values.Where(x => x.isHost && !x.isStop && x.ffmpegDecoding != null))
+            {
+                phone.ffmpegDecoding.SetHostScreen();
+            }
+        }
+
+        public string getDeviceRemark(string deviceId)
+        {
+            var realId = devicePhoneDic.TryGetValue(deviceId, out var phone) ? phone.GetRealSerial() : deviceId;
+            return PublicVar.LastConnectPhoneInfos.TryGetValue(realId, out var android) ? android.remark ?? "" : "";
+        }
+
+        public async Task setDeviceRemark(string deviceId, string remark)
+        {
+            var realId = devicePhoneDic.TryGetValue(deviceId, out var phone) ? phone.GetRealSerial() : deviceId;
+            if (PublicVar.LastConnectPhoneInfos.TryGetValue(realId, out var android))
+            {
+                android.remark = remark;
+                PublicVar.UpdatePhoneChangeAction.Post(android);
+            }
+            await Task.CompletedTask;
+        }
+        #endregion
+
+        #region 输入
+        /// <summary>
+        /// Pointer event on the listed phones, with the routing of bathBasisOperate.
+        /// </summary>
+        public void bathPointerEvent2(List<string> deviceIds, PointerEventType type, float x, float y, float endx, float endy, bool issendAll = false)
+        {
+            if (deviceIds == null)
+            {
+                return;
+            }
+            if (isbeginRecord)
+            {
+                RecordOperateModelList.Add(new RecordOperateModel(RecordOperateType.bathPointerEvent, new string[] { "", ((int)type).ToString(), F(x), F(y), F(endx), F(endy) }, recordStartTime.ElapsedMilliseconds));
+            }
+            var isSynMouse = PublicVar.Setting.isMouseSyn == "1" || PublicVar.Setting.startSmallControl == "1" || issendAll;
+            foreach (var deviceId in deviceIds)
+            {
+                if (deviceId != null && devicePhoneDic.TryGetValue(deviceId, out var phone) && !phone.isBeShare && (phone.isHost || isSynMouse))
+                {
+                    phone.PointerEvent(type, x, y, endx, endy);
+                }
+            }
+        }
+
+        private static string F(float value)
+        {
+            return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Types text on the listed phones (set as clipboard and pasted).
+        /// </summary>
+        public static void SendText(string text, List<string> deviceIds, bool isEnter = false, bool isRecord = true)
+        {
+            if (string.IsNullOrEmpty(text) || deviceIds == null)
+            {
+                return;
+            }
+            if (isRecord && Instance.isbeginRecord)
+            {
+                Instance.RecordOperateModelList.Add(new RecordOperateModel(RecordOperateType.SendText, new string[] { "", text }, Instance.recordStartTime.ElapsedMilliseconds));
+            }
+            foreach (var deviceId in deviceIds)
+            {
+                if (devicePhoneDic.TryGetValue(deviceId, out var phone) && !phone.isBeShare)
+                {
+                    phone.SetClipboard(text, true);
+                    if (isEnter)
+                    {
+                        _ = phone.ExecuteRemoteCommand2("input keyevent 66");
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Copies PC text to the phones' clipboards; with isNewImeCopyV it is pasted as well.
+        /// </summary>
+        public static void ViceCopyText(bool isNewImeCopyV, bool isNew, string socketText, List<string> deviceIds)
+        {
+            if (deviceIds == null || (!isNew && string.IsNullOrEmpty(socketText)))
+            {
+                return;
+            }
+            foreach (var deviceId in deviceIds)
+            {
+                if (devicePhoneDic.TryGetValue(deviceId, out var phone) && !phone.isBeShare)
+                {
+                    phone.SetClipboard(socketText ?? "", isNewImeCopyV);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sends a prepared control message (e.g. a HID keyboard report) to the phones.
+        /// </summary>
+        public static void SendScrcpyKeycodeControlHandle(byte[] msg, List<string> deviceIds)
+        {
+            if (msg == null || deviceIds == null)
+            {
+                return;
+            }
+            foreach (var deviceId in deviceIds)
+            {
+                if (devicePhoneDic.TryGetValue(deviceId, out var phone) && !phone.isBeShare)
+                {
+                    phone.SendControl(new RawControlMessage(msg));
+                }
+            }
+        }
+
+        private record RawControlMessage(byte[] Data) : IControlMessage
+        {
+            public ControlMessageType Type => (ControlMessageType)Data[0];
+
+            public Span<byte> ToBytes()
+            {
+                return Data;
+            }
+        }
+        #endregion
+
+        #region adb 命令
+        private static async Task ForEachPhone(IEnumerable<string> deviceIds, Func<PhoneControl, Task> action, int parallel = 10)
+        {
+            if (deviceIds == null)
+            {
+                return;
+            }
+            var phones = deviceIds.Distinct().Select(x => devicePhoneDic.TryGetValue(x, out var p) ? p : null).Where(x => x != null && !x.isBeShare).ToList();
+            await Parallel.ForEachAsync(phones, new ParallelOptions { MaxDegreeOfParallelism = parallel }, async (phone, _) =>
+            {
+                try
+                {
+                    await action(phone);
+                }
+                catch (Exception ex)
+                {
+                    FlashLogger.Error(phone.deviceId + " " + ex.Message);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Runs a command on the phones: "adb shell x" and plain text run in the phone shell,
+        /// "adb x" runs x as an adb command for each phone. The result holds each phone's output
+        /// (only that of deviceId when it is given).
+        /// </summary>
+        public async Task<ConcurrentDictionary<string, List<string>>> executeCommand(List<string> deviceIds, string command, string deviceId = null)
+        {
+            var result = new ConcurrentDictionary<string, List<string>>();
+            command = command?.Trim() ?? "";
+            await ForEachPhone(deviceIds, async phone =>
+            {
+                PhoneControl.ShellResult ret;
+                if (command.StartsWith("adb shell ", StringComparison.OrdinalIgnoreCase))
+                {
+                    ret = await phone.ExecuteRemoteCommand2(command.Substring(10));
+                }
+                else if (command.StartsWith("adb ", StringComparison.OrdinalIgnoreCase))
+                {
+                    ret = await phone.ExecuteAdb(command.Substring(4));
+                }
+                else
+                {
+                    ret = await phone.ExecuteRemoteCommand2(command);
+                }
+                if (deviceId == null || deviceId == phone.deviceId)
+                {
+                    result[phone.deviceId] = ret.Output.Concat(ret.Error).ToList();
+                }
+            });
+            return result;
+        }
+
+        /// <summary>
+        /// Ends a running screen recording (SIGINT, so the file is finished).
+        /// </summary>
+        public async Task executeStopRecord(List<string> deviceIds)
+        {
+            await ForEachPhone(deviceIds, phone => phone.ExecuteRemoteCommand2("pkill -2 screenrecord"));
+        }
+
+        public async Task clearMemory(List<string> deviceIds)
+        {
+            await ForEachPhone(deviceIds, async phone =>
+            {
+                await phone.ExecuteRemoteCommand2("am kill-all");
+                await phone.ExecuteRemoteCommand2("input keyevent 3");
+            });
+        }
+
+        /// <summary>
+        /// Opens the gallery (isPhoto) or the file manager on the phones.
+        /// </summary>
+        public async Task startFileManage(List<string> deviceIds, bool isPhoto)
+        {
+            var command = isPhoto
+                ? "am start -a android.intent.action.VIEW -t image/*"
+                : "am start -a android.intent.action.VIEW -d content://com.android.externalstorage.documents/root/primary";
+            await ForEachPhone(deviceIds, phone => phone.ExecuteRemoteCommand2(command));
+        }
+
+        /// <summary>
+        /// Density, width and height of the phone ("wm density", "wm size"; an override wins).
+        /// </summary>
+        public async Task<Tuple<int, int, int>> queryDpi(string deviceId)
+        {
+            if (!devicePhoneDic.TryGetValue(deviceId, out var phone))
+            {
+                return new Tuple<int, int, int>(0, 0, 0);
+            }
+            int dpi = LastNumber((await phone.ExecuteRemoteCommand2("wm density")).Output);
+            int w = 0, h = 0;
+            foreach (var line in (await phone.ExecuteRemoteCommand2("wm size")).Output)
+            {
+                var wh = line.Split(':').Last().Trim().Split('x');
+                if (wh.Length == 2 && int.TryParse(wh[0], out var pw) && int.TryParse(wh[1], out var ph))
+                {
+                    w = pw;
+                    h = ph;
+                }
+            }
+            return new Tuple<int, int, int>(dpi, w, h);
+        }
+
+        private static int LastNumber(List<string> lines)
+        {
+            int value = 0;
+            foreach (var line in lines)
+            {
+                if (int.TryParse(line.Split(':').Last().Trim(), out var v))
+                {
+                    value = v;
+                }
+            }
+            return value;
+        }
+
+        public async Task modifyWMSize(List<string> deviceIds, int width, int height, int dpi)
+        {
+            await ForEachPhone(deviceIds, async phone =>
+            {
+                await phone.ExecuteRemoteCommand2($"wm size {width}x{height}");
+                if (dpi > 0)
+                {
+                    await phone.ExecuteRemoteCommand2($"wm density {dpi}");
+                }
+                WMSize[phone.deviceId] = $"{width}x{height}";
+            });
+        }
+
+        public async Task resetMSize(List<string> deviceIds, bool isDpi)
+        {
+            await ForEachPhone(deviceIds, async phone =>
+            {
+                await phone.ExecuteRemoteCommand2("wm size reset");
+                if (isDpi)
+                {
+                    await phone.ExecuteRemoteCommand2("wm density reset");
+                }
+                WMSize.TryRemove(phone.deviceId, out _);
+            });
+        }
+
+        /// <summary>
+        /// The Wi-Fi address of each phone (wlan0).
+        /// </summary>
+        public async Task<Dictionary<string, string>> getIp(List<string> deviceIds)
+        {
+            var result = new ConcurrentDictionary<string, string>();
+            await ForEachPhone(deviceIds, async phone =>
+            {
+                var output = (await phone.ExecuteRemoteCommand2("ip -f inet addr show wlan0")).Output;
+                var line = output.FirstOrDefault(x => x.Trim().StartsWith("inet "));
+                result[phone.deviceId] = line == null ? "" : line.Trim().Split(' ')[1].Split('/')[0];
+            });
+            return new Dictionary<string, string>(result);
+        }
+
+        /// <summary>
+        /// USB phones switch to adb over Wi-Fi (tcpip 5555, then connect); returns the numbers of
+        /// the phones switched.
+        /// </summary>
+        public async Task<List<int>> changeOtg(List<string> deviceIds)
+        {
+            var ips = await getIp(deviceIds);
+            var numbers = new ConcurrentBag<int>();
+            await ForEachPhone(deviceIds, async phone =>
+            {
+                if (phone.connectType != ConnectType.USB || !ips.TryGetValue(phone.deviceId, out var ip) || string.IsNullOrEmpty(ip))
+                {
+                    return;
+                }
+                await phone.ExecuteAdb("tcpip 5555");
+                await Task.Delay(2000);
+                var ret = ADBFactory.ConnectDevice($"{ip}:5555");
+                if (ret != null && ret.Contains("connected"))
+                {
+                    numbers.Add(phone.markNo);
+                }
+            });
+            return numbers.OrderBy(x => x).ToList();
+        }
+
+        /// <summary>
+        /// Phones on Wi-Fi adb go back to USB: adb listens on USB again and the network link is
+        /// dropped.
+        /// </summary>
+        public async Task<List<int>> changeUsb(List<string> deviceIds)
+        {
+            var numbers = new ConcurrentBag<int>();
+            await ForEachPhone(deviceIds, async phone =>
+            {
+                if (phone.connectType != ConnectType.OTG)
+                {
+                    return;
+                }
+                var ret = await phone.ExecuteAdb("usb");
+                if (ret.ExitCode == 0)
+                {
+                    numbers.Add(phone.markNo);
+                }
+            });
+            return numbers.OrderBy(x => x).ToList();
+        }
+
+        /// <summary>
+        /// Sets a wallpaper showing the phone's number, so phones can be told apart.
+        /// </summary>
+        public void wallpaperSend(string deviceId, string number)
+        {
+            if (!devicePhoneDic.TryGetValue(deviceId, out var phone))
+            {
+                return;
+            }
+            _ = Task.Run(async () =>
+            {
+                var local = Path.Combine(Path.GetTempPath(), $"wallpaper_{number}_{Guid.NewGuid():N}.png");
+                System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                {
+                    var visual = new System.Windows.Media.DrawingVisual();
+                    using (var dc = visual.RenderOpen())
+                    {
+                        dc.DrawRectangle(System.Windows.Media.Brushes.Black, null, new System.Windows.Rect(0, 0, 1080, 1920));
+                        var text = new System.Windows.Media.FormattedText(number, System.Globalization.CultureInfo.InvariantCulture, System.Windows.FlowDirection.LeftToRight,
+                            new System.Windows.Media.Typeface("Arial"), 400, System.Windows.Media.Brushes.White, 1);
+                        dc.DrawText(text, new System.Windows.Point((1080 - text.Width) / 2, (1920 - text.Height) / 2));
+                    }
+                    var bitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(1080, 1920, 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
+                    bitmap.Render(visual);
+                    var encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
+                    encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bitmap));
+                    using var stream = File.Create(local);
+                    encoder.Save(stream);
+                });
+                var remote = $"/sdcard/Pictures/wallpaper_{number}.png";
+                await phone.ExecuteAdb($"push \"{local}\" {remote}");
+                File.Delete(local);
+                await phone.ExecuteRemoteCommand2($"am broadcast -a android.intent.action.MEDIA_SCANNER_SCAN_FILE -d file://{remote}");
+                await phone.ExecuteRemoteCommand2($"am start -a android.intent.action.ATTACH_DATA -d file://{remote} -t image/png");
+            });
+        }
+
+        /// <summary>
+        /// Installs the helper app (input method) on the phones and starts it.
+        /// </summary>
+        public async Task reInstallValdeTec(List<string> deviceIds)
+        {
+            await ForEachPhone(deviceIds, async phone =>
+            {
+                phone.IsInstallValdeTec = false;
+                await phone.StartKeyboardServices();
+            }, 5);
+        }
+
+        public async Task reInstallAutojs(List<string> deviceIds)
+        {
+            await ForEachPhone(deviceIds, phone => phone.ExecuteAdb($"install -r -g \"{PhoneControl.autojsPath}\""), 5);
+        }
+
+        /// <summary>
+        /// Stops AutoJs scripts on the phones (the script app is stopped).
+        /// </summary>
+        public void stopAutoJs(List<string> deviceIds, string filePath = null)
+        {
+            _ = ForEachPhone(deviceIds, phone => phone.ExecuteRemoteCommand2("am force-stop " + PhoneControl.AutojsPackage));
+        }
+
+        /// <summary>
+        /// Stops batch scripts: the phones' script runs are flagged and their pending lines dropped.
+        /// </summary>
+        public void stopBat(List<string> deviceIds, string filePath = null)
+        {
+            removeAutojsDevice(deviceIds ?? new List<string>());
+        }
+        #endregion
+
+        #region 应用管理
+        /// <summary>
+        /// The user-installed apps of a phone (package and apk path).
+        /// </summary>
+        public async Task<List<AppManagItem>> getAppManagInfo(string deviceId)
+        {
+            if (!devicePhoneDic.TryGetValue(deviceId, out var phone))
+            {
+                return null;
+            }
+            var output = (await phone.ExecuteRemoteCommand2("pm list packages -3 -f")).Output;
+            var list = new List<AppManagItem>();
+            foreach (var line in output.Where(x => x.StartsWith("package:")))
+            {
+                // package:/data/app/.../base.apk=com.example
+                var body = line.Substring(8);
+                int eq = body.LastIndexOf('=');
+                if (eq <= 0)
+                {
+                    continue;
+                }
+                list.Add(new AppManagItem { name = body.Substring(eq + 1), pagename = body.Substring(eq + 1), path = body.Substring(0, eq), activity = "" });
+            }
+            return list.OrderBy(x => x.pagename).ToList();
+        }
+
+        public async Task executeAppManagInfo(List<string> deviceIds, string pagename, string activity, AppManagInfoType type)
+        {
+            string command = type switch
+            {
+                AppManagInfoType.start => string.IsNullOrEmpty(activity) ? $"monkey -p {pagename} -c android.intent.category.LAUNCHER 1" : $"am start -n {pagename}/{activity}",
+                AppManagInfoType.stop => $"am force-stop {pagename}",
+                AppManagInfoType.unstall => $"pm uninstall {pagename}",
+                _ => $"pm clear {pagename}",
+            };
+            await ForEachPhone(deviceIds, phone => phone.ExecuteRemoteCommand2(command));
+        }
+
+        /// <summary>
+        /// Copies an app's apk to the PC folder.
+        /// </summary>
+        public async Task<UIResponse> pullApkSave(string deviceId, string name, string pagename, string path)
+        {
+            if (!devicePhoneDic.TryGetValue(deviceId, out var phone))
+            {
+                return UIResponse.Fail("device no find");
+            }
+            Directory.CreateDirectory(path);
+            var target = Path.Combine(path, (string.IsNullOrEmpty(name) ? pagename : name) + ".apk");
+            var apk = (await phone.ExecuteRemoteCommand2("pm path " + pagename)).Output.FirstOrDefault(x => x.StartsWith("package:"));
+            if (apk == null)
+            {
+                APIAdapter.pullApkSaveNotice(false, target, pagename);
+                return UIResponse.Fail("apk no find");
+            }
+            var ret = await phone.ExecuteAdb($"pull {apk.Substring(8)} \"{target}\"");
+            APIAdapter.pullApkSaveNotice(ret.ExitCode == 0, target, pagename);
+            return ret.ExitCode == 0 ? UIResponse.Success("", target) : UIResponse.Fail(string.Join("\n", ret.Error));
+        }
+        #endregion
+
+        #region 文件
+        /// <summary>
+        /// Files and folders in a phone folder.
+        /// </summary>
+        public async Task<List<FileData>> getFile(string deviceId, string root)
+        {
+            if (!devicePhoneDic.TryGetValue(deviceId, out var phone))
+            {
+                return new List<FileData>();
+            }
+            var output = (await phone.ExecuteRemoteCommand2($"ls -1 -p \"{root}/\"")).Output;
+            return output.Where(x => x.Length > 0 && !x.StartsWith("ls:")).Select(x => new FileData { isFile = !x.EndsWith("/"), Name = x.TrimEnd('/') }).ToList();
+        }
+
+        /// <summary>
+        /// The folders in a phone folder.
+        /// </summary>
+        public async Task<List<string>> getCatalog(string deviceId, string root)
+        {
+            return (await getFile(deviceId, root)).Where(x => !x.isFile).Select(x => x.Name).ToList();
+        }
+
+        /// <summary>
+        /// Pulls a phone file or folder to the PC; progress goes 0 to 100.
+        /// </summary>
+        public async Task<UIResponse> pullFileSave(string deviceId, string path, string savePath, IProgress<int> progress, CancellationTokenSource cts)
+        {
+            if (!devicePhoneDic.TryGetValue(deviceId, out var phone))
+            {
+                return UIResponse.Fail("device no find");
+            }
+            if (cts != null && cts.IsCancellationRequested)
+            {
+                return UIResponse.Fail("cancel");
+            }
+            progress?.Report(0);
+            var ret = await phone.ExecuteAdb($"pull -a \"{path}\" \"{savePath}\"");
+            progress?.Report(100);
+            return ret.ExitCode == 0 ? UIResponse.Success("", savePath) : UIResponse.Fail(string.Join("\n", ret.Error));
+        }
+
+        public async Task<UIResponse> deleteFileSave(string deviceId, string path, bool isFolder)
+        {
+            if (!devicePhoneDic.TryGetValue(deviceId, out var phone))
+            {
+                return UIResponse.Fail("device no find");
+            }
+            var ret = await phone.ExecuteRemoteCommand2(isFolder ? $"rm -rf \"{path}\"" : $"rm -f \"{path}\"");
+            return ret.ExitCode == 0 ? UIResponse.Success("") : UIResponse.Fail(string.Join("\n", ret.Error));
+        }
+
+        /// <summary>
+        /// One file of a distribution: the files in the sub-folder named after a phone's number
+        /// go to that phone.
+        /// </summary>
+        public class FileDistributeInfo
+        {
+            public string deviceId { get; set; }
+            public int deviceNo { get; set; }
+            public string filePath { get; set; }
+        }
+
+        /// <summary>
+        /// Pushes every file of folder/&lt;number&gt;/ to the phone with that number (into
+        /// /sdcard/Download), reporting progress through APIAdapter; returns the files planned.
+        /// </summary>
+        public List<FileDistributeInfo> beginFileDistributeSend(string folder)
+        {
+            if (!Directory.Exists(folder))
+            {
+                return null;
+            }
+            var list = new List<FileDistributeInfo>();
+            foreach (var dir in Directory.GetDirectories(folder))
+            {
+                if (!int.TryParse(Path.GetFileName(dir), out var no))
+                {
+                    continue;
+                }
+                var phone = devicePhoneDic.Values.FirstOrDefault(x => x.markNo == no && !x.isBeShare && !x.isStop);
+                if (phone == null)
+                {
+                    continue;
+                }
+                list.AddRange(Directory.GetFiles(dir).Select(f => new FileDistributeInfo { deviceId = phone.deviceId, deviceNo = no, filePath = f }));
+            }
+            foreach (var group in list.GroupBy(x => x.deviceId))
+            {
+                SendFiles(group.Key, group.Select(x => x.filePath).ToList(), true, false);
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Sends the files to every listed phone; apks are installed (with isAutoInstall) and the
+        /// other files go to /sdcard/Download.
+        /// </summary>
+        public void beginSendFile(List<ValdeTec.Model.FileInfo> fileInfos, List<string> deviceIds, bool isAutoInstall)
+        {
+            var paths = fileInfos.Select(x => x.FilePath).ToList();
+            foreach (var deviceId in deviceIds.Distinct())
+            {
+                SendFiles(deviceId, paths, false, isAutoInstall);
+            }
+        }
+
+        private void SendFiles(string deviceId, List<string> paths, bool isDistribute, bool isAutoInstall)
+        {
+            var cts = new CancellationTokenSource();
+            sendFileCts[deviceId] = cts;
+            _ = Task.Run(async () =>
+            {
+                if (!devicePhoneDic.TryGetValue(deviceId, out var phone))
+                {
+                    APIAdapter.OnSendFileNotifyFail(deviceId, 0, "", paths.Count, isDistribute);
+                    return;
+                }
+                APIAdapter.OnSendFileNotifyBegin(paths.Count, deviceId, isDistribute);
+                int success = 0, fail = 0;
+                foreach (var path in paths)
+                {
+                    if (cts.IsCancellationRequested)
+                    {
+                        break;
+                    }
+                    bool isApk = isAutoInstall && Path.GetExtension(path).Equals(".apk", StringComparison.OrdinalIgnoreCase);
+                    var ret = isApk ? await phone.ExecuteAdb($"install -r -g \"{path}\"") : await phone.ExecuteAdb($"push \"{path}\" /sdcard/Download/");
+                    if (ret.ExitCode == 0)
+                    {
+                        success++;
+                        APIAdapter.OnSendFileNotifySuccess(deviceId, success, Path.GetFileName(path), fail, paths.Count, isDistribute);
+                    }
+                    else
+                    {
+                        fail++;
+                        APIAdapter.OnSendFileNotifyFail(deviceId, success, Path.GetFileName(path), fail, isDistribute);
+                    }
+                }
+                sendFileCts.TryRemove(deviceId, out _);
+            });
+        }
+
+        public void stopSendFile(List<string> deviceIds, string fileName)
+        {
+            foreach (var deviceId in deviceIds ?? new List<string>())
+            {
+                if (sendFileCts.TryRemove(deviceId, out var cts))
+                {
+                    cts.Cancel();
+                }
+            }
+        }
+        #endregion
+
+        #region 通讯录
+        /// <summary>
+        /// Imports contacts: a vCard of the given version is pushed and opened by the contacts
+        /// app.
+        /// </summary>
+        public async Task<UIResponse> importBooks(List<string> deviceIds, List<BooksModel> books, string ver)
+        {
+            if (books == null || books.Count == 0)
+            {
+                return UIResponse.Fail("no books");
+            }
+            var vcf = new StringBuilder();
+            foreach (var book in books)
+            {
+                vcf.Append("BEGIN:VCARD\r\nVERSION:").Append(ver).Append("\r\n");
+                vcf.Append(ver == "2.1" ? "N;CHARSET=UTF-8:" : "N:").Append(book.name).Append(";;;;\r\n");
+                vcf.Append(ver == "2.1" ? "FN;CHARSET=UTF-8:" : "FN:").Append(book.name).Append("\r\n");
+                vcf.Append(ver == "2.1" ? "TEL;CELL:" : "TEL;TYPE=CELL:").Append(book.phone).Append("\r\nEND:VCARD\r\n");
+            }
+            var local = Path.Combine(Path.GetTempPath(), $"contacts_{Guid.NewGuid():N}.vcf");
+            await File.WriteAllTextAsync(local, vcf.ToString(), new UTF8Encoding(false));
+            int okCount = 0;
+            await ForEachPhone(deviceIds, async phone =>
+            {
+                var remote = "/sdcard/Download/contacts.vcf";
+                var push = await phone.ExecuteAdb($"push \"{local}\" {remote}");
+                var open = await phone.ExecuteRemoteCommand2($"am start -a android.intent.action.VIEW -d file://{remote} -t text/x-vcard");
+                if (push.ExitCode == 0 && open.ExitCode == 0)
+                {
+                    Interlocked.Increment(ref okCount);
+                }
+            });
+            File.Delete(local);
+            return okCount > 0 ? UIResponse.Success("") : UIResponse.Fail("import fail");
+        }
+
+        /// <summary>
+        /// Deletes all contacts of the phones.
+        /// </summary>
+        public async Task<UIResponse> clearImportBooks(List<string> deviceIds)
+        {
+            await ForEachPhone(deviceIds, phone => phone.ExecuteRemoteCommand2("content delete --uri content://com.android.contacts/raw_contacts"));
+            return UIResponse.Success("");
+        }
+        #endregion
+
+        #region 录制
+        public UIResponse beginRecordOperate()
+        {
+            if (isbeginRecord)
+            {
+                return UIResponse.Fail("recording");
+            }
+            RecordOperateModelList = new List<RecordOperateModel>();
+            recordStartTime.Restart();
+            isbeginRecord = true;
+            return UIResponse.Success("");
+        }
+
+        /// <summary>
+        /// Ends recording; with a name the steps are saved as Scripts/&lt;name&gt;.App (JSON).
+        /// </summary>
+        public UIResponse endRecordOperate(string fileName)
+        {
+            isbeginRecord = false;
+            recordStartTime.Stop();
+            if (string.IsNullOrEmpty(fileName))
+            {
+                return UIResponse.Success("");
+            }
+            if (RecordOperateModelList.Count == 0)
+            {
+                return UIResponse.Fail("no operate");
+            }
+            var folder = Path.Combine(PublicVar.AppPath, MainWindow.RecordOperate);
+            Directory.CreateDirectory(folder);
+            var path = Path.Combine(folder, fileName.EndsWith(MainWindow.RecordSuffix) ? fileName : fileName + MainWindow.RecordSuffix);
+            if (File.Exists(path))
+            {
+                return UIResponse.Fail("file exist");
+            }
+            File.WriteAllText(path, JsonConvert.SerializeObject(RecordOperateModelList));
+            return UIResponse.Success("", path);
+        }
+
+        public void removeCurrentOperateFile(string fileName)
+        {
+            var path = Path.Combine(PublicVar.AppPath, MainWindow.RecordOperate, fileName);
+            if (File.Exists(path))
+            {
+                File.Delete(path);
+            }
+        }
+
+        /// <summary>
+        /// Replays a recording on the phones exectCount times, with "min" or "min-max" seconds
+        /// between runs (random in the range). Returns the tracking item for stopRecordOperate.
+        /// </summary>
+        public UIResponse executeRecordOperateAll(string fileName, List<string> deviceIds, string runtime, int exectCount)
+        {
+            var path = Path.Combine(PublicVar.AppPath, MainWindow.RecordOperate, fileName);
+            if (!File.Exists(path))
+            {
+                return new UIResponse() { Code = UIResponseCode.Failed, Message = "file no exist" };
+            }
+            var steps = JsonConvert.DeserializeObject<List<RecordOperateModel>>(File.ReadAllText(path)) ?? new List<RecordOperateModel>();
+            var times = (runtime ?? "").Split('-');
+            int.TryParse(times[0], out var minSecond);
+            int maxSecond = times.Length > 1 && int.TryParse(times[1], out var m) ? m : minSecond;
+            var item = new RecordIngItem
+            {
+                id = Guid.NewGuid().ToString(),
+                deviceIdSt = deviceIds,
+                selectCount = deviceIds.Count,
+                exectCount = exectCount,
+                fileName = fileName,
+                ranDomTtime = runtime,
+                isStopRecordOperate = false,
+                _cancellationTokenSources = new CancellationTokenSource()
+            };
+            var token = item._cancellationTokenSources.Token;
+            _ = Task.Run(async () =>
+            {
+                try
+                {
+                    for (int i = 0; i < Math.Max(1, exectCount) && !token.IsCancellationRequested; i++)
+                    {
+                        if (i > 0)
+                        {
+                            await Task.Delay(TimeSpan.FromSeconds(Random.Shared.Next(minSecond, Math.Max(minSecond, maxSecond) + 1)), token);
+                        }
+                        double last = 0;
+                        foreach (var step in steps)
+                        {
+                            await Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, step.Interval - last)), token);
+                            last = step.Interval;
+                            ReplayStep(step, deviceIds);
+                        }
+                    }
+                }
+                catch (OperationCanceledException)
+                {
+                }
+                APIAdapter.ExecuteRecordOperateComple(item);
+            });
+            return new UIResponse() { Code = UIResponseCode.Success, Data = item };
+        }
+
+        private void ReplayStep(RecordOperateModel step, List<string> deviceIds)
+        {
+            var p = step.Parameter ?? Array.Empty<string>();
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            switch (step.RecordOperateType)
+            {
+                case RecordOperateType.bathBasisOperate:
+                    bathBasisOperate(deviceIds, (BasisOperateType)int.Parse(p[1]), true);
+                    break;
+                case RecordOperateType.gameBasisOperate:
+                    gameBasisOperate(deviceIds, JsonHelper.ToObject<KeyMapNode>(p[1]), bool.Parse(p[2]));
+                    break;
+                case RecordOperateType.bathScreenshot:
+                    bathScreenshot(deviceIds, bool.Parse(p[1]), bool.Parse(p[2]));
+                    break;
+                case RecordOperateType.executeAutoJs:
+                    executeAutoJs(deviceIds, p[1], p[2]);
+                    break;
+                case RecordOperateType.bathPointerEvent:
+                    bathPointerEvent2(deviceIds, (PointerEventType)int.Parse(p[1]), float.Parse(p[2], inv), float.Parse(p[3], inv), float.Parse(p[4], inv), float.Parse(p[5], inv), true);
+                    break;
+                case RecordOperateType.SendText:
+                    SendText(p[1], deviceIds, false, false);
+                    break;
+            }
+        }
+
+        public void stopRecordOperate(RecordIngItem item)
+        {
+            if (!item.isStopRecordOperate)
+            {
+                item.isStopRecordOperate = true;
+                item._cancellationTokenSources?.Cancel();
+            }
+        }
+        #endregion
+
+        #region 脚本
+        /// <summary>
+        /// Runs a script on the phones exectCount times, waiting minTimeSecond (or a random time up
+        /// to the range end) between runs.
+        /// </summary>
+        private async Task javascriptControl(string filePath, List<string> deviceIds, RecordIngItem item, int exectCount, int minTimeSecond, bool isRandomTime)
+        {
+            await RunScript(filePath, deviceIds, item, exectCount, minTimeSecond, isRandomTime);
+        }
+
+        private async Task batControl(string filePath, List<string> deviceIds, RecordIngItem item, int exectCount, int minTimeSecond, bool isRandomTime)
+        {
+            await RunScript(filePath, deviceIds, item, exectCount, minTimeSecond, isRandomTime);
+        }
+
+        private async Task RunScript(string filePath, List<string> deviceIds, RecordIngItem item, int exectCount, int minTimeSecond, bool isRandomTime)
+        {
+            var token = item._cancellationTokenSources.Token;
+            var times = item.ranDomTtime.Split('-');
+            int maxTimeSecond = isRandomTime && times.Length > 1 && int.TryParse(times[1], out var m) ? m : minTimeSecond;
+            try
+            {
+                for (int i = 0; i < Math.Max(1, exectCount) && !token.IsCancellationRequested; i++)
+                {
+                    if (i > 0)
+                    {
+                        int wait = isRandomTime ? Random.Shared.Next(Math.Min(minTimeSecond, maxTimeSecond), Math.Max(minTimeSecond, maxTimeSecond) + 1) : minTimeSecond;
+                        await Task.Delay(TimeSpan.FromSeconds(wait), token);
+                    }
+                    // Only phones still tracked for this run get the script.
+                    var ids = excuteDevicesTask.TryGetValue(item.id, out var tracked) ? tracked.Select(x => x.deviceId).ToList() : deviceIds;
+                    executeAutoJs(ids, filePath, item.id);
+                }
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            APIAdapter.ExecuteAutojsOperateComple(item);
+        }
+        #endregion
+    }
+}

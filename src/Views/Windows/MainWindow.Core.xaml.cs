@@ -1,0 +1,376 @@
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Interop;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+using AdvancedSharpAdbClient;
+using FFmpeg.AutoGen;
+using ValdeTec.Network.IOCP;
+using ValdeTec.Sqllite;
+using ValdeTec.Tools;
+using ValdeTec.UIHandle;
+using ValdeTec.ViewModels;
+using Wpf.Ui.Appearance;
+using Wpf.Ui.Common;
+using Wpf.Ui.Controls;
+using Wpf.Ui.Controls.Interfaces;
+using Wpf.Ui.Mvvm.Contracts;
+using GroupItem = ValdeTec.Models.GroupItem;
+using ListBoxItem = System.Windows.Controls.ListBoxItem;
+using TextBox = System.Windows.Controls.TextBox;
+
+namespace ValdeTec.Views.Windows
+{
+    /// <summary>
+    /// The core of the main window: construction, start-up of the background work, navigation and
+    /// the state the other MainWindow parts share.
+    /// </summary>
+    public partial class MainWindow : UiWindow, INavigationWindow
+    {
+        public const int WM_HOTKEY = 0x0312;
+
+        /// <summary>TCP server the phone-side agent app connects to.</summary>
+        public static AppService AppService;
+        /// <summary>Hardware decoder for FFmpeg; NONE decodes on the CPU.</summary>
+        public static AVHWDeviceType HWtype = AVHWDeviceType.AV_HWDEVICE_TYPE_NONE;
+        /// <summary>Frame intervals in ms of the thumbnail renderer and of the host view.</summary>
+        public static int SmallRreshRateInterval = 50;
+        public static int HostRreshRateInterval = 40;
+        public static int MonthPrice, SeasonPrice, YearPrice;
+        public static double CurrentCpu;
+        public static double DrawerPanelLeftWidth;
+
+        public MainWindowViewModel ViewModel { get; }
+        public Dialog _dialogControl;
+        public IDialogService _dialogService;
+        public IThemeService _themeService;
+
+        public string SuccessLang;
+        public string FailLang;
+        public bool isNumLockStart;
+        public bool isCapsLockStart;
+
+        private bool isDragging;
+        private ListBoxItem dragItem;
+        private ListBoxItem listBoxItem;
+        private GroupItem sourcePerson;
+        private int listboxCurrentSelectIndex;
+        private readonly object lockchange = new();
+        private bool isHideLeft;
+        private bool _isDrawerOpen = true;
+
+        private int currentBathScreenshot;
+        private string CurrentHostId = "";
+        private bool CurrentIsSaveComputer;
+        private List<string> CurrentBathScreenshotInputIds;
+
+        /// <summary>The phone that keyboard input goes to (set when a thumbnail or host view is clicked).</summary>
+        private string activeDeviceId;
+        private RegisteredWaitHandle registeredWaitHandle;
+        private System.Timers.Timer timer;
+        private System.Threading.Timer wifiScanTimer;
+        private System.Threading.Timer checkDevicesTimer;
+        private FileSystemWatcher fileSystemWatcher1;
+        private DispatcherTimer toastTimer;
+
+        public MainWindow(MainWindowViewModel viewModel, INavigationService navigationService, IThemeService themeService, IDialogService dialogService)
+        {
+            ViewModel = viewModel;
+            DataContext = this;
+            _themeService = themeService;
+            _dialogService = dialogService;
+            InitializeComponent();
+
+            _dialogControl = RootDialog;
+            _dialogService.SetDialogControl(RootDialog);
+            navigationService.SetNavigationControl(RootNavigation);
+
+            if (DefaultSetting())
+            {
+                PublicVar.SaveSetting();
+            }
+            MultiLanguageForXAML.LanService.UpdateCulture(PublicVar.Setting.currentCulture);
+            ViewModel.ApplicationTitle = PublicVar.Title;
+            ViewModel.Verison = PublicVar.Version;
+            ViewModel.InitGroup(Task.Run(() => UIGrouping.Instance.getDeviceGroup()).Result);
+            ViewModel.Confirm = MultiLanguageForXAML.LanService.Get("global.confirm");
+            ViewModel.Cancel = MultiLanguageForXAML.LanService.Get("global.cancel");
+            SuccessLang = MultiLanguageForXAML.LanService.Get("upload.success");
+            FailLang = MultiLanguageForXAML.LanService.Get("shareDevice.abnormality.title");
+            UpdateTextStates();
+
+            if (File.Exists(Path.Combine(PublicVar.AppPath, LogoTop)))
+            {
+                titleImg.Source = BitmapFrame.Create(new Uri(Path.Combine(PublicVar.AppPath, LogoTop)));
+            }
+            HWtype = PublicVar.Setting.hardwareDecoderIndex is "0" or "1" or "2" ? AVHWDeviceType.AV_HWDEVICE_TYPE_D3D11VA : AVHWDeviceType.AV_HWDEVICE_TYPE_NONE;
+            UIWindow.Instance.SetRate(PublicVar.Setting.refresh_rate);
+
+            _themeService.SetTheme(ViewModel.IsDeepColor ? ThemeType.Dark : ThemeType.Light);
+            darkSyIcon.Symbol = ViewModel.IsDeepColor ? SymbolRegular.WeatherMoon12 : SymbolRegular.WeatherSunny12;
+            ViewModel.ShowDrawerImg = SymbolRegular.ChevronRight24;
+            SetIsPanelRight(PublicVar.Setting.isPanelRight == "1");
+            if (PublicVar.Setting.isHideLeft == "1")
+            {
+                HiddeLeft();
+            }
+            ChangeCardClor();
+
+            // The Wi-Fi ADB ranges are kept in otgInfo as "address:port:true|false:adbServicePort" joined by ",".
+            var wifiViewModel = new WIFIADBViewModel();
+            foreach (var item in (PublicVar.Setting.otgInfo ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
+            {
+                var parts = item.Split(':');
+                if (parts.Length == 4 && int.TryParse(parts[1], out int port) && int.TryParse(parts[3], out int adbServicePort))
+                {
+                    wifiViewModel.AddWifiItem(parts[0], port, parts[2] == "true", adbServicePort);
+                }
+            }
+            PublicVar.SetWIFIADBViewModel(wifiViewModel);
+
+            ViewModel.isChangeBack = true;
+
+            SourceInitialized += MainWindow_SourceInitialized;
+            Loaded += MainWindow_Loaded;
+        }
+
+        private void MainWindow_SourceInitialized(object sender, EventArgs e)
+        {
+            IntPtr handle = new WindowInteropHelper(this).Handle;
+            PublicVar.SetThisWinHandle(handle);
+            HwndSource source = HwndSource.FromHwnd(handle);
+            source.AddHook(WndProc);
+            source.DpiChanged += OnDpiChanged;
+        }
+
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= MainWindow_Loaded;
+            DrawerPanelLeftWidth = DrawerPanel.ActualWidth;
+            ViewModel.LeftGridMinHeight = ActualHeight - titleImg.ActualHeight - 28;
+
+            ComponentDispatcher.ThreadIdle += Application_Idle;
+            registeredWaitHandle = ThreadPool.RegisterWaitForSingleObject(App.ProgramStarted, (state, timedOut) =>
+            {
+                InvokeOnUiThreadIfRequired(() =>
+                {
+                    Show();
+                    if (WindowState == WindowState.Minimized)
+                    {
+                        WindowState = WindowState.Normal;
+                    }
+                    Activate();
+                });
+            }, null, -1, false);
+
+            timer = new System.Timers.Timer(1000);
+            timer.Elapsed += OnTimedEvent;
+            timer.Start();
+            wifiScanTimer = new System.Threading.Timer(WifiScanTimerCallback, null, 60000, 60000);
+            checkDevicesTimer = new System.Threading.Timer(state => CheckADBDevices(), null, 300000, 300000);
+
+            string scriptsPath = Path.Combine(PublicVar.AppPath, AutoJsPath);
+            Directory.CreateDirectory(scriptsPath);
+            fileSystemWatcher1 = new FileSystemWatcher(scriptsPath) { IncludeSubdirectories = true };
+            fileSystemWatcher1.Changed += fileSystemWatcher1_Changed;
+            fileSystemWatcher1.Created += fileSystemWatcher1_Created;
+            fileSystemWatcher1.Deleted += fileSystemWatcher1_Deleted;
+            fileSystemWatcher1.Renamed += fileSystemWatcher1_Renamed;
+            fileSystemWatcher1.EnableRaisingEvents = true;
+
+            new Thread(StartADBTask) { IsBackground = true, Name = "StartADBTask" }.Start();
+            CpuDrop();
+            RestartStatistics();
+            _ = ViewModel.RequestBanner();
+            _ = UILogin.Instance.getCurrentLoginInfo();
+            UILogin.isCompleUI = true;
+        }
+
+        #region INavigationWindow
+        public INavigation GetNavigation() => RootNavigation;
+
+        public bool Navigate(Type pageType) => RootNavigation.Navigate(pageType);
+
+        public void SetPageService(IPageService pageService) => RootNavigation.PageService = pageService;
+        #endregion
+
+        public void InvokeOnUiThreadIfRequired(Action action)
+        {
+            if (Dispatcher.CheckAccess())
+            {
+                action();
+            }
+            else
+            {
+                Dispatcher.Invoke(action);
+            }
+        }
+
+        /// <summary>Shows a short message over the device area (red for errors, green for success).</summary>
+        public void ShowToast(string msg, bool isError)
+        {
+            ToastText.Text = msg;
+            ToastBorder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(isError ? "#CD5C5C" : "#2E8B57"));
+            ToastBorder.Visibility = Visibility.Visible;
+            toastTimer?.Stop();
+            toastTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(3) };
+            toastTimer.Tick += (s, e) =>
+            {
+                toastTimer.Stop();
+                ToastBorder.Visibility = Visibility.Collapsed;
+            };
+            toastTimer.Start();
+        }
+
+        #region 键盘输入
+        /// <summary>Makes the clicked thumbnail's phone the keyboard target.</summary>
+        public void ActiveContro(string deviceId, Point point)
+        {
+            ActiveControHost(deviceId, point.X, point.Y, textBox1);
+        }
+
+        /// <summary>Makes the phone the keyboard target; the hidden box takes the keys at the click point (where the IME shows).</summary>
+        public void ActiveControHost(string deviceId, double x, double y, TextBox box)
+        {
+            activeDeviceId = deviceId;
+            Canvas.SetLeft(box, x);
+            Canvas.SetTop(box, y);
+            box.Focus();
+        }
+
+        /// <summary>The phones input goes to: with mouse sync on the selection plus the active phone, else the active phone.</summary>
+        public List<string> GetInputDeviceId()
+        {
+            List<string> result = new List<string>();
+            if (PublicVar.Setting.isMouseSyn == "1" && PublicVar.DevicePage != null)
+            {
+                result = new List<string>(PublicVar.DevicePage.ViewModel.SelectedDeviceIds);
+            }
+            if (!string.IsNullOrEmpty(activeDeviceId) && !result.Contains(activeDeviceId))
+            {
+                result.Add(activeDeviceId);
+            }
+            return result;
+        }
+
+        private void textBox1_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (!isUseTextChanged || string.IsNullOrEmpty(textBox1.Text))
+            {
+                return;
+            }
+            string text = textBox1.Text;
+            isUseTextChanged = false;
+            textBox1.Text = "";
+            isUseTextChanged = true;
+            UIMasterControl.SendText(text, GetInputDeviceId());
+        }
+
+        public void setTextBoxImeMode(bool isOpen)
+        {
+            InvokeOnUiThreadIfRequired(() => InputMethod.SetIsInputMethodEnabled(textBox1, isOpen));
+        }
+        #endregion
+
+        #region 热键
+        public bool CheckIsActivated() => IsActive;
+
+        /// <summary>Registers the hot keys that only work while the main window is active.</summary>
+        public void AddKeyDIC()
+        {
+            foreach (var item in UIWindow.currentHotKeyDic)
+            {
+                if (item.Value.isAdd && !item.Value.isMust)
+                {
+                    HotKey.RegisterHotKey(PublicVar.ThisWinHandle, item.Key, (HotKey.KeyModifiers)(int)item.Value.keyModifiers, item.Value.keys);
+                }
+            }
+        }
+
+        public void RemoveKeyDIC()
+        {
+            foreach (var item in UIWindow.currentHotKeyDic)
+            {
+                if (item.Value.isAdd && !item.Value.isMust)
+                {
+                    HotKey.UnregisterHotKey(PublicVar.ThisWinHandle, item.Key);
+                }
+            }
+        }
+        #endregion
+
+        public void unRegisteredWaitHandle()
+        {
+            registeredWaitHandle?.Unregister(null);
+        }
+
+        /// <summary>True when the screens stand side by side, top-aligned, with no gap, so one window can span them.</summary>
+        public bool AreScreensSeamless()
+        {
+            var bounds = System.Windows.Forms.Screen.AllScreens.Select(x => x.Bounds).OrderBy(x => x.X).ToList();
+            for (int i = 1; i < bounds.Count; i++)
+            {
+                if (bounds[i].Left != bounds[i - 1].Right || bounds[i].Top != bounds[i - 1].Top)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>A phone left the adb device list: it is counted as dropped and handed on as offline.</summary>
+        public void DeviceDisconnected(DeviceData deviceData)
+        {
+            DeviceOffice.AddOrUpdate(deviceData.Serial, 1, (key, count) => count + 1);
+            deviceData.State = DeviceState.Offline;
+            UIMasterControl.ADBConnect(deviceData);
+        }
+
+        /// <summary>Re-applies stream quality to every phone (CpuDrop switches isChangeSendAllPhoneRefush first).</summary>
+        public static void SetAllSetQuality()
+        {
+            UIMasterControl.SendAllPhoneRefush(true);
+            UIMasterControl.SetHostSetting();
+        }
+
+        public static void StartTaskVoid(Func<object, Task> action, string name)
+        {
+            Task.Factory.StartNew(async state =>
+            {
+                try
+                {
+                    await action(state);
+                }
+                catch (Exception ex)
+                {
+                    FlashLogger.Error($"{name}:{ex.Message}", ex);
+                }
+            }, name, TaskCreationOptions.LongRunning);
+        }
+
+        /// <summary>Ends every share this program runs or receives.</summary>
+        public static void StopShare()
+        {
+            _ = UIShare.Instance.stopShare("");
+        }
+
+        /// <summary>Stops the background work, ends the shares, closes the database and ends the process.</summary>
+        public static void Quit()
+        {
+            isStop = true;
+            try
+            {
+                Task.Run(() => UIShare.Instance.stopShare("")).Wait(3000);
+                Task.Run(() => Session.Stop()).Wait(3000);
+            }
+            catch (Exception ex)
+            {
+                FlashLogger.Error(ex.Message, ex);
+            }
+            Environment.Exit(0);
+        }
+    }
+}
