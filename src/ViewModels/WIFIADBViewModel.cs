@@ -24,33 +24,6 @@ namespace ValdeTec.ViewModels
         private ObservableCollection<WIFIADBItem> _wifiInfoList = new ObservableCollection<WIFIADBItem>();
 
         /// <summary>
-        /// Loads the ranges saved in otgInfo and makes this the shared instance that the ADB task and
-        /// the scan timer read.
-        /// </summary>
-        public WIFIADBViewModel()
-        {
-            if (!string.IsNullOrWhiteSpace(PublicVar.Setting.otgInfo))
-            {
-                foreach (var entry in PublicVar.Setting.otgInfo.Split(',', StringSplitOptions.RemoveEmptyEntries))
-                {
-                    var parts = entry.Split(':');
-                    if (parts.Length < 2 || !int.TryParse(parts[1], out int port))
-                    {
-                        continue;
-                    }
-                    bool isCheck = parts.Length > 2 && parts[2] == "true";
-                    int adbServicePort = AdvancedSharpAdbClient.AdbClient.AdbServerPort;
-                    if (parts.Length > 3 && int.TryParse(parts[3], out int savedPort))
-                    {
-                        adbServicePort = savedPort;
-                    }
-                    WifiInfoList.Add(NewItem(parts[0], port, isCheck, adbServicePort));
-                }
-            }
-            PublicVar.SetWIFIADBViewModel(this);
-        }
-
-        /// <summary>
         /// Adds a range and saves the list. A range already in the list is not added twice.
         /// </summary>
         public void AddWifiItem(string address, int port, bool isCheck, int adbServicePort)

@@ -33,7 +33,7 @@ namespace ValdeTec.Views.Windows
         public const int WM_HOTKEY = 0x0312;
 
         /// <summary>TCP server the phone-side agent app connects to.</summary>
-        public static AppService AppService;
+        public static AppService AppService = new AppService();
         /// <summary>Hardware decoder for FFmpeg; NONE decodes on the CPU.</summary>
         public static AVHWDeviceType HWtype = AVHWDeviceType.AV_HWDEVICE_TYPE_NONE;
         /// <summary>Frame intervals in ms of the thumbnail renderer and of the host view.</summary>
@@ -181,6 +181,7 @@ namespace ValdeTec.Views.Windows
             fileSystemWatcher1.Renamed += fileSystemWatcher1_Renamed;
             fileSystemWatcher1.EnableRaisingEvents = true;
 
+            AppService.Start();
             new Thread(StartADBTask) { IsBackground = true, Name = "StartADBTask" }.Start();
             CpuDrop();
             RestartStatistics();
