@@ -268,8 +268,11 @@ namespace ValdeTec
         public static IntPtr ThisWinHandle { get; private set; }
         public static DevicePage DevicePage { get; private set; }
         public static D3DImageSourceSmall D3DImageSourceSmall { get; private set; }
-        public static ConcurrentDictionary<string, HostDevicePage> HostDevicePageDic = new();
-        public static ConcurrentDictionary<string, HostDeviceWindow> HostDeviceWindowDic = new();
+        // made on first use, so that the settings and database parts load without WPF
+        private static ConcurrentDictionary<string, HostDevicePage> hostDevicePageDic;
+        private static ConcurrentDictionary<string, HostDeviceWindow> hostDeviceWindowDic;
+        public static ConcurrentDictionary<string, HostDevicePage> HostDevicePageDic => LazyInitializer.EnsureInitialized(ref hostDevicePageDic);
+        public static ConcurrentDictionary<string, HostDeviceWindow> HostDeviceWindowDic => LazyInitializer.EnsureInitialized(ref hostDeviceWindowDic);
 
         public static void SetThisWin(MainWindow win) => ThisWin = win;
         public static void SetThisWinHandle(IntPtr handle) => ThisWinHandle = handle;

@@ -998,7 +998,7 @@ namespace ValdeTec.UIHandle
         /// </summary>
         public void beginSendFile(List<ValdeTec.Model.FileInfo> fileInfos, List<string> deviceIds, bool isAutoInstall)
         {
-            var paths = fileInfos.Select(x => x.FilePath).ToList();
+            var paths = fileInfos.Select(x => x.FileName).ToList();
             foreach (var deviceId in deviceIds.Distinct())
             {
                 SendFiles(deviceId, paths, false, isAutoInstall);
@@ -1013,7 +1013,12 @@ namespace ValdeTec.UIHandle
             {
                 if (!devicePhoneDic.TryGetValue(deviceId, out var phone))
                 {
-                    APIAdapter.OnSendFileNotifyFail(deviceId, 0, "", paths.Count, isDistribute);
+                    // The windows count one Fail per file owed to the phone.
+                    for (int i = 0; i < paths.Count; i++)
+                    {
+                        APIAdapter.OnSendFileNotifyFail(deviceId, 0, Path.GetFileName(paths[i]), i + 1, isDistribute);
+                    }
+                    sendFileCts.TryRemove(deviceId, out _);
                     return;
                 }
                 APIAdapter.OnSendFileNotifyBegin(paths.Count, deviceId, isDistribute);
@@ -1029,7 +1034,8 @@ namespace ValdeTec.UIHandle
                     if (ret.ExitCode == 0)
                     {
                         success++;
-                        APIAdapter.OnSendFileNotifySuccess(deviceId, success, Path.GetFileName(path), fail, paths.Count, isDistribute);
+                        // -1 ends one file; any other count would be bytes of the current file.
+                        APIAdapter.OnSendFileNotifySuccess(deviceId, -1, Path.GetFileName(path), fail, paths.Count, isDistribute);
                     }
                     else
                     {

@@ -406,9 +406,10 @@ namespace ValdeTec.Views.Windows
                 foreach (var serverPort in MainWindow.AdbServerDic.Keys)
                 {
                     //端口连接检查
-                    if (PortHelper.GetPidByPort(p, serverPort) != null)
+                    var portPids = PortHelper.GetPidByPort(p, serverPort);
+                    if (portPids != null)
                     {
-                        pids.AddRange(pids);
+                        pids.AddRange(portPids);
                     }
                 }
                 if (pids.Count > 0)

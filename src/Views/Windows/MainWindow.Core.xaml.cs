@@ -144,6 +144,7 @@ namespace ValdeTec.Views.Windows
             HwndSource source = HwndSource.FromHwnd(handle);
             source.AddHook(WndProc);
             source.DpiChanged += OnDpiChanged;
+            SettingViewModel.RegisterMyHotKey();
         }
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
