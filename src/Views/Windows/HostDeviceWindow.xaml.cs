@@ -52,6 +52,10 @@ namespace ValdeTec.Views.Windows
             hostFrame.Navigate(hostDevicePage);
             PublicVar.HostDeviceWindowDic[deviceId] = this;
             setTextBoxImeMode(PublicVar.Setting.isUseIme == "2");
+            // The key box of this window feeds the same input path as the main window's.
+            textBox1.TextChanged += PublicVar.ThisWin.textBox1_TextChanged;
+            textBox1.PreviewKeyDown += PublicVar.ThisWin.textBox1_PreviewKeyDown;
+            textBox1.PreviewKeyUp += PublicVar.ThisWin.textBox1_PreviewKeyUp;
             Loaded += (sender, e) => KeepInWorkArea();
             LocationChanged += (sender, e) => ReClip();
             SizeChanged += (sender, e) => ReClip();

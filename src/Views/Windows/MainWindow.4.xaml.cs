@@ -575,6 +575,7 @@ namespace ValdeTec.Views.Windows
                             {
                                 try
                                 {
+                                    ValdeTec.Api.Common.APIAdapter.ADBConflict(names, paths, pids, AdbClient.AdbServerPort);
                                 }
                                 catch (Exception)
                                 {
@@ -1050,6 +1051,7 @@ namespace ValdeTec.Views.Windows
                                 {
                                     try
                                     {
+                                        ValdeTec.Api.Common.APIAdapter.ADBConflict(names, paths, pids, AdbClient.AdbServerPort);
                                     }
                                     catch (Exception)
                                     {

@@ -188,8 +188,67 @@ namespace ValdeTec.Views.Windows
             RestartStatistics();
             _ = ViewModel.RequestBanner();
             _ = UILogin.Instance.getCurrentLoginInfo();
+            _ = LoadSpeechcraftHotKeys();
             UILogin.isCompleUI = true;
         }
+
+        /// <summary>Phrase hotkeys saved with the phrases work from the start (MainWindow_KeyDown reads SpeechcraftDic).</summary>
+        private static async Task LoadSpeechcraftHotKeys()
+        {
+            foreach (var item in await UISpeechcraft.Instance.getSpeechcraft())
+            {
+                if (!string.IsNullOrEmpty(item.hotkey))
+                {
+                    SpeechcraftWindow.SpeechcraftDic[item.hotkey] = item.text;
+                }
+            }
+        }
+
+        #region 授权信息 / WIFI ADB
+        /// <summary>The licence icon (its tooltip is the licence window's title) opens the licence window.</summary>
+        private async void vipInfoImg_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (PublicVar.UserInfoWindow == null || !PublicVar.UserInfoWindow.IsVisible)
+            {
+                var window = new UserInfoWindow(await UILogin.Instance.getCurrentBindInfo())
+                {
+                    Owner = this
+                };
+                window.Show();
+            }
+            else
+            {
+                if (PublicVar.UserInfoWindow.WindowState == WindowState.Minimized)
+                {
+                    PublicVar.UserInfoWindow.WindowState = WindowState.Normal;
+                }
+                PublicVar.UserInfoWindow.Activate();
+            }
+        }
+
+        /// <summary>The Wi-Fi entry of the connection-type list also opens the Wi-Fi ADB window (scan ranges, connect).</summary>
+        private void WIFIADBWindow_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (PublicVar.WIFIADBWindow == null || !PublicVar.WIFIADBWindow.IsVisible)
+            {
+                var window = new WIFIADBWindow(PublicVar.WIFIADBViewModel)
+                {
+                    Owner = this
+                };
+                window.CloseAction += () => PublicVar.SetWIFIADBWindow(null);
+                window.Show();
+                PublicVar.SetWIFIADBWindow(window);
+            }
+            else
+            {
+                if (PublicVar.WIFIADBWindow.WindowState == WindowState.Minimized)
+                {
+                    PublicVar.WIFIADBWindow.WindowState = WindowState.Normal;
+                }
+                PublicVar.WIFIADBWindow.Activate();
+            }
+        }
+        #endregion
 
         #region INavigationWindow
         public INavigation GetNavigation() => RootNavigation;
@@ -258,17 +317,41 @@ namespace ValdeTec.Views.Windows
             return result;
         }
 
-        private void textBox1_TextChanged(object sender, TextChangedEventArgs e)
+        /// <summary>Text typed into an input box (this window's or a host window's) goes to the input phones.</summary>
+        public void textBox1_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (!isUseTextChanged || string.IsNullOrEmpty(textBox1.Text))
+            var box = (TextBox)sender;
+            if (!isUseTextChanged || string.IsNullOrEmpty(box.Text))
             {
                 return;
             }
-            string text = textBox1.Text;
+            string text = box.Text;
             isUseTextChanged = false;
-            textBox1.Text = "";
+            box.Text = "";
             isUseTextChanged = true;
             UIMasterControl.SendText(text, GetInputDeviceId());
+        }
+
+        /// <summary>
+        /// Keys on an input box go to the active phone's key map first, as the mouse buttons do
+        /// (F13–F17): the quick key restarts a stopped map, a mapped key is taken and goes no further.
+        /// </summary>
+        public void textBox1_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            var key = e.Key == Key.System ? e.SystemKey : e.Key;
+            if (activeDeviceId != null && PublicVar.HostDevicePageDic.TryGetValue(activeDeviceId, out var page))
+            {
+                e.Handled = (page.ViewModel.IsUIStopGameing && page.CheckStart(key)) || (page.ViewModel.IsGameing && page.HandleGameKeyDown(key, e.IsRepeat));
+            }
+        }
+
+        public void textBox1_PreviewKeyUp(object sender, KeyEventArgs e)
+        {
+            var key = e.Key == Key.System ? e.SystemKey : e.Key;
+            if (activeDeviceId != null && PublicVar.HostDevicePageDic.TryGetValue(activeDeviceId, out var page))
+            {
+                e.Handled = page.ViewModel.IsGameing && page.HandleGameKeyUp(key);
+            }
         }
 
         public void setTextBoxImeMode(bool isOpen)
