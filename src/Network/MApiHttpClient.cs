@@ -198,6 +198,7 @@ namespace ValdeTec.Network
             isMustUpdate = isMustUpdate || mustUpdate;
             APIAdapter.SetIsVip(IsFlag(data, "isVip", "1"));
             APIAdapter.NoticeDeviceExpire(IsFlag(data, "isExpire", "1"), hours);
+            PublicVar.Latest = data.GetValueOrDefault("latest") ?? PublicVar.Latest;
             if (mustUpdate)
             {
                 APIAdapter.updateLoad(true, data.GetValueOrDefault("latest") ?? "");

@@ -243,7 +243,8 @@ namespace ValdeTec.UIHandle
         }
 
         /// <summary>
-        /// Connects every address of a range: "a.b.c.x" scans x = 1..255 of that subnet.
+        /// Connects every address of a range: "a.b.c.x-a.b.c.y" (as the Wi-Fi ADB window stores it)
+        /// scans x..y of that subnet, a lone "a.b.c.x" scans 1..255 of it.
         /// </summary>
         public void beginScanner(string address, bool isAuto, int port, int adbServicePort)
         {
@@ -251,13 +252,20 @@ namespace ValdeTec.UIHandle
             {
                 return;
             }
-            var parts = address.Split('.');
+            var ends = address.Split('-');
+            var parts = ends[0].Split('.');
             var prefix = string.Join(".", parts.Take(3));
+            int first = 1, last = 255;
+            if (ends.Length == 2 && parts.Length == 4 && int.TryParse(parts[3], out int a) && int.TryParse(ends[1].Split('.').Last(), out int b))
+            {
+                first = a;
+                last = b;
+            }
             _ = Task.Run(async () =>
             {
                 int successCount = 0;
                 var option = new ParallelOptions { MaxDegreeOfParallelism = 32 };
-                await Parallel.ForEachAsync(Enumerable.Range(1, 255), option, async (i, _) =>
+                await Parallel.ForEachAsync(Enumerable.Range(first, Math.Max(0, last - first + 1)), option, async (i, _) =>
                 {
                     try
                     {
@@ -273,7 +281,7 @@ namespace ValdeTec.UIHandle
                 });
                 if (!isAuto)
                 {
-                    APIAdapter.OnScanComple(successCount, prefix + ".1-255");
+                    APIAdapter.OnScanComple(successCount, address);
                 }
             });
         }
