@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using ValdeTec.Helpers;
 using ValdeTec.Services;
 using ValdeTec.Tools;
 using ValdeTec.ViewModels;
@@ -40,7 +39,6 @@ namespace ValdeTec
             Environment.CurrentDirectory = PublicVar.AppPath;
 
             await PublicVar.LoadSetting();
-            MultiLanguageServiceHelper.Init(PublicVar.Setting.currentCulture);
             FlashLogger.Info($"start {PublicVar.Title} {PublicVar.Version}");
             await PublicVar.LoadDeviceInfos();
             IsGPUEnable = (RenderCapability.Tier >> 16) > 0;
@@ -52,7 +50,6 @@ namespace ValdeTec
                     services.AddSingleton<IThemeService, ThemeService>();
                     services.AddSingleton<IDialogService, DialogService>();
                     services.AddSingleton<INavigationService, NavigationService>();
-                    services.AddSingleton<IPageService, PageService>();
                     services.AddSingleton<INavigationWindow, MainWindow>();
                     services.AddSingleton<MainWindowViewModel>();
                     services.AddSingleton<DevicePage>();

@@ -29,7 +29,7 @@ namespace ValdeTec
         /// <summary>Test mode: the server gives expiry in seconds instead of a date.</summary>
         public static bool IsTest { get; set; } = false;
 
-        public static string AdbHost { get; set; } = "127.0.0.1";
+        public static string AdbHost => (AdvancedSharpAdbClient.AdbClient.CurrentIPAddress ?? System.Net.IPAddress.Loopback).ToString();
         public static int AdbPort => AdvancedSharpAdbClient.AdbClient.AdbServerPort;
 
         /// <summary>OS culture name, e.g. "zh-CN".</summary>
@@ -221,7 +221,6 @@ namespace ValdeTec
         #endregion
 
         #region 限制
-        public static bool IsGobleLimit { get; private set; }
         public static bool EnableAbility { get; private set; }
         public static bool ListEnable { get; private set; }
         public static bool limit_files_backup = true;
@@ -229,11 +228,7 @@ namespace ValdeTec
         public static bool limit_script_tt = true;
         public static bool limit_script_whatsapp = true;
 
-        public static void SetIsGobleLimit(bool value)
-        {
-            IsGobleLimit = value;
-            MainWindow.isLimit = value;
-        }
+        public static void SetIsGobleLimit(bool value) => MainWindow.isLimit = value;
 
         public static void SetEnableAbility(bool value) => EnableAbility = value;
 

@@ -56,7 +56,6 @@ namespace ValdeTec.Network
         private readonly HttpClient client;
         private readonly Config config = new Config();
         private string token;
-        private int tokenExpire;
 
         private MApiHttpClient()
         {
@@ -103,7 +102,6 @@ namespace ValdeTec.Network
 
         public void SetToken(int time, string accessToken)
         {
-            tokenExpire = time;
             token = accessToken;
         }
 
@@ -125,7 +123,6 @@ namespace ValdeTec.Network
         public void SetTokenNull()
         {
             token = null;
-            tokenExpire = 0;
             config.Cookie = null;
             string baseUrl = GetBaseUrl();
             if (Uri.TryCreate(baseUrl, UriKind.Absolute, out Uri uri))

@@ -29,8 +29,6 @@ namespace ValdeTec.Network
         /// <summary>Answers from the peer by request guid, taken by GetShareServiceRespon.</summary>
         private static ConcurrentDictionary<string, string> ResponDic = new ConcurrentDictionary<string, string>();
 
-        /// <summary>The backend router that lists the last sessions sent and received.</summary>
-        public const string LastSessionRouter = "share.last_session";
         private const int ResponTimeoutMs = 30000;
 
         /// <summary>Devices this service carries: local device id → real device id.</summary>
@@ -43,24 +41,19 @@ namespace ValdeTec.Network
         public string tarHostName { get; }
         public string tarPhone { get; private set; }
         public bool tarIsHome { get; }
-        public bool isAndroid { get; }
         public string tarUserName { get; }
-        /// <summary>The first constructor argument, kept as given.</summary>
-        public int type { get; }
 
         private readonly IUDPClient udpClient;
         private volatile bool isStop;
 
         public ShareService(int type, IUDPClient udp, string shareId, string email, string hostName, string tarPhone, bool tarIsHome, bool isAndroid, string tarUserName)
         {
-            this.type = type;
             udpClient = udp;
             ShareId = shareId;
             tarEmail = email;
             tarHostName = hostName;
             this.tarPhone = tarPhone;
             this.tarIsHome = tarIsHome;
-            this.isAndroid = isAndroid;
             this.tarUserName = tarUserName;
             udp.OnBroken = Broken;
             udp.OnRecieveHandle = Recieve;
@@ -102,7 +95,7 @@ namespace ValdeTec.Network
         {
             try
             {
-                var response = await MApiHttpClient.Instance.CommonRequest(LastSessionRouter, MApiHttpClient.CreateDeviceMapField());
+                var response = await MApiHttpClient.Instance.CommonRequest("share.last_session", MApiHttpClient.CreateDeviceMapField());
                 if (response == null || response.Code != UIResponseCode.Success)
                     return null;
                 string result = response.Data["result"];

@@ -19,9 +19,6 @@ namespace ValdeTec.Network
         /// <summary>The second set of servers ("host:port"), for GetStunInfoList5780.</summary>
         public static List<string> Servers5780 { get; set; } = new List<string>();
 
-        /// <summary>This machine's public IPv4 endpoint as last seen by Start, or null.</summary>
-        public static IPEndPoint PublicEndPoint { get; private set; }
-
         private const uint MagicCookie = 0x2112A442;
         private static int isStart = 0;
 
@@ -39,8 +36,7 @@ namespace ValdeTec.Network
                 for (int i = 0; i < 120 && Servers.Count == 0; i++)
                     await Task.Delay(500);
                 var list = await new StunClient().GetStunInfoList();
-                PublicEndPoint = list.FirstOrDefault()?.PublicEndPoint;
-                FlashLogger.Info($"stun start {list.Count} {PublicEndPoint}");
+                FlashLogger.Info($"stun start {list.Count} {list.FirstOrDefault()?.PublicEndPoint}");
             });
         }
 

@@ -55,9 +55,10 @@ namespace ValdeTec.Network
 
         /// <summary>
         /// Sends one frame (4-byte command + protobuf body) on the native link, on the calling
-        /// thread. Frames written after Stop are dropped.
+        /// thread. Frames written after Stop are dropped. KCPClient wraps each frame in its
+        /// segment and sends that through here.
         /// </summary>
-        private void UDPWriteHandle(byte[] buf)
+        private protected virtual void UDPWriteHandle(byte[] buf)
         {
             if (isStop || handle == IntPtr.Zero)
                 return;
@@ -75,10 +76,7 @@ namespace ValdeTec.Network
         }
 
         /// <summary>
-        /// Native data callback: one whole frame. The first 4 bytes are the command (machine byte
-        /// order, as Write builds them), the rest is the protobuf body. Frames that arrive before
-        /// OnRecieveHandle is set wait in tempBuffers and are handed over, in order, with the
-        /// first frame after it is set.
+        /// Native data callback: one whole datagram.
         /// </summary>
         private void RecieveBuffer(IntPtr pDataPtr, int len)
         {
@@ -86,6 +84,17 @@ namespace ValdeTec.Network
                 return;
             byte[] data = new byte[len];
             Marshal.Copy(pDataPtr, data, 0, len);
+            OnDatagram(data);
+        }
+
+        /// <summary>
+        /// Hands one frame over. The first 4 bytes are the command (machine byte order, as Write
+        /// builds them), the rest is the protobuf body. Frames that arrive before OnRecieveHandle
+        /// is set wait in tempBuffers and are handed over, in order, with the first frame after
+        /// it is set. KCPClient takes its segments apart first and hands their frames on here.
+        /// </summary>
+        private protected virtual void OnDatagram(byte[] data)
+        {
             var msg = new MessageBuffer
             {
                 CMD = (CMD)BitConverter.ToInt32(data, 0),

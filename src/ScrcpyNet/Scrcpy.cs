@@ -46,7 +46,7 @@ namespace ValdeTec.ScrcpyNet
 namespace ScrcpyNet.Scrcpy
 {
     /// <summary>
-    /// Start options of the phone-side server (the fields of ScrcpyReStartRequest).
+    /// Start options of the phone-side server.
     /// </summary>
     public class ScrcpySetting
     {
@@ -55,13 +55,11 @@ namespace ScrcpyNet.Scrcpy
         /// </summary>
         public static string ServerVersion = "3.1";
 
-        public bool IsHost { get; set; }
         public int Fps { get; set; }
         public int MaxSize { get; set; }
         public int Bitrate { get; set; }
         public bool IsAudio { get; set; }
         public bool IsAutoStopScreen { get; set; }
-        public bool IsUseIme { get; set; }
         public bool StayAwake { get; set; }
         /// <summary>
         /// "0" H.264, "1" H.265, "2" AV1 (as Setting.videoCodec).
@@ -73,14 +71,12 @@ namespace ScrcpyNet.Scrcpy
             var setting = ValdeTec.PublicVar.Setting;
             return new ScrcpySetting
             {
-                IsHost = isHost,
                 Fps = ValdeTec.UIHandle.UIWindow.Getrefresh_rate(isHost),
                 MaxSize = ValdeTec.UIHandle.UIWindow.Getresolving_power(isHost),
                 Bitrate = ValdeTec.UIHandle.UIWindow.GetBitrate(isHost),
                 // Only the host view plays sound.
                 IsAudio = isHost && setting?.isAudio == "1",
                 IsAutoStopScreen = setting?.isAutoStopScreen == "1",
-                IsUseIme = setting?.isUseIme == "1",
                 StayAwake = setting?.stayAwake == "1",
                 VideoCodec = string.IsNullOrEmpty(setting?.videoCodec) ? "0" : setting.videoCodec,
             };

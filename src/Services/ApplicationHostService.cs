@@ -21,7 +21,6 @@ namespace ValdeTec.Services
             var navigationWindow = _serviceProvider.GetRequiredService<INavigationWindow>();
             PublicVar.SetThisWin((MainWindow)navigationWindow);
             PublicVar.SetDevicePage(_serviceProvider.GetRequiredService<DevicePage>());
-            navigationWindow.SetPageService(_serviceProvider.GetRequiredService<IPageService>());
             navigationWindow.ShowWindow();
             return Task.CompletedTask;
         }

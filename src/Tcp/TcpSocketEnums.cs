@@ -1,13 +1,12 @@
 namespace ValdeTec.Tcp
 {
     /// <summary>
-    /// The session kind an agent creates. Both kinds use TcpSocketSaeaFullBased, the one session
-    /// of this engine: one byte, a 76-byte hello, then [int32 big-endian length][body] packets.
+    /// The session kind an agent creates: TcpSocketSaeaFullBased, the one session of this engine:
+    /// one byte, a 76-byte hello, then [int32 big-endian length][body] packets.
     /// </summary>
     public enum TcpSocketSaeaSessionType
     {
-        Packet = 0,
-        Full = 1
+        Packet = 0
     }
 
     public enum TcpSocketCompletionNotify
@@ -28,7 +27,6 @@ namespace ValdeTec.Tcp
     public enum TcpSocketConnectionState
     {
         None,
-        Connecting,
         Connected,
         Closed
     }

@@ -6,15 +6,14 @@ using ValdeTec.Tcp.TcpConfiguration;
 namespace ValdeTec.Tcp
 {
     /// <summary>
-    /// What server and client agents share: the session kind, the options, the completion
-    /// callback, and the pools of awaiters and sessions.
+    /// What server and client agents share: the options, the completion callback, and the pools
+    /// of awaiters and sessions.
     /// </summary>
     public abstract class TcpSocketSaeaEngineBased
     {
         protected TcpSocketSaeaEngineBased(TcpSocketSaeaSessionType saeaSessionType, TcpSocketConfigurationBase configuration,
             NotifyEventHandler<TcpSocketCompletionNotify, TcpSocketSaeaSession> completetionNotify)
         {
-            SessionType = saeaSessionType;
             Configuration = configuration ?? throw new ArgumentNullException(nameof(configuration));
             CompletetionNotify = completetionNotify;
             HandlerSaeaPool = new SaeaAwaiterPool();
@@ -22,7 +21,6 @@ namespace ValdeTec.Tcp
             SessionPool = new SessionPool(() => new TcpSocketSaeaFullBased(Configuration, HandlerSaeaPool, SessionPool, CompletetionNotify, this));
         }
 
-        public TcpSocketSaeaSessionType SessionType { get; }
         public TcpSocketConfigurationBase Configuration { get; }
         protected NotifyEventHandler<TcpSocketCompletionNotify, TcpSocketSaeaSession> CompletetionNotify { get; }
         protected SaeaAwaiterPool HandlerSaeaPool { get; }

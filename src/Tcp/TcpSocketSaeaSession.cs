@@ -18,7 +18,6 @@ namespace ValdeTec.Tcp
             Configuration = configuration;
             HandlerSaeaPool = handlerSaeaPool;
             SessionPools = sessionPool;
-            Agent = agent;
         }
 
         public TcpSocketConnectionState State { get; protected set; } = TcpSocketConnectionState.None;
@@ -29,7 +28,6 @@ namespace ValdeTec.Tcp
         /// <summary>When true, receive errors close the session without notifying.</summary>
         public bool IsIgnoreErr { get; set; }
         public TcpSocketConfigurationBase Configuration { get; }
-        public TcpSocketSaeaEngineBased Agent { get; }
 
         /// <summary>From the 76-byte hello.</summary>
         public string DeviceName { get; protected set; }

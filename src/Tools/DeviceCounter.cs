@@ -5,15 +5,10 @@ namespace ValdeTec.Tools
     /// </summary>
     public static class DeviceCounterOTG
     {
-        public static void AddToDevices(string serial, int adbServerPort)
-        {
-            ReConnect(serial, adbServerPort);
-        }
-
         /// <summary>
         /// host:port 形式的序列号重新 adb connect；USB 序列号没有端口，由 adb server 自己发现
         /// </summary>
-        internal static void ReConnect(string serial, int adbServerPort)
+        public static void AddToDevices(string serial, int adbServerPort)
         {
             if (string.IsNullOrEmpty(serial))
             {
@@ -34,7 +29,7 @@ namespace ValdeTec.Tools
     {
         public static void AddToDevices(string serial, int adbServerPort)
         {
-            DeviceCounterOTG.ReConnect(serial, adbServerPort);
+            DeviceCounterOTG.AddToDevices(serial, adbServerPort);
         }
     }
 }

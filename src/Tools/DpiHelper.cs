@@ -1,5 +1,3 @@
-using System.Runtime.InteropServices;
-
 namespace ValdeTec
 {
     /// <summary>
@@ -7,18 +5,6 @@ namespace ValdeTec
     /// </summary>
     public static class DpiHelper
     {
-        private const int LOGPIXELSX = 88;
-        private const int LOGPIXELSY = 90;
-
-        [DllImport("user32.dll")]
-        private static extern IntPtr GetDC(IntPtr hWnd);
-
-        [DllImport("user32.dll")]
-        private static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
-
-        [DllImport("gdi32.dll")]
-        private static extern int GetDeviceCaps(IntPtr hdc, int nIndex);
-
         public static float xAdapter = 1f;
         public static float yAdapter = 1f;
 
@@ -36,10 +22,8 @@ namespace ValdeTec
             dpiY = 96f;
             try
             {
-                IntPtr hdc = GetDC(IntPtr.Zero);
-                dpiX = GetDeviceCaps(hdc, LOGPIXELSX);
-                dpiY = GetDeviceCaps(hdc, LOGPIXELSY);
-                ReleaseDC(IntPtr.Zero, hdc);
+                dpiX = Tools.Win32.DpiX;
+                dpiY = Tools.Win32.DpiY;
             }
             catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
             {

@@ -9,7 +9,6 @@ using ValdeTec.Api.Model;
 using ValdeTec.Disruptor.Connect;
 using ValdeTec.Model;
 using ValdeTec.Models;
-using ValdeTec.ScrcpyNet;
 using ValdeTec.Tools;
 using ValdeTec.Views.Windows;
 using static ValdeTec.ScrcpyNet.GameKeyboard;
@@ -315,11 +314,12 @@ namespace ValdeTec.UIHandle
         }
 
         /// <summary>
-        /// Restarts every phone's server, so new stream settings take effect.
+        /// Restarts the small previews' servers, so new stream settings take effect (the host
+        /// phones go through SetHostSetting).
         /// </summary>
         public static void SendAllPhoneRefush(bool isMust)
         {
-            foreach (var phone in devicePhoneDic.Values.Where(x => !x.isBeShare && !x.isStop && (isMust || !x.isHost)))
+            foreach (var phone in devicePhoneDic.Values.Where(x => !x.isBeShare && !x.isStop && !x.isHost))
             {
                 phone.ffmpegDecoding?.SetQuality();
                 phone.ReStartServer();
@@ -432,7 +432,7 @@ namespace ValdeTec.UIHandle
         }
 
         /// <summary>
-        /// The small previews restart their servers with the small size settings.
+        /// The small previews take the current small-view quality.
         /// </summary>
         public void setDecodeSmallScreenSize()
         {
@@ -554,18 +554,8 @@ namespace ValdeTec.UIHandle
             {
                 if (devicePhoneDic.TryGetValue(deviceId, out var phone) && !phone.isBeShare)
                 {
-                    phone.SendControl(new RawControlMessage(msg));
+                    phone.SendControl(msg);
                 }
-            }
-        }
-
-        private record RawControlMessage(byte[] Data) : IControlMessage
-        {
-            public ControlMessageType Type => (ControlMessageType)Data[0];
-
-            public Span<byte> ToBytes()
-            {
-                return Data;
             }
         }
         #endregion
@@ -592,9 +582,8 @@ namespace ValdeTec.UIHandle
         }
 
         /// <summary>
-        /// Runs a command on the phones: "adb shell x" and plain text run in the phone shell,
-        /// "adb x" runs x as an adb command for each phone. The result holds each phone's output
-        /// (only that of deviceId when it is given).
+        /// Runs a command on the phones (PhoneControl.ExecuteCommand). The result holds each
+        /// phone's output (only that of deviceId when it is given).
         /// </summary>
         public async Task<ConcurrentDictionary<string, List<string>>> executeCommand(List<string> deviceIds, string command, string deviceId = null)
         {
@@ -602,19 +591,7 @@ namespace ValdeTec.UIHandle
             command = command?.Trim() ?? "";
             await ForEachPhone(deviceIds, async phone =>
             {
-                PhoneControl.ShellResult ret;
-                if (command.StartsWith("adb shell ", StringComparison.OrdinalIgnoreCase))
-                {
-                    ret = await phone.ExecuteRemoteCommand2(command.Substring(10));
-                }
-                else if (command.StartsWith("adb ", StringComparison.OrdinalIgnoreCase))
-                {
-                    ret = await phone.ExecuteAdb(command.Substring(4));
-                }
-                else
-                {
-                    ret = await phone.ExecuteRemoteCommand2(command);
-                }
+                var ret = await phone.ExecuteCommand(command);
                 if (deviceId == null || deviceId == phone.deviceId)
                 {
                     result[phone.deviceId] = ret.Output.Concat(ret.Error).ToList();
@@ -652,7 +629,7 @@ namespace ValdeTec.UIHandle
         }
 
         /// <summary>
-        /// Density, width and height of the phone ("wm density", "wm size"; an override wins).
+        /// Density ("wm density") and size (ReadScreenSize) of the phone; an override wins.
         /// </summary>
         public async Task<Tuple<int, int, int>> queryDpi(string deviceId)
         {
@@ -661,16 +638,7 @@ namespace ValdeTec.UIHandle
                 return new Tuple<int, int, int>(0, 0, 0);
             }
             int dpi = LastNumber((await phone.ExecuteRemoteCommand2("wm density")).Output);
-            int w = 0, h = 0;
-            foreach (var line in (await phone.ExecuteRemoteCommand2("wm size")).Output)
-            {
-                var wh = line.Split(':').Last().Trim().Split('x');
-                if (wh.Length == 2 && int.TryParse(wh[0], out var pw) && int.TryParse(wh[1], out var ph))
-                {
-                    w = pw;
-                    h = ph;
-                }
-            }
+            var (w, h) = await phone.ReadScreenSize();
             return new Tuple<int, int, int>(dpi, w, h);
         }
 
@@ -1163,7 +1131,7 @@ namespace ValdeTec.UIHandle
 
         /// <summary>
         /// Replays a recording on the phones exectCount times, with "min" or "min-max" seconds
-        /// between runs (random in the range). Returns the tracking item for stopRecordOperate.
+        /// between runs (RepeatRuns). Returns the tracking item for stopRecordOperate.
         /// </summary>
         public UIResponse executeRecordOperateAll(string fileName, List<string> deviceIds, string runtime, int exectCount)
         {
@@ -1173,9 +1141,6 @@ namespace ValdeTec.UIHandle
                 return new UIResponse() { Code = UIResponseCode.Failed, Message = "file no exist" };
             }
             var steps = JsonConvert.DeserializeObject<List<RecordOperateModel>>(File.ReadAllText(path)) ?? new List<RecordOperateModel>();
-            var times = (runtime ?? "").Split('-');
-            int.TryParse(times[0], out var minSecond);
-            int maxSecond = times.Length > 1 && int.TryParse(times[1], out var m) ? m : minSecond;
             var item = new RecordIngItem
             {
                 id = Guid.NewGuid().ToString(),
@@ -1190,26 +1155,16 @@ namespace ValdeTec.UIHandle
             var token = item._cancellationTokenSources.Token;
             _ = Task.Run(async () =>
             {
-                try
+                await RepeatRuns(item, async () =>
                 {
-                    for (int i = 0; i < Math.Max(1, exectCount) && !token.IsCancellationRequested; i++)
+                    double last = 0;
+                    foreach (var step in steps)
                     {
-                        if (i > 0)
-                        {
-                            await Task.Delay(TimeSpan.FromSeconds(Random.Shared.Next(minSecond, Math.Max(minSecond, maxSecond) + 1)), token);
-                        }
-                        double last = 0;
-                        foreach (var step in steps)
-                        {
-                            await Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, step.Interval - last)), token);
-                            last = step.Interval;
-                            ReplayStep(step, deviceIds);
-                        }
+                        await Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, step.Interval - last)), token);
+                        last = step.Interval;
+                        ReplayStep(step, deviceIds);
                     }
-                }
-                catch (OperationCanceledException)
-                {
-                }
+                });
                 APIAdapter.ExecuteRecordOperateComple(item);
             });
             return new UIResponse() { Code = UIResponseCode.Success, Data = item };
@@ -1254,42 +1209,48 @@ namespace ValdeTec.UIHandle
 
         #region 脚本
         /// <summary>
-        /// Runs a script on the phones exectCount times, waiting minTimeSecond (or a random time up
-        /// to the range end) between runs.
+        /// Runs a script on the phones item.exectCount times (RepeatRuns). .js and batch scripts
+        /// run alike (executeAutoJs tells them apart).
         /// </summary>
-        private async Task javascriptControl(string filePath, List<string> deviceIds, RecordIngItem item, int exectCount, int minTimeSecond, bool isRandomTime)
-        {
-            await RunScript(filePath, deviceIds, item, exectCount, minTimeSecond, isRandomTime);
-        }
+        private Task javascriptControl(string filePath, List<string> deviceIds, RecordIngItem item, int exectCount, int minTimeSecond, bool isRandomTime) => batControl(filePath, deviceIds, item, exectCount, minTimeSecond, isRandomTime);
 
         private async Task batControl(string filePath, List<string> deviceIds, RecordIngItem item, int exectCount, int minTimeSecond, bool isRandomTime)
         {
-            await RunScript(filePath, deviceIds, item, exectCount, minTimeSecond, isRandomTime);
+            await RepeatRuns(item, () =>
+            {
+                // Only phones still tracked for this run get the script.
+                var ids = excuteDevicesTask.TryGetValue(item.id, out var tracked) ? tracked.Select(x => x.deviceId).ToList() : deviceIds;
+                executeAutoJs(ids, filePath, item.id);
+                return Task.CompletedTask;
+            });
+            APIAdapter.ExecuteAutojsOperateComple(item);
         }
 
-        private async Task RunScript(string filePath, List<string> deviceIds, RecordIngItem item, int exectCount, int minTimeSecond, bool isRandomTime)
+        /// <summary>
+        /// Runs run item.exectCount times (at least once) until the item is cancelled, waiting
+        /// between runs a random whole number of seconds within item.ranDomTtime ("min" or
+        /// "min-max").
+        /// </summary>
+        private static async Task RepeatRuns(RecordIngItem item, Func<Task> run)
         {
+            var times = (item.ranDomTtime ?? "").Split('-');
+            int.TryParse(times[0], out var min);
+            int max = times.Length > 1 && int.TryParse(times[1], out var m) ? m : min;
             var token = item._cancellationTokenSources.Token;
-            var times = item.ranDomTtime.Split('-');
-            int maxTimeSecond = isRandomTime && times.Length > 1 && int.TryParse(times[1], out var m) ? m : minTimeSecond;
             try
             {
-                for (int i = 0; i < Math.Max(1, exectCount) && !token.IsCancellationRequested; i++)
+                for (int i = 0; i < Math.Max(1, item.exectCount) && !token.IsCancellationRequested; i++)
                 {
                     if (i > 0)
                     {
-                        int wait = isRandomTime ? Random.Shared.Next(Math.Min(minTimeSecond, maxTimeSecond), Math.Max(minTimeSecond, maxTimeSecond) + 1) : minTimeSecond;
-                        await Task.Delay(TimeSpan.FromSeconds(wait), token);
+                        await Task.Delay(TimeSpan.FromSeconds(Random.Shared.Next(Math.Min(min, max), Math.Max(min, max) + 1)), token);
                     }
-                    // Only phones still tracked for this run get the script.
-                    var ids = excuteDevicesTask.TryGetValue(item.id, out var tracked) ? tracked.Select(x => x.deviceId).ToList() : deviceIds;
-                    executeAutoJs(ids, filePath, item.id);
+                    await run();
                 }
             }
             catch (OperationCanceledException)
             {
             }
-            APIAdapter.ExecuteAutojsOperateComple(item);
         }
         #endregion
     }

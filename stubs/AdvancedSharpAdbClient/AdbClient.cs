@@ -14,32 +14,20 @@ namespace AdvancedSharpAdbClient
         /// <summary>The address the adb server listens on; null means loopback.</summary>
         public static IPAddress CurrentIPAddress { get; set; }
 
-        public EndPoint EndPoint { get; }
+        private readonly IPEndPoint endPoint;
 
         public AdbClient() : this(new IPEndPoint(CurrentIPAddress ?? IPAddress.Loopback, AdbServerPort))
         {
         }
 
-        public AdbClient(EndPoint endPoint)
+        public AdbClient(IPEndPoint endPoint)
         {
-            EndPoint = endPoint;
+            this.endPoint = endPoint;
         }
-
-        private int Port => EndPoint switch
-        {
-            IPEndPoint ip => ip.Port,
-            DnsEndPoint dns => dns.Port,
-            _ => AdbServerPort
-        };
 
         private AdbSocket Open()
         {
-            return EndPoint switch
-            {
-                IPEndPoint ip => new AdbSocket(ip.Address.ToString(), ip.Port),
-                DnsEndPoint dns => new AdbSocket(dns.Host, dns.Port),
-                _ => new AdbSocket(IPAddress.Loopback.ToString(), AdbServerPort)
-            };
+            return new AdbSocket(endPoint.Address.ToString(), endPoint.Port);
         }
 
         /// <summary>Sends one host request and returns the length-prefixed reply that follows OKAY.</summary>
@@ -66,7 +54,7 @@ namespace AdvancedSharpAdbClient
 
         public List<DeviceData> GetDevices()
         {
-            return DeviceData.ParseList(Query("host:devices-l"), Port);
+            return DeviceData.ParseList(Query("host:devices-l"), endPoint.Port);
         }
 
         /// <summary>

@@ -4,7 +4,6 @@
 using System.Net.Sockets;
 using System.Text;
 using AdvancedSharpAdbClient.Exceptions;
-using AdvancedSharpAdbClient.Models;
 
 namespace AdvancedSharpAdbClient
 {
@@ -32,17 +31,16 @@ namespace AdvancedSharpAdbClient
         }
 
         /// <summary>Reads OKAY or FAIL; a FAIL carries a message and is thrown as an AdbException.</summary>
-        public AdbResponse ReadAdbResponse()
+        public void ReadAdbResponse()
         {
             string status = Encoding.ASCII.GetString(ReadBytes(4));
             if (status == "OKAY")
             {
-                return new AdbResponse(true, string.Empty);
+                return;
             }
             if (status == "FAIL")
             {
-                string message = ReadString();
-                throw new AdbException(message, new AdbResponse(false, message));
+                throw new AdbException(ReadString());
             }
             throw new AdbException($"Unexpected reply '{status}' from the adb server");
         }

@@ -5,14 +5,8 @@ namespace AdvancedSharpAdbClient
     public enum DeviceState
     {
         Offline,
-        BootLoader,
         Online,
-        Host,
-        Recovery,
-        NoPermissions,
-        Sideload,
         Unauthorized,
-        Authorizing,
         Unknown
     }
 
@@ -24,7 +18,6 @@ namespace AdvancedSharpAdbClient
         public string Product { get; set; } = string.Empty;
         /// <summary>The device name (the "device:" field of a long listing).</summary>
         public string Name { get; set; } = string.Empty;
-        public string TransportId { get; set; } = string.Empty;
         /// <summary>The adb server port the device was listed by.</summary>
         public int ADBServicePort { get; set; }
 
@@ -32,16 +25,12 @@ namespace AdvancedSharpAdbClient
         /// Parses a line such as "serial  device product:p model:m device:d transport_id:1"
         /// or "serial\tunauthorized".
         /// </summary>
-        public static DeviceData CreateFromAdbData(string data)
+        private static DeviceData CreateFromAdbData(string data)
         {
             string[] parts = data.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             var device = new DeviceData { Serial = parts[0] };
             string state = parts.Length > 1 ? parts[1] : string.Empty;
-            if (state == "no" && parts.Length > 2 && parts[2] == "permissions")
-            {
-                device.State = DeviceState.NoPermissions;
-            }
-            else if (state == "device")
+            if (state == "device")
             {
                 device.State = DeviceState.Online;
             }
@@ -62,7 +51,6 @@ namespace AdvancedSharpAdbClient
                     case "product": device.Product = value; break;
                     case "model": device.Model = value; break;
                     case "device": device.Name = value; break;
-                    case "transport_id": device.TransportId = value; break;
                 }
             }
             return device;
@@ -79,7 +67,5 @@ namespace AdvancedSharpAdbClient
                     return device;
                 }).ToList();
         }
-
-        public override string ToString() => Serial;
     }
 }

@@ -18,19 +18,8 @@ public sealed partial class BackendServer
     public const int CodeNotFound = 404;
     /// <summary>The code the program shows as "activation code error".</summary>
     public const int CodeKeyRefused = 20011;
-    /// <summary>The route MApiHttpClient.CheckAbility asks.</summary>
-    public const string AbilityRouter = "device.ability";
-
-    /// <summary>
-    /// Extra fields for every device.register answer, set by a test (udp, turnV4 as "host:port",
-    /// isTrun, isKCP, expireDate, ...). udp and turnV4 are only handed out when the host is a
-    /// loopback address.
-    /// </summary>
-    public Dictionary<string, string> RegisterFields { get; } = new Dictionary<string, string>();
     /// <summary>The base.update answer (download, versionNo, updateLog); empty: no update is offered.</summary>
     public Dictionary<string, string> UpdateFields { get; } = new Dictionary<string, string>();
-    /// <summary>The cloud.mall_url answer; null: none is offered.</summary>
-    public string MallUrl { get; set; }
 
     private sealed class Device
     {
@@ -145,7 +134,7 @@ public sealed partial class BackendServer
             switch (request.router)
             {
                 // Licence routes: unpaid, every key refused.
-                case AbilityRouter:
+                case "device.ability":
                     return Ok(("limit_script_tt", "1"), ("limit_script_rcs", "1"), ("limit_files_backup", "1"), ("limit_script_whatsapp", "1"),
                         ("isLimit", "1"), ("isVip", "0"), ("isExpire", "0"), ("expireHours", "0"), ("isbeenTrialKey", "0"), ("isMustUpdate", "0"));
                 case "device.bindInfo":
@@ -165,7 +154,7 @@ public sealed partial class BackendServer
                 case "base.update":
                     return UpdateFields.Count == 0 ? Fail(CodeNotFound, "no update") : Ok(UpdateFields.Select(x => (x.Key, x.Value)).ToArray());
                 case "cloud.mall_url":
-                    return string.IsNullOrEmpty(MallUrl) ? Fail(CodeNotFound, "no mall") : Ok(("url", MallUrl));
+                    return Fail(CodeNotFound, "no mall");
                 case "cloud.parse_url":
                     return ParseSubscription(Param("url"));
                 case "subs.pull":
@@ -261,20 +250,8 @@ public sealed partial class BackendServer
         {
             reply.data["expireDate"] = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss");
             reply.data["lastIp"] = remote.ToString();
-            foreach (var field in RegisterFields)
-            {
-                if ((field.Key == "udp" || field.Key == "turnV4") && !IsLoopbackHostPort(field.Value))
-                    continue;
-                reply.data[field.Key] = field.Value;
-            }
         }
         return reply;
-    }
-
-    private static bool IsLoopbackHostPort(string value)
-    {
-        int colon = value?.LastIndexOf(':') ?? -1;
-        return colon > 0 && IPAddress.TryParse(value[..colon].Trim('[', ']'), out IPAddress ip) && IPAddress.IsLoopback(ip);
     }
 
     /// <summary>

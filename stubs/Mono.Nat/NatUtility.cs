@@ -2,7 +2,7 @@
 // Only the members ValdeTec.Network.UPnPClient uses. Discovery sends nothing until StartDiscovery
 // is called; it then sends an SSDP M-SEARCH for an Internet Gateway Device and raises DeviceFound
 // for each router that answers. A router is driven with the plain UPnP IGD SOAP actions. NAT-PMP
-// is not implemented: asking for it finds nothing.
+// is not implemented.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -12,7 +12,7 @@ namespace ValdeTec.Mono.Nat;
 
 public enum Protocol { Tcp, Udp }
 
-public enum NatProtocol { Upnp, Pmp }
+public enum NatProtocol { Upnp }
 
 public class Mapping
 {
@@ -40,8 +40,6 @@ public class DeviceEventArgs : EventArgs
 
 public interface INatDevice
 {
-    NatProtocol NatProtocol { get; }
-    IPEndPoint DeviceEndpoint { get; }
     Task<Mapping> CreatePortMapAsync(Mapping mapping);
     Task<Mapping> DeletePortMapAsync(Mapping mapping);
     Task<Mapping[]> GetAllMappingsAsync();
@@ -55,18 +53,13 @@ public static class NatUtility
 
     private static readonly object Sync = new();
     private static CancellationTokenSource _cts;
-    private static NatProtocol[] _last = { NatProtocol.Upnp };
 
-    public static bool IsSearching { get { lock (Sync) return _cts != null; } }
-
-    /// <summary>Starts searching with the given protocols, or with the ones of the last search.</summary>
+    /// <summary>Starts searching for UPnP routers (the only protocol there is).</summary>
     public static void StartDiscovery(params NatProtocol[] protocols)
     {
         lock (Sync)
         {
             if (_cts != null) return;
-            if (protocols != null && protocols.Length > 0) _last = protocols;
-            if (!_last.Contains(NatProtocol.Upnp)) return;
             _cts = new CancellationTokenSource();
             var token = _cts.Token;
             Task.Run(() => SearchUpnp(token));
@@ -137,16 +130,14 @@ internal class UpnpNatDevice : INatDevice
     private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(10) };
     private readonly Uri _control;
     private readonly string _service;
+    private readonly IPEndPoint _endpoint;
 
     private UpnpNatDevice(Uri control, string service, IPEndPoint endpoint)
     {
         _control = control;
         _service = service;
-        DeviceEndpoint = endpoint;
+        _endpoint = endpoint;
     }
-
-    public NatProtocol NatProtocol => NatProtocol.Upnp;
-    public IPEndPoint DeviceEndpoint { get; }
 
     public static async Task<UpnpNatDevice> FromDescription(Uri location, IPEndPoint endpoint)
     {
@@ -194,7 +185,7 @@ internal class UpnpNatDevice : INatDevice
 
     public async Task<Mapping> CreatePortMapAsync(Mapping mapping)
     {
-        var local = LocalAddressTowards(DeviceEndpoint.Address);
+        var local = LocalAddressTowards(_endpoint.Address);
         await Soap("AddPortMapping", ("NewRemoteHost", ""), ("NewExternalPort", mapping.PublicPort.ToString()),
             ("NewProtocol", Proto(mapping.Protocol)), ("NewInternalPort", mapping.PrivatePort.ToString()),
             ("NewInternalClient", local.ToString()), ("NewEnabled", "1"),

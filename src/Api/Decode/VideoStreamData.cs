@@ -19,7 +19,5 @@ namespace ValdeTec.Api.Decode
     public enum FrameFormat
     {
         BGRA = 0,
-        NV12 = 1,
-        YUV420P = 2,
     }
 }

@@ -277,7 +277,8 @@ namespace ValdeTec.Api.FFmpeg
     }
 
     /// <summary>
-    /// A host frame surface of a given size and pixel layout (stand-in: a WriteableBitmap).
+    /// A host frame surface of a given size and pixel layout (stand-in: only the size and layout
+    /// its pool matches on; nothing draws on it).
     /// </summary>
     public class D3DImageSourceSmallHost : IDisposable
     {
@@ -285,40 +286,30 @@ namespace ValdeTec.Api.FFmpeg
         public int orivideoHeight;
         public FrameFormat frameFormat;
         public bool isDisposed;
-        public WriteableBitmap _d3dImage;
 
         public D3DImageSourceSmallHost(int videoWidth, int videoHeight, FrameFormat format)
         {
             orivideoWidth = videoWidth;
             orivideoHeight = videoHeight;
             frameFormat = format;
-            _d3dImage = new WriteableBitmap(Math.Max(1, videoWidth), Math.Max(1, videoHeight), 96, 96, PixelFormats.Bgr32, null);
         }
 
         public void Dispose()
         {
             isDisposed = true;
-            _d3dImage = null;
         }
     }
 
     /// <summary>
-    /// A hardware-decoded frame surface (stand-in: a WriteableBitmap of the frame size).
+    /// A hardware-decoded frame surface (stand-in: nothing creates one; the decoder only releases it).
     /// </summary>
     public class D3DImageSourceSmallHW : IDisposable
     {
         public bool isDisposed;
-        public WriteableBitmap _d3dImage;
-
-        public D3DImageSourceSmallHW(int videoWidth, int videoHeight)
-        {
-            _d3dImage = new WriteableBitmap(Math.Max(1, videoWidth), Math.Max(1, videoHeight), 96, 96, PixelFormats.Bgr32, null);
-        }
 
         public void Dispose()
         {
             isDisposed = true;
-            _d3dImage = null;
         }
     }
 

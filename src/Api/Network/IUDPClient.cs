@@ -22,10 +22,8 @@ namespace ValdeTec.Api.Network
         Status State { get; set; }
         int Regp2pTimeOut { get; set; }
         bool isTurn { get; set; }
-        bool isKCP { get; set; }
         BackWebSocket.HoleType sucessholetypt { get; set; }
         Action OnBroken { get; set; }
         Action<MessageBuffer> OnRecieveHandle { get; set; }
-        Api.Model.UDPConnectModel UDPConnectPar { get; set; }
     }
 }

@@ -32,8 +32,6 @@ public class AppService
     /// <summary>The port the agents connect to; 0 before Start.</summary>
     public int Port => server?.LocalEndPoint?.Port ?? 0;
 
-    public bool IsRun => server != null;
-
     /// <summary>
     /// Starts listening (once) on a server from ServiceFactory.
     /// </summary>

@@ -2,8 +2,7 @@ namespace ValdeTec.Network.UDPSDK;
 
 /// <summary>
 /// Message kind at the head of every frame (int32). A member named after a protobuf message has
-/// the 1-based position of that message in UDPMessageReflection's list; the backend link's own
-/// commands, which have no message of their name, follow the list from 108.
+/// the 1-based position of that message in UDPMessageReflection's list.
 /// </summary>
 public enum CMD
 {
@@ -19,10 +18,4 @@ public enum CMD
     BeShareSuccessNotice = 94,
     bindPhoneNotice = 97,
     RemoveUiShare = 106,
-
-    Register = 108,
-    NoticeShareed = 109,
-    FindTarIsOnline = 110,
-    FindTarIsOnlineAndConnect = 111,
-    FindTarIsOnlineList = 112,
 }

@@ -68,7 +68,7 @@ namespace ValdeTec.Views.Windows
                 return;
             }
             UIMasterControl.SendText(ViewModel.InputText, new List<string>(PublicVar.DevicePage.ViewModel.SelectedDeviceIds));
-            PublicVar.ShouTitle(MultiLanguageForXAML.LanService.Get("system.speechcraft.sendsuccess").Replace("{text}", ViewModel.InputText));
+            sendFileTextSuccess();
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
@@ -89,7 +89,7 @@ namespace ValdeTec.Views.Windows
         /// </summary>
         public void sendFileHtmlSuccess()
         {
-            PublicVar.ShouTitle(MultiLanguageForXAML.LanService.Get("system.speechcraft.sendsuccess").Replace("{text}", ViewModel.InputText));
+            sendFileTextSuccess();
         }
     }
 }

@@ -104,12 +104,7 @@ namespace ValdeTec.Views.Windows
             }
             foreach (var item in items)
             {
-                item.Progress = 0;
-                item.IsFail = false;
-                item.IsUIFail = false;
-                item.StateIcon = null;
-                item.IsNoShowProgress = false;
-                item.SendFileCount = ViewModel.FileInfos.Count;
+                OnSendFileNotifyBegin(0, item.DeviceId);
             }
             ViewModel.FailCount = ViewModel.FileItem.Count(x => x.IsFail);
             ViewModel.SuccessCount = ViewModel.FileItem.Count(x => !x.IsFail && x.Progress == 100);

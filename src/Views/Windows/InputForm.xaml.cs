@@ -61,8 +61,8 @@ namespace ValdeTec.Views.Windows
             string keyboard = MultiLanguageForXAML.LanService.Get("mainDevice.taskbar.keyboard");
             Title = string.IsNullOrEmpty(keyboard) ? baseTitle : $"{PublicVar.Title} {keyboard}";
             titleBar.Title = Title;
-            sendButton.Content = FirstText(MultiLanguageForXAML.LanService.Get("global.confirm"), "Send");
-            clearButton.Content = FirstText(MultiLanguageForXAML.LanService.Get("global.delete"), "Clear");
+            sendButton.Content = InputWindow.FirstText(MultiLanguageForXAML.LanService.Get("global.confirm"), "Send");
+            clearButton.Content = InputWindow.FirstText(MultiLanguageForXAML.LanService.Get("global.delete"), "Clear");
             CheckTitle();
         }
 
@@ -85,11 +85,6 @@ namespace ValdeTec.Views.Windows
                 deviceTb.Text = $"{markNo}-{markName}";
             }
             deviceTb.Visibility = IsShowTitle ? Visibility.Visible : Visibility.Collapsed;
-        }
-
-        private static string FirstText(string text, string fallback)
-        {
-            return string.IsNullOrEmpty(text) ? fallback : text;
         }
 
         /// <summary>

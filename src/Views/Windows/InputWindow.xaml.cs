@@ -52,7 +52,7 @@ namespace ValdeTec.Views.Windows
             Closing += OnWindowClosing;
         }
 
-        private static string FirstText(string text, string fallback)
+        internal static string FirstText(string text, string fallback)
         {
             return string.IsNullOrEmpty(text) ? fallback : text;
         }

@@ -76,7 +76,7 @@ namespace ValdeTec.Views.Windows
         private FileSystemWatcher fileSystemWatcher1;
         private DispatcherTimer toastTimer;
 
-        public MainWindow(MainWindowViewModel viewModel, INavigationService navigationService, IThemeService themeService, IDialogService dialogService)
+        public MainWindow(MainWindowViewModel viewModel, IThemeService themeService, IDialogService dialogService)
         {
             ViewModel = viewModel;
             DataContext = this;
@@ -86,7 +86,6 @@ namespace ValdeTec.Views.Windows
 
             _dialogControl = RootDialog;
             _dialogService.SetDialogControl(RootDialog);
-            navigationService.SetNavigationControl(RootNavigation);
 
             if (DefaultSetting())
             {
@@ -248,14 +247,6 @@ namespace ValdeTec.Views.Windows
                 PublicVar.WIFIADBWindow.Activate();
             }
         }
-        #endregion
-
-        #region INavigationWindow
-        public INavigation GetNavigation() => RootNavigation;
-
-        public bool Navigate(Type pageType) => RootNavigation.Navigate(pageType);
-
-        public void SetPageService(IPageService pageService) => RootNavigation.PageService = pageService;
         #endregion
 
         public void InvokeOnUiThreadIfRequired(Action action)

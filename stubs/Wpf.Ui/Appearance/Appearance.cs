@@ -5,19 +5,14 @@ namespace Wpf.Ui.Appearance
     public enum ThemeType
     {
         Unknown,
-        HighContrast,
         Light,
         Dark
     }
 
-    /// <summary>Window backdrop kind (Mica and friends are drawn by Windows 11; here they only select the plain theme background).</summary>
+    /// <summary>Window backdrop kind (Mica is drawn by Windows 11; here it only selects the plain theme background).</summary>
     public enum BackgroundType
     {
-        Unknown,
         None,
-        Auto,
-        Tabbed,
-        Mica,
-        Acrylic
+        Mica
     }
 }

@@ -6,13 +6,7 @@ namespace Wpf.Ui.Common
     {
         Primary,
         Secondary,
-        Info,
-        Dark,
-        Light,
-        Danger,
-        Success,
-        Caution,
-        Transparent
+        Danger
     }
 
     /// <summary>Fluent icon names (regular style) that ValdeTec shows.</summary>
@@ -76,6 +70,5 @@ namespace Wpf.Ui.Common.Interfaces
     /// <summary>A view that exposes its view model.</summary>
     public interface INavigableView<out T>
     {
-        T ViewModel { get; }
     }
 }

@@ -32,7 +32,7 @@ namespace Wpf.Ui.Controls
     }
 
     /// <summary>An inline message with a title; the close button (if <see cref="IsClosable"/>) sets <see cref="IsOpen"/> to false.</summary>
-    public class InfoBar : ContentControl
+    public class InfoBar : Control
     {
         private static ControlTemplate? _template;
 
@@ -66,7 +66,6 @@ namespace Wpf.Ui.Controls
                       <StackPanel>
                         <TextBlock FontWeight="SemiBold" Text="{TemplateBinding Title}" TextWrapping="Wrap" Foreground="{DynamicResource TextFillColorPrimaryBrush}" />
                         <TextBlock Margin="0,4,0,0" Text="{TemplateBinding Message}" TextWrapping="Wrap" Foreground="{DynamicResource TextFillColorPrimaryBrush}" />
-                        <ContentPresenter />
                       </StackPanel>
                     </DockPanel>
                   </Border>
@@ -123,27 +122,6 @@ namespace Wpf.Ui.Controls
                   </ScrollViewer>
                 </ControlTemplate>
                 """);
-        }
-    }
-
-    /// <summary>Navigation control: shows the page the page service gives for a type in <see cref="Frame"/>.</summary>
-    public class NavigationStore : Control, INavigation
-    {
-        public static readonly DependencyProperty FrameProperty = DependencyProperty.Register(
-            nameof(Frame), typeof(Frame), typeof(NavigationStore), new PropertyMetadata(null));
-
-        public Frame? Frame
-        {
-            get => (Frame?)GetValue(FrameProperty);
-            set => SetValue(FrameProperty, value);
-        }
-
-        public IPageService? PageService { get; set; }
-
-        public bool Navigate(Type pageType)
-        {
-            var page = PageService?.GetPage(pageType);
-            return page != null && Frame != null && Frame.Navigate(page);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Wpf.Ui.Controls
                   <Grid Background="{DynamicResource SmokeFillColorDefaultBrush}">
                     <Border Width="{TemplateBinding DialogWidth}" Height="{TemplateBinding DialogHeight}"
                             HorizontalAlignment="Center" VerticalAlignment="Center" CornerRadius="8" BorderThickness="1"
-                            Background="{DynamicResource SolidBackgroundFillColorBaseBrush}" BorderBrush="{DynamicResource CardBorderBrush}"
+                            Background="{DynamicResource ApplicationBackgroundBrush}" BorderBrush="{DynamicResource CardBorderBrush}"
                             TextElement.Foreground="{DynamicResource TextFillColorPrimaryBrush}">
                       <DockPanel Margin="20,16">
                         <TextBlock DockPanel.Dock="Top" FontSize="18" FontWeight="SemiBold" TextWrapping="Wrap" Text="{TemplateBinding Title}" />
@@ -99,16 +99,9 @@ namespace Wpf.Ui.Controls
             set => SetValue(DialogHeightProperty, value);
         }
 
-        public bool Show()
-        {
-            Visibility = Visibility.Visible;
-            return true;
-        }
-
-        public bool Hide()
+        public void Hide()
         {
             Visibility = Visibility.Collapsed;
-            return true;
         }
 
         /// <summary>Shows <paramref name="title"/> and <paramref name="message"/> and waits for the left or right button.</summary>
@@ -120,7 +113,7 @@ namespace Wpf.Ui.Controls
             _pending = pending;
             Title = title;
             Content = message;
-            Show();
+            Visibility = Visibility.Visible;
             return pending.Task;
         }
 

@@ -25,32 +25,22 @@ namespace Wpf.Ui.Markup
             {
                 _theme = value;
                 bool dark = value == ThemeType.Dark;
-                Put("ApplicationBackground", dark ? "#FF202020" : "#FFFAFAFA");
-                Put("SolidBackgroundFillColorBase", dark ? "#FF202020" : "#FFF3F3F3");
-                Put("TextFillColorPrimary", dark ? "#FFFFFFFF" : "#E4000000");
-                Put("TextFillColorSecondary", dark ? "#C5FFFFFF" : "#9E000000");
-                Put("TextFillColorTertiary", dark ? "#87FFFFFF" : "#72000000");
-                Put("TextFillColorDisabled", dark ? "#5DFFFFFF" : "#5C000000");
-                Put("TextOnAccentFillColorPrimary", dark ? "#FF000000" : "#FFFFFFFF");
-                Put("ControlFillColorDefault", dark ? "#0FFFFFFF" : "#B3FFFFFF");
-                Put("ControlStrokeColorDefault", dark ? "#12FFFFFF" : "#0F000000");
-                Put("CardBackground", dark ? "#FF2B2B2B" : "#FFFFFFFF", brushKey: "CardBackground");
-                Put("CardBorder", dark ? "#19000000" : "#0F000000", brushKey: "CardBorderBrush");
-                Put("AccentFillColorDefault", dark ? "#FF60CDFF" : "#FF005FB8");
-                Put("SmokeFillColorDefault", "#4D000000");
-                Put("PaletteRed", "#FFE81123");
-                this["SystemAccentColor"] = (Color)ColorConverter.ConvertFromString("#FF0078D4");
+                Put("ApplicationBackgroundBrush", dark ? "#FF202020" : "#FFFAFAFA");
+                Put("TextFillColorPrimaryBrush", dark ? "#FFFFFFFF" : "#E4000000");
+                Put("TextOnAccentFillColorPrimaryBrush", dark ? "#FF000000" : "#FFFFFFFF");
+                Put("CardBackground", dark ? "#FF2B2B2B" : "#FFFFFFFF");
+                Put("CardBorderBrush", dark ? "#19000000" : "#0F000000");
+                Put("AccentFillColorDefaultBrush", dark ? "#FF60CDFF" : "#FF005FB8");
+                Put("SmokeFillColorDefaultBrush", "#4D000000");
+                Put("PaletteRedBrush", "#FFE81123");
             }
         }
 
-        /// <summary>Stores "<paramref name="name"/>Color" and "<paramref name="name"/>Brush" (or <paramref name="brushKey"/>).</summary>
-        private void Put(string name, string color, string? brushKey = null)
+        private void Put(string key, string color)
         {
-            var value = (Color)ColorConverter.ConvertFromString(color);
-            var brush = new SolidColorBrush(value);
+            var brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(color));
             brush.Freeze();
-            this[name + "Color"] = value;
-            this[brushKey ?? name + "Brush"] = brush;
+            this[key] = brush;
         }
 
         /// <summary>The themes dictionary merged (at any depth) into the application resources, if any.</summary>

@@ -1,6 +1,4 @@
 // Stand-in for WPF-UI 2.0.x (lepoco), written for ValdeTec: MVVM contracts and the plain services the app host registers.
-using System.Windows;
-using System.Windows.Controls;
 using Wpf.Ui.Appearance;
 using Wpf.Ui.Controls.Interfaces;
 using Wpf.Ui.Markup;
@@ -11,28 +9,12 @@ namespace Wpf.Ui.Mvvm.Contracts
     /// <summary>A window that hosts navigation.</summary>
     public interface INavigationWindow
     {
-        Frame GetFrame();
-        INavigation GetNavigation();
-        bool Navigate(Type pageType);
-        void SetPageService(IPageService pageService);
         void ShowWindow();
-        void CloseWindow();
     }
 
-    /// <summary>Navigates the navigation control of the main window.</summary>
+    /// <summary>The navigation service the main view model is given.</summary>
     public interface INavigationService
     {
-        INavigation? GetNavigationControl();
-        void SetNavigationControl(INavigation navigation);
-        void SetPageService(IPageService pageService);
-        bool Navigate(Type pageType);
-    }
-
-    /// <summary>Gives page instances (usually from the DI container).</summary>
-    public interface IPageService
-    {
-        T? GetPage<T>() where T : class;
-        FrameworkElement? GetPage(Type pageType);
     }
 
     /// <summary>Reads and changes the application theme.</summary>
@@ -54,26 +36,6 @@ namespace Wpf.Ui.Mvvm.Services
 {
     public class NavigationService : INavigationService
     {
-        private INavigation? _navigation;
-        private IPageService? _pageService;
-
-        public INavigation? GetNavigationControl() => _navigation;
-
-        public void SetNavigationControl(INavigation navigation)
-        {
-            _navigation = navigation;
-            if (_pageService != null)
-                _navigation.PageService = _pageService;
-        }
-
-        public void SetPageService(IPageService pageService)
-        {
-            _pageService = pageService;
-            if (_navigation != null)
-                _navigation.PageService = pageService;
-        }
-
-        public bool Navigate(Type pageType) => _navigation != null && _navigation.Navigate(pageType);
     }
 
     /// <summary>Switches the theme of the <see cref="ThemesDictionary"/> merged into the application resources.</summary>
@@ -84,7 +46,7 @@ namespace Wpf.Ui.Mvvm.Services
         public bool SetTheme(ThemeType themeType)
         {
             var dictionary = ThemesDictionary.Find();
-            if (dictionary == null || themeType is not (ThemeType.Light or ThemeType.Dark))
+            if (dictionary == null)
                 return false;
             dictionary.Theme = themeType;
             return true;
