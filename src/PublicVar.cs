@@ -53,8 +53,12 @@ namespace ValdeTec
             _ = SaveSettingNow();
         }
 
+        /// <summary>One save at a time, each writing the settings as they are when its turn comes.</summary>
+        private static readonly SemaphoreSlim settingSaveLock = new(1, 1);
+
         public static async Task SaveSettingNow()
         {
+            await settingSaveLock.WaitAsync();
             try
             {
                 await Session.SessionDB.InsertOrReplaceAsync(new SettingModel { id = 1, value = JsonHelper.ToJson(Setting) });
@@ -62,6 +66,10 @@ namespace ValdeTec
             catch (Exception ex)
             {
                 FlashLogger.Error(ex.Message, ex);
+            }
+            finally
+            {
+                settingSaveLock.Release();
             }
         }
         #endregion

@@ -168,8 +168,7 @@ namespace ValdeTec.Network
 
         /// <summary>
         /// Asks the server for this device's abilities and passes its answer to the licence
-        /// callbacks. Nothing is changed when the server cannot be asked or refuses, so the
-        /// limits stay as they are.
+        /// callbacks. When the server cannot be asked or refuses, the tools are limited.
         /// </summary>
         public async Task CheckAbility()
         {
@@ -177,6 +176,7 @@ namespace ValdeTec.Network
             if (response.Code != UIResponseCode.Success)
             {
                 isBackHeartSuccess = false;
+                APIAdapter.LimitChange(true);
                 return;
             }
             isBackHeartSuccess = true;
@@ -199,6 +199,11 @@ namespace ValdeTec.Network
             if (mustUpdate)
             {
                 APIAdapter.updateLoad(true, data.GetValueOrDefault("latest") ?? "");
+            }
+            else if (!string.IsNullOrEmpty(PublicVar.Latest) && PublicVar.Latest != PublicVar.Version)
+            {
+                // A newer version is offered; ShowUpdate leaves out one the user postponed.
+                APIAdapter.updateLoad(false, PublicVar.Latest);
             }
         }
 

@@ -220,6 +220,7 @@ namespace ValdeTec.UIHandle
                     Serial = device.Serial,
                     State = device.State.ToString(),
                     IsAllow = !NoAllowDeviceId.ContainsKey(device.Serial),
+                    MarkName = "",
                     ADBServicePort = device.ADBServicePort == 0 ? AdbClient.AdbServerPort : device.ADBServicePort,
                 };
                 if (devicePhoneDic.TryGetValue(device.Serial, out var phone))
@@ -242,8 +243,8 @@ namespace ValdeTec.UIHandle
         }
 
         /// <summary>
-        /// Connects every address of a range: "a.b.c.x-a.b.c.y" (as the Wi-Fi ADB window stores it)
-        /// scans x..y of that subnet, a lone "a.b.c.x" scans 1..255 of it.
+        /// Connects every address of a range: "a.b.c.x-a.b.d.y" (as the Wi-Fi ADB window stores it)
+        /// scans x..y of each subnet c..d, a lone "a.b.c.x" scans 1..255 of c.
         /// </summary>
         public void beginScanner(string address, bool isAuto, int port, int adbServicePort)
         {
@@ -253,22 +254,27 @@ namespace ValdeTec.UIHandle
             }
             var ends = address.Split('-');
             var parts = ends[0].Split('.');
-            var prefix = string.Join(".", parts.Take(3));
-            int first = 1, last = 255;
-            if (ends.Length == 2 && parts.Length == 4 && int.TryParse(parts[3], out int a) && int.TryParse(ends[1].Split('.').Last(), out int b))
+            var prefix = string.Join(".", parts.Take(2));
+            int.TryParse(parts.ElementAtOrDefault(2), out int subnet);
+            int first = 1, last = 255, lastSubnet = subnet;
+            var to = ends.Length == 2 ? ends[1].Split('.') : Array.Empty<string>();
+            if (parts.Length == 4 && to.Length == 4 && int.TryParse(parts[3], out int a) && int.TryParse(to[2], out int c) && int.TryParse(to[3], out int b))
             {
                 first = a;
                 last = b;
+                lastSubnet = c;
             }
+            var hosts = Enumerable.Range(subnet, Math.Max(0, lastSubnet - subnet + 1))
+                .SelectMany(x => Enumerable.Range(first, Math.Max(0, last - first + 1)).Select(i => $"{prefix}.{x}.{i}"));
             _ = Task.Run(async () =>
             {
                 int successCount = 0;
                 var option = new ParallelOptions { MaxDegreeOfParallelism = 32 };
-                await Parallel.ForEachAsync(Enumerable.Range(first, Math.Max(0, last - first + 1)), option, async (i, _) =>
+                await Parallel.ForEachAsync(hosts, option, async (host, _) =>
                 {
                     try
                     {
-                        var result = await Task.Run(() => ADBFactory.ConnectDevice($"{prefix}.{i}:{port}", adbServicePort == 0 ? AdbClient.AdbServerPort : adbServicePort)).WaitAsync(TimeSpan.FromSeconds(5));
+                        var result = await Task.Run(() => ADBFactory.ConnectDevice($"{host}:{port}", adbServicePort == 0 ? AdbClient.AdbServerPort : adbServicePort)).WaitAsync(TimeSpan.FromSeconds(5));
                         if (result != null && result.Contains("connected"))
                         {
                             Interlocked.Increment(ref successCount);
@@ -404,8 +410,8 @@ namespace ValdeTec.UIHandle
         }
 
         /// <summary>
-        /// Host view size: the phone scaled to fit the work area height ("hostsize" shrinks it),
-        /// keeping its aspect.
+        /// Host view size: the phone's long side takes "hostsize" / 2 of the work area height
+        /// (1.0 to 2.0, so half to all of it), keeping its aspect.
         /// </summary>
         public int getDeviceHostWidth(int width, int height)
         {
@@ -427,7 +433,7 @@ namespace ValdeTec.UIHandle
 
         private static double HostScale(int width, int height)
         {
-            double maxHeight = System.Windows.SystemParameters.WorkArea.Height / ParseSize(PublicVar.Setting?.hostsize, 1.8) * 1.5;
+            double maxHeight = System.Windows.SystemParameters.WorkArea.Height * ParseSize(PublicVar.Setting?.hostsize, 1.8) / 2;
             return maxHeight / Math.Max(width, height);
         }
 
@@ -618,13 +624,13 @@ namespace ValdeTec.UIHandle
         }
 
         /// <summary>
-        /// Opens the gallery (isPhoto) or the file manager on the phones.
+        /// Opens the file manager (isFile) or the gallery on the phones.
         /// </summary>
-        public async Task startFileManage(List<string> deviceIds, bool isPhoto)
+        public async Task startFileManage(List<string> deviceIds, bool isFile)
         {
-            var command = isPhoto
-                ? "am start -a android.intent.action.VIEW -t image/*"
-                : "am start -a android.intent.action.VIEW -d content://com.android.externalstorage.documents/root/primary";
+            var command = isFile
+                ? "am start -a android.intent.action.VIEW -d content://com.android.externalstorage.documents/root/primary"
+                : "am start -a android.intent.action.VIEW -t image/*";
             await ForEachPhone(deviceIds, phone => phone.ExecuteRemoteCommand2(command));
         }
 
@@ -682,7 +688,7 @@ namespace ValdeTec.UIHandle
         }
 
         /// <summary>
-        /// The Wi-Fi address of each phone (wlan0).
+        /// The Wi-Fi address of each phone (wlan0); a phone without one is left out.
         /// </summary>
         public async Task<Dictionary<string, string>> getIp(List<string> deviceIds)
         {
@@ -691,7 +697,10 @@ namespace ValdeTec.UIHandle
             {
                 var output = (await phone.ExecuteRemoteCommand2("ip -f inet addr show wlan0")).Output;
                 var line = output.FirstOrDefault(x => x.Trim().StartsWith("inet "));
-                result[phone.deviceId] = line == null ? "" : line.Trim().Split(' ')[1].Split('/')[0];
+                if (line != null)
+                {
+                    result[phone.deviceId] = line.Trim().Split(' ')[1].Split('/')[0];
+                }
             });
             return new Dictionary<string, string>(result);
         }
@@ -810,6 +819,13 @@ namespace ValdeTec.UIHandle
         /// </summary>
         public void stopBat(List<string> deviceIds, string filePath = null)
         {
+            foreach (var deviceId in deviceIds ?? new List<string>())
+            {
+                if (devicePhoneDic.TryGetValue(deviceId, out var phone))
+                {
+                    phone.StopBat();
+                }
+            }
             removeAutojsDevice(deviceIds ?? new List<string>());
         }
         #endregion
@@ -911,6 +927,7 @@ namespace ValdeTec.UIHandle
                 return UIResponse.Fail("cancel");
             }
             progress?.Report(0);
+            Directory.CreateDirectory(savePath);
             var ret = await phone.ExecuteAdb($"pull -a \"{path}\" \"{savePath}\"");
             progress?.Report(100);
             return ret.ExitCode == 0 ? UIResponse.Success("", savePath) : UIResponse.Fail(string.Join("\n", ret.Error));

@@ -21,7 +21,7 @@ namespace ValdeTec.ViewModels
         [ObservableProperty]
         private ObservableCollection<AppManagInfo> _appManagInfos = new ObservableCollection<AppManagInfo>();
 
-        public string DeviceId;
+        public string DeviceId { get; set; }
 
         /// <summary>
         /// Lists the apps of DeviceId. The list is replaced when the answer arrives, so a device

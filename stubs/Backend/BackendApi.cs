@@ -258,7 +258,7 @@ public sealed partial class BackendServer
     /// Reads a subscription address: an absolute URL whose query names each cloud phone by a
     /// "server=host:port" (repeatable), with optional matching "id", "authUrl" and "remark"
     /// values in the same order, and "name" (else the last path segment), "expTime",
-    /// "provider", "providerEn", "contact". Anything else is refused.
+    /// "provider", "providerEn", "contact". Anything else, and a server not on loopback, is refused.
     /// </summary>
     private static ReplyEnvelope ParseSubscription(string url)
     {
@@ -276,6 +276,9 @@ public sealed partial class BackendServer
             int colon = servers[i].LastIndexOf(':');
             if (colon <= 0 || !int.TryParse(servers[i][(colon + 1)..], out int port) || port <= 0 || port > 65535)
                 return Fail(CodeBadRequest, "server is not host:port: " + servers[i]);
+            string host = servers[i][..colon].Trim('[', ']');
+            if (host != "localhost" && !(IPAddress.TryParse(host, out IPAddress address) && IPAddress.IsLoopback(address)))
+                return Fail(CodeBadRequest, "this stand-in hands out loopback cloud phones only: " + servers[i]);
             int id = i + 1;
             if (i < ids.Count && !int.TryParse(ids[i], out id))
                 return Fail(CodeBadRequest, "id is not a number: " + ids[i]);

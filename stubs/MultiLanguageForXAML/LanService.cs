@@ -14,7 +14,7 @@ namespace MultiLanguageForXAML
         private static volatile Dictionary<string, string> current =
             Load(CultureInfo.CurrentUICulture.Name.Contains("zh") ? "China" : "English");
 
-        /// <summary>The text of the key in the current culture, or "" when the key or the file is missing.</summary>
+        /// <summary>The text of the key in the current culture, or "" when the key is missing.</summary>
         public static string Get(string key)
         {
             return key != null && current.TryGetValue(key, out string value) ? value : string.Empty;
@@ -33,7 +33,8 @@ namespace MultiLanguageForXAML
                 string path = Path.Combine(AppContext.BaseDirectory, "oem", "lang", n + ".json");
                 if (!File.Exists(path))
                 {
-                    return new Dictionary<string, string>();
+                    // A culture without its file reads the English one, when that is there.
+                    return n == "English" ? new Dictionary<string, string>() : Load("English");
                 }
                 using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(path));
                 return doc.RootElement.EnumerateObject()

@@ -145,6 +145,7 @@ namespace ValdeTec.Views.Pages
         public DevicePage(DeviceViewModel viewModel)
         {
             ViewModel = viewModel;
+            DataContext = viewModel;
 
             InitializeComponent();
 

@@ -8,6 +8,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using AdvancedSharpAdbClient;
 using FFmpeg.AutoGen;
+using ValdeTec.Network;
 using ValdeTec.Network.IOCP;
 using ValdeTec.Sqllite;
 using ValdeTec.Tools;
@@ -183,12 +184,28 @@ namespace ValdeTec.Views.Windows
 
             AppService.Start();
             new Thread(StartADBTask) { IsBackground = true, Name = "StartADBTask" }.Start();
+            new Thread(Api.FFmpeg.Render.CapturePush) { IsBackground = true, Name = "RenderSmall" }.Start();
             CpuDrop();
             RestartStatistics();
+            // The page is registered now, so the culture's page texts and ADB presets can be built.
+            UpdateCulture(PublicVar.Setting.currentCulture);
             _ = ViewModel.RequestBanner();
-            _ = UILogin.Instance.getCurrentLoginInfo();
+            _ = SignIn();
             _ = LoadSpeechcraftHotKeys();
             UILogin.isCompleUI = true;
+        }
+
+        /// <summary>Registers with the API server, then asks for this device's abilities: the licence limits come from that answer.</summary>
+        private static async Task SignIn()
+        {
+            try
+            {
+                await UILogin.Instance.getCurrentLoginInfo();
+            }
+            finally
+            {
+                await MApiHttpClient.Instance.CheckAbility();
+            }
         }
 
         /// <summary>Phrase hotkeys saved with the phrases work from the start (MainWindow_KeyDown reads SpeechcraftDic).</summary>
