@@ -105,9 +105,11 @@ namespace ValdeTec
             }
         }
 
+        /// <summary>A phone's name and number changed; its remark stays.</summary>
         public static void SetLastConnectPhoneInfo(string onlyMark, string markName, int markNo, string extend)
         {
-            LastConnectPhoneInfos[onlyMark] = new Android { onlyMark = onlyMark, markName = markName, markNo = markNo, extend = extend };
+            string remark = LastConnectPhoneInfos.TryGetValue(onlyMark, out var old) ? old.remark : null;
+            LastConnectPhoneInfos[onlyMark] = new Android { onlyMark = onlyMark, markName = markName, markNo = markNo, extend = extend, remark = remark };
         }
 
         public static void SetPhoneGroupInfos(string deviceId, int groupId)
@@ -190,7 +192,7 @@ namespace ValdeTec
             DefaultRemovePhoneSec = sec;
         }
 
-        /// <summary>Writes a phone's name/number to the Android table, one at a time.</summary>
+        /// <summary>Writes a phone's name/number and remark to the Android table, one at a time.</summary>
         public static readonly ActionBlock<Android> UpdatePhoneChangeAction = new(async phone =>
         {
             try
@@ -205,6 +207,7 @@ namespace ValdeTec
                     row.markName = phone.markName;
                     row.markNo = phone.markNo;
                     row.extend = phone.extend;
+                    row.remark = phone.remark;
                     await Session.SessionDB.UpdateAsync(row);
                 }
             }

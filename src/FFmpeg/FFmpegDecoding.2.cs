@@ -73,10 +73,6 @@ public unsafe partial class FfmpegDecoding
             data.Data.CopyTo(bytes, pendingConfig.Length);
             pendingConfig = null;
         }
-        if (CheckIsDrop())
-        {
-            return;
-        }
         currentPts = data.PresentationTimeUs;
         fixed (byte* ptr = bytes)
         {
@@ -151,10 +147,13 @@ public unsafe partial class FfmpegDecoding
         }
         // The hardware path downloads NV12, software frames keep their own format.
         var sourceFormat = isHard && frame->hw_frames_ctx != null ? AVPixelFormat.AV_PIX_FMT_NV12 : (AVPixelFormat)frame->format;
-        if (sws_context == null || sourceFormat != oriPixFmt)
+        // A new size or format gives a new converter; otherwise the cached one is returned.
+        oriPixFmt = sourceFormat;
+        sws_context = ffmpeg.sws_getCachedContext(sws_context, width, height, sourceFormat, width, height, destinationPixFmt, ffmpeg.SWS_BILINEAR, null, null, null);
+        // Under load small previews skip frames after decoding, so no reference frame is lost.
+        if (CheckIsDrop())
         {
-            oriPixFmt = sourceFormat;
-            sws_context = ffmpeg.sws_getCachedContext(sws_context, width, height, sourceFormat, width, height, destinationPixFmt, ffmpeg.SWS_BILINEAR, null, null, null);
+            return;
         }
         DecodePacket2();
     }

@@ -987,7 +987,7 @@ namespace ValdeTec.UIHandle
 
         /// <summary>
         /// Sends the files to every listed phone; apks are installed (with isAutoInstall) and the
-        /// other files go to /sdcard/Download.
+        /// other files go to SendFileFolder.
         /// </summary>
         public void beginSendFile(List<ValdeTec.Model.FileInfo> fileInfos, List<string> deviceIds, bool isAutoInstall)
         {
@@ -1023,7 +1023,7 @@ namespace ValdeTec.UIHandle
                         break;
                     }
                     bool isApk = isAutoInstall && Path.GetExtension(path).Equals(".apk", StringComparison.OrdinalIgnoreCase);
-                    var ret = isApk ? await phone.ExecuteAdb($"install -r -g \"{path}\"") : await phone.ExecuteAdb($"push \"{path}\" /sdcard/Download/");
+                    var ret = isApk ? await phone.ExecuteAdb($"install -r -g \"{path}\"") : await phone.ExecuteAdb($"push \"{path}\" \"{SendFileFolder(path)}\"");
                     if (ret.ExitCode == 0)
                     {
                         success++;
@@ -1038,6 +1038,20 @@ namespace ValdeTec.UIHandle
                 }
                 sendFileCts.TryRemove(deviceId, out _);
             });
+        }
+
+        /// <summary>
+        /// A sent file's folder on the phone: pictures go to the camera folder when isImgDCIMPath
+        /// is on, everything else to fileSavePath (/sdcard/Download when unset).
+        /// </summary>
+        private static string SendFileFolder(string path)
+        {
+            var isImage = new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(Path.GetExtension(path).ToLowerInvariant());
+            if (isImage && PublicVar.Setting.isImgDCIMPath == "1")
+            {
+                return "/sdcard/DCIM/Camera/";
+            }
+            return (string.IsNullOrEmpty(PublicVar.Setting.fileSavePath) ? "/sdcard/Download" : PublicVar.Setting.fileSavePath).TrimEnd('/') + "/";
         }
 
         public void stopSendFile(List<string> deviceIds, string fileName)

@@ -441,6 +441,12 @@ namespace ValdeTec.Api.FFmpeg
             bool isTurned = currentangle % 2 == 1;
             Width = isTurned ? displayHeight : displayWidth;
             Height = isTurned ? displayWidth : displayHeight;
+            // The page's holder was sized for the first frame; it follows the view.
+            if (Parent is FrameworkElement holder)
+            {
+                holder.Width = Width;
+                holder.Height = Height;
+            }
         }
 
         /// <summary>

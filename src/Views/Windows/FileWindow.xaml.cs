@@ -225,6 +225,11 @@ namespace ValdeTec.Views.Windows
                         item.IsNoShowProgress = true;
                         item.StateIcon = ImageSourceHelper.GetFileSuccess();
                     }
+                    else
+                    {
+                        // An earlier file of this device failed.
+                        ViewModel.FailCount++;
+                    }
                     ViewModel.SurplusCount--;
                 }
                 else

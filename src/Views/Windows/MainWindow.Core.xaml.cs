@@ -108,6 +108,11 @@ namespace ValdeTec.Views.Windows
             }
             HWtype = PublicVar.Setting.hardwareDecoderIndex is "0" or "1" or "2" ? AVHWDeviceType.AV_HWDEVICE_TYPE_D3D11VA : AVHWDeviceType.AV_HWDEVICE_TYPE_NONE;
             UIWindow.Instance.SetRate(PublicVar.Setting.refresh_rate);
+            // The ADB address turned on in the settings window is used from the start.
+            if (PublicVar.Setting.isStartAdbAddress == "1" && System.Net.IPAddress.TryParse(PublicVar.Setting.startAdbAddress, out var adbAddress))
+            {
+                AdbClient.CurrentIPAddress = adbAddress;
+            }
 
             _themeService.SetTheme(ViewModel.IsDeepColor ? ThemeType.Dark : ThemeType.Light);
             darkSyIcon.Symbol = ViewModel.IsDeepColor ? SymbolRegular.WeatherMoon12 : SymbolRegular.WeatherSunny12;
@@ -185,11 +190,13 @@ namespace ValdeTec.Views.Windows
             AppService.Start();
             new Thread(StartADBTask) { IsBackground = true, Name = "StartADBTask" }.Start();
             new Thread(Api.FFmpeg.Render.CapturePush) { IsBackground = true, Name = "RenderSmall" }.Start();
+            new Thread(UICloud.CloudAdbTask) { IsBackground = true, Name = "CloudAdbTask" }.Start();
             CpuDrop();
             RestartStatistics();
             // The page is registered now, so the culture's page texts and ADB presets can be built.
             UpdateCulture(PublicVar.Setting.currentCulture);
             _ = ViewModel.RequestBanner();
+            _ = ViewModel.CarouselListBoxLoaedCommand.ExecuteAsync(null);
             _ = SignIn();
             _ = LoadSpeechcraftHotKeys();
             UILogin.isCompleUI = true;
@@ -205,6 +212,16 @@ namespace ValdeTec.Views.Windows
             finally
             {
                 await MApiHttpClient.Instance.CheckAbility();
+            }
+        }
+
+        /// <summary>The banner list scrolls to the ad the carousel selects.</summary>
+        private void Banner_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var list = (System.Windows.Controls.ListBox)sender;
+            if (list.SelectedItem != null)
+            {
+                list.ScrollIntoView(list.SelectedItem);
             }
         }
 
