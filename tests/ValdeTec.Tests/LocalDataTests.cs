@@ -132,6 +132,24 @@ public class LocalDataTests : IClassFixture<LocalDb>
         Assert.Equal(("Desk", 7), (PublicVar.LastConnectPhoneInfos["t1-serial-a"].markName, PublicVar.LastConnectPhoneInfos["t1-serial-a"].markNo));
     }
 
+    [Fact] // The thumbnail note (DevicePage remark box): stored, kept through a rename, read back at start.
+    public async Task RemarkIsStoredKeptThroughARenameAndLoadedAtStart()
+    {
+        await Connect("t1-serial-r", "Pixel", 4);
+        PublicVar.SetLastConnectPhoneInfo("t1-serial-r", "Pixel", 4, "1");
+
+        await UIMasterControl.Instance.setDeviceRemark("t1-serial-r", "shelf 2");
+        for (int i = 0; i < 100 && (await Db.FindAsync<Android>(x => x.onlyMark == "t1-serial-r"))?.remark == null; i++)
+            await Task.Delay(20);
+        await UILogin.Instance.editPhoneInfo("t1-serial-r", "Desk", 8);
+
+        Assert.Equal("shelf 2", UIMasterControl.Instance.getDeviceRemark("t1-serial-r"));
+        PublicVar.LastConnectPhoneInfos.TryRemove("t1-serial-r", out _);
+        db.Reopen();
+        await PublicVar.LoadDeviceInfos();
+        Assert.Equal(("Desk", "shelf 2"), (PublicVar.LastConnectPhoneInfos["t1-serial-r"].markName, UIMasterControl.Instance.getDeviceRemark("t1-serial-r")));
+    }
+
     [Fact]
     public async Task BatchRenameKeepsNumbersAndSkipsUnknownPhones()
     {
