@@ -826,7 +826,6 @@ namespace ValdeTec.UIHandle
                     phone.StopBat();
                 }
             }
-            removeAutojsDevice(deviceIds ?? new List<string>());
         }
         #endregion
 
@@ -1130,13 +1129,15 @@ namespace ValdeTec.UIHandle
         /// </summary>
         public UIResponse endRecordOperate(string fileName)
         {
+            bool wasRecording = isbeginRecord;
             isbeginRecord = false;
             recordStartTime.Stop();
             if (string.IsNullOrEmpty(fileName))
             {
                 return UIResponse.Success("");
             }
-            if (RecordOperateModelList.Count == 0)
+            // Steps of an earlier recording are not saved again.
+            if (!wasRecording || RecordOperateModelList.Count == 0)
             {
                 return UIResponse.Fail("no operate");
             }
@@ -1196,7 +1197,11 @@ namespace ValdeTec.UIHandle
                         ReplayStep(step, deviceIds);
                     }
                 });
-                APIAdapter.ExecuteRecordOperateComple(item);
+                // A stopped run's card is already gone.
+                if (!item.isStopRecordOperate)
+                {
+                    APIAdapter.ExecuteRecordOperateComple(item);
+                }
             });
             return new UIResponse() { Code = UIResponseCode.Success, Data = item };
         }
@@ -1250,11 +1255,14 @@ namespace ValdeTec.UIHandle
             await RepeatRuns(item, () =>
             {
                 // Only phones still tracked for this run get the script.
-                var ids = excuteDevicesTask.TryGetValue(item.id, out var tracked) ? tracked.Select(x => x.deviceId).ToList() : deviceIds;
+                var ids = excuteDevicesTask.TryGetValue(item.id, out var tracked) ? tracked.Select(x => x.deviceId).ToList() : new List<string>();
                 executeAutoJs(ids, filePath, item.id);
                 return Task.CompletedTask;
             });
-            APIAdapter.ExecuteAutojsOperateComple(item);
+            if (!item.isStopRecordOperate)
+            {
+                APIAdapter.ExecuteAutojsOperateComple(item);
+            }
         }
 
         /// <summary>
@@ -1281,6 +1289,11 @@ namespace ValdeTec.UIHandle
             }
             catch (OperationCanceledException)
             {
+            }
+            catch (Exception ex)
+            {
+                // A step that fails (e.g. a script file gone) ends the run; it is still reported.
+                FlashLogger.Error("run " + item.fileName, ex);
             }
         }
         #endregion

@@ -299,8 +299,8 @@ namespace ValdeTec.ViewModels
                         modifiers |= ModifierKeys.Alt;
                         break;
                     case "Windows":
-                        modifiers |= ModifierKeys.Windows;
-                        break;
+                        // UIWindow.regCallback registers no Windows-key combination.
+                        return false;
                 }
             }
             return modifiers != ModifierKeys.None;

@@ -256,18 +256,19 @@ public sealed partial class BackendServer
 
     /// <summary>
     /// Reads a subscription address: an absolute URL whose query names each cloud phone by a
-    /// "server=host:port" (repeatable), with optional matching "id", "authUrl" and "remark"
-    /// values in the same order, and "name" (else the last path segment), "expTime",
-    /// "provider", "providerEn", "contact". Anything else, and a server not on loopback, is refused.
+    /// "server=host:port" (repeatable), with optional matching "id" and "remark" values in the
+    /// same order, and "name" (else the last path segment), "expTime", "provider", "providerEn",
+    /// "contact". Anything else, and a server not on loopback, is refused. Every phone's open
+    /// address is this server's GET /cloud/open, which answers unpaid.
     /// </summary>
-    private static ReplyEnvelope ParseSubscription(string url)
+    private ReplyEnvelope ParseSubscription(string url)
     {
         if (!Uri.TryCreate(url, UriKind.Absolute, out Uri uri))
             return Fail(CodeBadRequest, "cannot parse subscription address");
         var query = ParseQueryAll(uri.Query);
         List<string> Values(string name) => query.Where(x => x.Key == name).Select(x => x.Value).ToList();
         string First(string name) => Values(name).FirstOrDefault();
-        List<string> servers = Values("server"), ids = Values("id"), authUrls = Values("authUrl"), remarks = Values("remark");
+        List<string> servers = Values("server"), ids = Values("id"), remarks = Values("remark");
         if (servers.Count == 0)
             return Fail(CodeBadRequest, "subscription address names no server");
         var list = new List<object>();
@@ -282,7 +283,7 @@ public sealed partial class BackendServer
             int id = i + 1;
             if (i < ids.Count && !int.TryParse(ids[i], out id))
                 return Fail(CodeBadRequest, "id is not a number: " + ids[i]);
-            list.Add(new { id, server = servers[i], authUrl = i < authUrls.Count ? authUrls[i] : "", remark = i < remarks.Count ? remarks[i] : "" });
+            list.Add(new { id, server = servers[i], authUrl = ApiUrl + "/cloud/open?device=" + Uri.EscapeDataString(servers[i]), remark = i < remarks.Count ? remarks[i] : "" });
         }
         DateTime expTime = default;
         if (First("expTime") != null && !DateTime.TryParse(First("expTime"), out expTime))

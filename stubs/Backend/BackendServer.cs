@@ -1,7 +1,8 @@
 // Stand-in for the vendor's API server (and host of its share relay), written for ValdeTec.
 // A minimal HTTP/1.1 server on 127.0.0.1 over TcpListener: POST /api takes the program's
 // RequestMessage envelope (JSON body, or multipart with the envelope in the "data" part),
-// GET /files/{id}/{part} serves uploaded backup files, and GET /switch upgrades to the relay.
+// GET /files/{id}/{part} serves uploaded backup files, GET /cloud/open answers that the cloud
+// phone is not paid, and GET /switch upgrades to the relay.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Http.Headers;
@@ -161,6 +162,10 @@ public sealed partial class BackendServer : IDisposable
                     await Write(stream, 404, "text/plain", Encoding.UTF8.GetBytes("no such file"), close);
                 else
                     await Write(stream, 200, "application/octet-stream", await File.ReadAllBytesAsync(file), close);
+            }
+            else if (method == "GET" && path == "/cloud/open")
+            {
+                await Write(stream, 200, "application/json; charset=utf-8", Encoding.UTF8.GetBytes("{\"status\":1,\"msg\":\"cloud phone not paid\"}"), close);
             }
             else
             {

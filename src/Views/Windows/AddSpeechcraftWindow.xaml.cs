@@ -106,6 +106,12 @@ namespace ValdeTec.Views.Windows
                     // The whole list is reloaded and replaced after a successful update, so the
                     // list window shows the stored data rather than a local edit.
                     PublicVar.SpeechcraftWindow.ViewModel.SpeechcraftInfoList = new ObservableCollection<Speechcraft>(await UISpeechcraft.Instance.getSpeechcraft());
+                    // The phrase's hotkey sends the new text.
+                    var edited = PublicVar.SpeechcraftWindow.ViewModel.SpeechcraftInfoList.FirstOrDefault(x => x.id == this.id);
+                    if (!string.IsNullOrEmpty(edited?.hotkey))
+                    {
+                        SpeechcraftWindow.SpeechcraftDic[edited.hotkey] = edited.text;
+                    }
                 }
             }
             else

@@ -70,6 +70,11 @@ namespace ValdeTec.Views.Windows
 
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
+            // An empty name is not taken: the window stays open for a name or Cancel.
+            if (string.IsNullOrEmpty(inputTb.Text.Trim()))
+            {
+                return;
+            }
             isConfirmed = true;
             ConfirmClicked?.Invoke(inputTb.Text.Trim());
         }

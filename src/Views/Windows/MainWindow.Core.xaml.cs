@@ -92,6 +92,7 @@ namespace ValdeTec.Views.Windows
             {
                 PublicVar.SaveSetting();
             }
+            setTextBoxImeMode(PublicVar.Setting.isUseIme == "2");
             MultiLanguageForXAML.LanService.UpdateCulture(PublicVar.Setting.currentCulture);
             ViewModel.ApplicationTitle = PublicVar.Title;
             ViewModel.Verison = PublicVar.Version;

@@ -569,6 +569,12 @@ namespace ValdeTec.Views.Windows
         }
 
 
+        /// <summary>The address boxes are open while the address is off: the button turns it on, else off.</summary>
+        private void AdbAddress_Click(object sender, RoutedEventArgs e) => StartAdbAddress(ViewModel.IsStartAdbAddressStrEnable);
+
+        /// <summary>The port box is open while the port is off: the button turns it on, else off.</summary>
+        private void AdbPort_Click(object sender, RoutedEventArgs e) => StartAdbAddressPort(ViewModel.IsStartAdbServerPortStrEnable);
+
         public void StartAdbAddress(bool isStart)
         {
             if (isStart)

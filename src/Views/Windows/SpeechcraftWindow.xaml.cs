@@ -265,14 +265,11 @@ public partial class SpeechcraftWindow : UiWindow
             return;
         }
 
-        // Delete or Backspace clears the phrase's hotkey in memory. The dictionary entry and
-        // stored record are removed by TextBox_TextChanged when the box becomes empty.
+        // Delete or Backspace empties the box; TextBox_TextChanged then removes the dictionary
+        // entry and stores the empty hotkey.
         if (e.Key == Key.Delete || e.Key == Key.Back)
         {
-            if (currentSpeechcraft != null)
-            {
-                currentSpeechcraft.hotkey = String.Empty;
-            }
+            ((TextBox)sender).Text = "";
 
             _currentModifiers = ModifierKeys.None;
             _currentKey = Key.None;
