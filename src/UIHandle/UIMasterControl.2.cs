@@ -796,7 +796,11 @@ namespace ValdeTec.UIHandle
         {
             await ForEachPhone(deviceIds, async phone =>
             {
-                phone.IsInstallValdeTec = false;
+                // Without the apk beside the program the phone keeps what it has.
+                if (File.Exists(PhoneControl.appApkPath))
+                {
+                    phone.IsInstallValdeTec = false;
+                }
                 await phone.StartKeyboardServices();
             }, 5);
         }
