@@ -502,6 +502,7 @@ public class UICloud
                     APIAdapter.OpenWhiteClientFail(deviceId, 10002, HttpUtility.JavaScriptStringEncode(order_Devices.ListItem.authUrl),
                         "ip is null",order_Devices.provider?.name,order_Devices.provider?.nameEn,order_Devices.provider?.contact);
                 }
+                OpenedServers[order_Devices.ListItem.server] = true;
                 if (!UIMasterControl.devicePhoneDic.ContainsKey(order_Devices.ListItem.server))
                 {
                     // The first connect is delayed 1.5 seconds; CloudAdbTask only tries items
@@ -546,6 +547,7 @@ public class UICloud
                             order_Devices.provider?.contact);
                     }
 
+                    OpenedServers[order_Devices.ListItem.server] = true;
                     if (!UIMasterControl.devicePhoneDic.ContainsKey(order_Devices.ListItem.server))
                     {
                         AdbTasks.Enqueue(new AdbTaskModel()
@@ -1026,6 +1028,9 @@ public class UICloud
     }
 
     private static ConcurrentQueue<AdbTaskModel> AdbTasks = new ConcurrentQueue<AdbTaskModel>();
+
+    /// <summary>Cloud phone addresses that were opened: adb devices at these addresses are cloud phones.</summary>
+    public static ConcurrentDictionary<string, bool> OpenedServers = new ConcurrentDictionary<string, bool>();
 
 
     public static bool isPullCloudSubscribe=false;

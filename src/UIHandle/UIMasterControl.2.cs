@@ -112,8 +112,8 @@ namespace ValdeTec.UIHandle
             DeviceBrokenDic.TryRemove(deviceData.Serial, out _);
             // A serial with a port is a phone reached over the network.
             var connectType = deviceData.Serial.Contains(':') ? ConnectType.OTG : ConnectType.USB;
-            // Cloud phones are the adb addresses of the subscribed cloud devices.
-            if (UICloud.DeviceIdAuthUrlClients.Values.Any(x => x.ListItem?.server == deviceData.Serial))
+            // Cloud phones are the adb addresses of the subscribed cloud devices that were opened.
+            if (UICloud.OpenedServers.ContainsKey(deviceData.Serial))
             {
                 connectType = ConnectType.Cloud;
             }
