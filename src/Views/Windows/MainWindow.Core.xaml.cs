@@ -206,6 +206,8 @@ namespace ValdeTec.Views.Windows
         /// <summary>Registers with the API server, then asks for this device's abilities: the licence limits come from that answer.</summary>
         private static async Task SignIn()
         {
+            // Limited until the server's answer says otherwise.
+            isLimit = true;
             try
             {
                 await UILogin.Instance.getCurrentLoginInfo();
