@@ -136,7 +136,8 @@ public sealed partial class BackendServer
                 // Licence routes: unpaid, every key refused.
                 case "device.ability":
                     return Ok(("limit_script_tt", "1"), ("limit_script_rcs", "1"), ("limit_files_backup", "1"), ("limit_script_whatsapp", "1"),
-                        ("isLimit", "1"), ("isVip", "0"), ("isExpire", "0"), ("expireHours", "0"), ("isbeenTrialKey", "0"), ("isMustUpdate", "0"));
+                        ("isLimit", "1"), ("isVip", "0"), ("isExpire", "0"), ("expireHours", "0"), ("isbeenTrialKey", "0"), ("isMustUpdate", "0"),
+                        ("latest", UpdateFields.GetValueOrDefault("versionNo") ?? ""));
                 case "device.bindInfo":
                     return Ok(("order", JsonSerializer.Serialize(new
                     {
