@@ -226,7 +226,7 @@ namespace ValdeTec.Network
         }
 
         /// <summary>
-        /// Closes every backend session this service recorded.
+        /// Closes every backend session this service recorded and takes its share card away.
         /// </summary>
         public async Task StopBackSessionInfos()
         {
@@ -243,6 +243,7 @@ namespace ValdeTec.Network
                     var data = MApiHttpClient.CreateDeviceMapField();
                     data.Add("sessionId", info.sessionId.ToString());
                     await MApiHttpClient.Instance.CommonRequest("share.invalid_session", data);
+                    APIAdapter.RemoveUiShare(info.sessionId);
                 }
                 catch (Exception ex)
                 {
@@ -274,9 +275,25 @@ namespace ValdeTec.Network
                 return;
             isStop = true;
             ShareServiceDic.TryRemove(new KeyValuePair<string, ShareService>(ShareId, this));
+            EndSharedPhones();
             foreach (var item in DeviceIdShareIdDic.Where(x => x.Value == ShareId).ToList())
                 DeviceIdShareIdDic.TryRemove(item);
             udpClient.Stop();
+        }
+
+        /// <summary>
+        /// Phones shared out through this service are shared no more.
+        /// </summary>
+        private void EndSharedPhones()
+        {
+            foreach (var deviceId in ShareDeviceIdDic.Keys.ToList())
+            {
+                if (UIMasterControl.devicePhoneDic.TryGetValue(deviceId, out var phone) && phone.isShare && phone.shareId == ShareId)
+                {
+                    phone.EndShare();
+                    APIAdapter.endShare(deviceId);
+                }
+            }
         }
 
         /// <summary>

@@ -933,6 +933,7 @@ public class UICloud
         }
         foreach (var item in removeIds)
         {
+            OpenedServers.TryRemove(item, out _);
             if (UIMasterControl.devicePhoneDic.TryGetValue(item, out var phoneControl))
             {
                 // The flags are set before the disconnect commands run, so the phone controls see
