@@ -85,7 +85,7 @@ namespace ScrcpyNet.Scrcpy
         public string ToArgs()
         {
             var codec = VideoCodec == "1" ? "h265" : VideoCodec == "2" ? "av1" : "h264";
-            var args = $"tunnel_forward=true control=true video_codec={codec} audio={(IsAudio ? "true" : "false")} audio_codec=opus video_bit_rate={Bitrate} stay_awake={(StayAwake ? "true" : "false")} power_off_on_close={(IsAutoStopScreen ? "true" : "false")} cleanup=true send_device_meta=true send_frame_meta=true send_dummy_byte=true send_codec_meta=true";
+            var args = $"tunnel_forward=true control=true video_codec={codec} audio={(IsAudio ? "true" : "false")} audio_codec=opus video_bit_rate={Bitrate} stay_awake={(StayAwake ? "true" : "false")} power_off_on_close={(IsAutoStopScreen ? "true" : "false")} cleanup=true send_device_meta=true send_frame_meta=true send_dummy_byte=true send_codec_meta=true clipboard_autosync=false";
             if (MaxSize > 0)
             {
                 args += $" max_size={MaxSize}";

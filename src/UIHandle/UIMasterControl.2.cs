@@ -721,7 +721,7 @@ namespace ValdeTec.UIHandle
                 }
                 await phone.ExecuteAdb("tcpip 5555");
                 await Task.Delay(2000);
-                var ret = ADBFactory.ConnectDevice($"{ip}:5555");
+                var ret = ADBFactory.ConnectDevice($"{ip}:5555", phone.adbServicePort);
                 if (ret != null && ret.Contains("connected"))
                 {
                     numbers.Add(phone.markNo);
