@@ -137,6 +137,7 @@ public unsafe partial class FfmpegDecoding
             bool wasHorizontal = width > height;
             bool isChanged = width != 0 && wasHorizontal != frameWidth > frameHeight;
             SetOutBuffer(frameWidth, frameHeight);
+            OnVideoSize?.Invoke(frameWidth, frameHeight);
             isDecodeSuccessWH = true;
             setisUseDecodeSuccessWHFlase();
             CurrentIsHorizontal = frameWidth > frameHeight;
@@ -157,6 +158,9 @@ public unsafe partial class FfmpegDecoding
         }
         DecodePacket2();
     }
+
+    /// <summary>The decoded video size changed (a turn, or a new screen size on the phone).</summary>
+    public Action<int, int> OnVideoSize;
 
     private void SetOutBuffer(int newWidth, int newHeight)
     {

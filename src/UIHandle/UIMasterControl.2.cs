@@ -110,8 +110,8 @@ namespace ValdeTec.UIHandle
                 return;
             }
             DeviceBrokenDic.TryRemove(deviceData.Serial, out _);
-            // A serial with a port is a phone reached over the network.
-            var connectType = deviceData.Serial.Contains(':') ? ConnectType.OTG : ConnectType.USB;
+            // A serial with a port, or a wireless-debugging one, is a phone reached over the network.
+            var connectType = deviceData.Serial.Contains(':') || deviceData.Serial.Contains("._adb-tls-connect.") ? ConnectType.OTG : ConnectType.USB;
             // Cloud phones are the adb addresses of the subscribed cloud devices that were opened.
             if (UICloud.OpenedServers.ContainsKey(deviceData.Serial))
             {

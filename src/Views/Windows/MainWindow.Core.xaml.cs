@@ -330,11 +330,11 @@ namespace ValdeTec.Views.Windows
             box.Focus();
         }
 
-        /// <summary>The phones input goes to: with mouse sync on the selection plus the active phone, else the active phone.</summary>
+        /// <summary>The phones input goes to: with keyboard sync on the selection plus the active phone, else the active phone.</summary>
         public List<string> GetInputDeviceId()
         {
             List<string> result = new List<string>();
-            if (PublicVar.Setting.isMouseSyn == "1" && PublicVar.DevicePage != null)
+            if (PublicVar.Setting.isKeyboardSyn == "1" && PublicVar.DevicePage != null)
             {
                 result = new List<string>(PublicVar.DevicePage.ViewModel.SelectedDeviceIds);
             }
