@@ -243,7 +243,8 @@ namespace ValdeTec.Network
                     var data = MApiHttpClient.CreateDeviceMapField();
                     data.Add("sessionId", info.sessionId.ToString());
                     await MApiHttpClient.Instance.CommonRequest("share.invalid_session", data);
-                    APIAdapter.RemoveUiShare(info.sessionId);
+                    // Posted: the UI thread may be the one waiting for this stop (MainWindow.Quit).
+                    _ = Task.Run(() => APIAdapter.RemoveUiShare(info.sessionId));
                 }
                 catch (Exception ex)
                 {
@@ -291,7 +292,8 @@ namespace ValdeTec.Network
                 if (UIMasterControl.devicePhoneDic.TryGetValue(deviceId, out var phone) && phone.isShare && phone.shareId == ShareId)
                 {
                     phone.EndShare();
-                    APIAdapter.endShare(deviceId);
+                    // Posted, as in StopBackSessionInfos.
+                    _ = Task.Run(() => APIAdapter.endShare(deviceId));
                 }
             }
         }

@@ -1014,7 +1014,7 @@ namespace ValdeTec.UIHandle
                     {
                         APIAdapter.OnSendFileNotifyFail(deviceId, 0, Path.GetFileName(paths[i]), i + 1, isDistribute);
                     }
-                    sendFileCts.TryRemove(deviceId, out _);
+                    sendFileCts.TryRemove(new KeyValuePair<string, CancellationTokenSource>(deviceId, cts));
                     return;
                 }
                 APIAdapter.OnSendFileNotifyBegin(paths.Count, deviceId, isDistribute);
@@ -1025,12 +1025,25 @@ namespace ValdeTec.UIHandle
                     {
                         break;
                     }
-                    bool isApk = isAutoInstall && Path.GetExtension(path).Equals(".apk", StringComparison.OrdinalIgnoreCase);
-                    var ret = isApk ? await phone.ExecuteAdb($"install -r -g \"{path}\"") : await phone.ExecuteAdb($"push \"{path}\" \"{SendFileFolder(path)}\"");
+                    bool isApk = isAutoInstall && (path.EndsWith(".apk", StringComparison.OrdinalIgnoreCase) || path.EndsWith(".apk.1", StringComparison.OrdinalIgnoreCase));
+                    bool isXapk = isAutoInstall && path.EndsWith(".xapk", StringComparison.OrdinalIgnoreCase);
+                    var ret = isApk ? await phone.ExecuteAdb($"install -r -g \"{path}\"")
+                        : isXapk ? await InstallXapk(phone, path)
+                        : await phone.ExecuteAdb($"push \"{path}\" \"{SendFileFolder(path)}\"");
+                    // A stopped send reports nothing more; the windows have settled its rows.
+                    if (cts.IsCancellationRequested)
+                    {
+                        break;
+                    }
                     if (ret.ExitCode == 0)
                     {
+                        // A file before the phone's last moves its bar by one file's share (count
+                        // 1 of 1); -1 then ends the file.
+                        if (success + fail < paths.Count - 1)
+                        {
+                            APIAdapter.OnSendFileNotifySuccess(deviceId, 1, Path.GetFileName(path), fail, 1, isDistribute);
+                        }
                         success++;
-                        // -1 ends one file; any other count would be bytes of the current file.
                         APIAdapter.OnSendFileNotifySuccess(deviceId, -1, Path.GetFileName(path), fail, paths.Count, isDistribute);
                     }
                     else
@@ -1039,8 +1052,38 @@ namespace ValdeTec.UIHandle
                         APIAdapter.OnSendFileNotifyFail(deviceId, success, Path.GetFileName(path), fail, isDistribute);
                     }
                 }
-                sendFileCts.TryRemove(deviceId, out _);
+                sendFileCts.TryRemove(new KeyValuePair<string, CancellationTokenSource>(deviceId, cts));
             });
+        }
+
+        /// <summary>
+        /// An .xapk is a zip of split apks (installed together) and obb data (pushed to
+        /// /sdcard/Android/obb).
+        /// </summary>
+        private static async Task<PhoneControl.ShellResult> InstallXapk(PhoneControl phone, string path)
+        {
+            var dir = Directory.CreateTempSubdirectory("xapk-").FullName;
+            try
+            {
+                System.IO.Compression.ZipFile.ExtractToDirectory(path, dir);
+                var apks = Directory.GetFiles(dir, "*.apk");
+                var ret = await phone.ExecuteAdb("install-multiple -r -g " + string.Join(" ", apks.Select(x => $"\"{x}\"")));
+                var obb = Path.Combine(dir, "Android", "obb");
+                if (ret.ExitCode == 0 && Directory.Exists(obb))
+                {
+                    ret = await phone.ExecuteAdb($"push \"{obb}\" /sdcard/Android/");
+                }
+                return ret;
+            }
+            catch (Exception ex)
+            {
+                FlashLogger.Error("xapk " + path, ex);
+                return new PhoneControl.ShellResult { ExitCode = 1 };
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         /// <summary>

@@ -411,6 +411,8 @@ namespace ValdeTec.Views.Windows
                 {
                     item.Progress = 100;
                     ViewModel.FailCount++;
+                    // The row is settled: the total bar and the summary follow as on success.
+                    OnSendFileNotifySuccess(deviceid, 0, fileName, 0, 1);
                 }
                 else
                 {
