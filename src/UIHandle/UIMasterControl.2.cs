@@ -1027,7 +1027,7 @@ namespace ValdeTec.UIHandle
                     }
                     bool isApk = isAutoInstall && (path.EndsWith(".apk", StringComparison.OrdinalIgnoreCase) || path.EndsWith(".apk.1", StringComparison.OrdinalIgnoreCase));
                     bool isXapk = isAutoInstall && path.EndsWith(".xapk", StringComparison.OrdinalIgnoreCase);
-                    var ret = isApk ? await phone.ExecuteAdb($"install -r -g \"{path}\"")
+                    var ret = isApk ? await InstallApk(phone, path)
                         : isXapk ? await InstallXapk(phone, path)
                         : await phone.ExecuteAdb($"push \"{path}\" \"{SendFileFolder(path)}\"");
                     // A stopped send reports nothing more; the windows have settled its rows.
@@ -1054,6 +1054,27 @@ namespace ValdeTec.UIHandle
                 }
                 sendFileCts.TryRemove(new KeyValuePair<string, CancellationTokenSource>(deviceId, cts));
             });
+        }
+
+        /// <summary>
+        /// adb installs only files named .apk, so an .apk.1 goes through a copy.
+        /// </summary>
+        private static async Task<PhoneControl.ShellResult> InstallApk(PhoneControl phone, string path)
+        {
+            if (path.EndsWith(".apk", StringComparison.OrdinalIgnoreCase))
+            {
+                return await phone.ExecuteAdb($"install -r -g \"{path}\"");
+            }
+            var copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".apk");
+            File.Copy(path, copy);
+            try
+            {
+                return await phone.ExecuteAdb($"install -r -g \"{copy}\"");
+            }
+            finally
+            {
+                File.Delete(copy);
+            }
         }
 
         /// <summary>
