@@ -43,6 +43,8 @@ namespace Wpf.Ui.Controls
                 <ControlTemplate NS TargetType="ui:Dialog">
                   <Grid Background="{DynamicResource SmokeFillColorDefaultBrush}">
                     <Border Width="{TemplateBinding DialogWidth}" Height="{TemplateBinding DialogHeight}"
+                            MaxWidth="{Binding ActualWidth, RelativeSource={RelativeSource TemplatedParent}}"
+                            MaxHeight="{Binding ActualHeight, RelativeSource={RelativeSource TemplatedParent}}"
                             HorizontalAlignment="Center" VerticalAlignment="Center" CornerRadius="8" BorderThickness="1"
                             Background="{DynamicResource ApplicationBackgroundBrush}" BorderBrush="{DynamicResource CardBorderBrush}"
                             TextElement.Foreground="{DynamicResource TextFillColorPrimaryBrush}">
