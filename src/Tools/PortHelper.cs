@@ -128,7 +128,9 @@ namespace ValdeTec.Tools
                 {
                     continue;
                 }
-                bool isListen = parts[0] == "UDP" || parts.Length >= 5 && parts[3] == "LISTENING";
+                // The state word is translated on some Windows languages; a listening socket has no
+                // foreign address.
+                bool isListen = parts[0] == "UDP" || parts.Length >= 5 && (parts[2] == "0.0.0.0:0" || parts[2] == "[::]:0");
                 list.Add((localPort, isListen, pid));
             }
             return list;

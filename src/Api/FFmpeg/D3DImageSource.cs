@@ -346,7 +346,8 @@ namespace ValdeTec.Api.FFmpeg
             titleHeight = _titleHeight;
             isFixed = _isFixed;
             Stretch = Stretch.Fill;
-            PreviewMouseDown += (s, e) => textBox1?.Focus();
+            // Keys go to the input box of the window the view is in.
+            PreviewMouseDown += (s, e) => (Window.GetWindow(this) is Views.Windows.HostDeviceWindow window ? window.textBox1 : textBox1)?.Focus();
             IsSupportD3d11 = true;
             IsInitComple = true;
         }
@@ -441,11 +442,11 @@ namespace ValdeTec.Api.FFmpeg
             bool isTurned = currentangle % 2 == 1;
             Width = isTurned ? displayHeight : displayWidth;
             Height = isTurned ? displayWidth : displayHeight;
-            // The page's holder was sized for the first frame; it follows the view.
+            // The page's holder was sized for the first frame; it takes the view's size after the turn.
             if (Parent is FrameworkElement holder)
             {
-                holder.Width = Width;
-                holder.Height = Height;
+                holder.Width = displayWidth;
+                holder.Height = displayHeight;
             }
         }
 

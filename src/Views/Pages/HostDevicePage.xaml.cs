@@ -182,7 +182,9 @@ public partial class HostDevicePage : UiPage, INavigableView<HostDeviceViewModel
         };
         if (isRe)
         {
-            this.viewbox = new Viewbox();
+            // ClearContentControl left the page's viewbox at zero size.
+            viewbox.ClearValue(WidthProperty);
+            viewbox.ClearValue(HeightProperty);
         }
         this.viewbox.Child = contentControl;
         // On a re-create the running decoder is pointed at the new surface and the layout is
@@ -1162,7 +1164,7 @@ public partial class HostDevicePage : UiPage, INavigableView<HostDeviceViewModel
                     Point originalPoint = this.TranslatePoint(new Point(0, 0), PublicVar.ThisWin);
                     double relativeX = originalPoint.X + point.X;
                     double relativeY = originalPoint.Y + point.Y;
-                    ((Image)e.OriginalSource).CaptureMouse();
+                    (e.OriginalSource as UIElement)?.CaptureMouse();
                     LeftButtonDown(point.X, point.Y, relativeX, relativeY, PublicVar.ThisWin.textBox1);
                     break;
                 }
@@ -1193,7 +1195,7 @@ public partial class HostDevicePage : UiPage, INavigableView<HostDeviceViewModel
                     if (point.Y < 0) point.Y = 0;
                     if (point.Y > gridImg.ActualHeight) point.Y = gridImg.ActualHeight;
                     LeftButtonUp(point.X, point.Y);
-                    ((Image)e.OriginalSource).ReleaseMouseCapture();
+                    (e.OriginalSource as UIElement)?.ReleaseMouseCapture();
                     break;
                 }
             case MouseButton.Right:
@@ -1214,7 +1216,7 @@ public partial class HostDevicePage : UiPage, INavigableView<HostDeviceViewModel
         Point originalPoint = this.TranslatePoint(new Point(0, 0), PublicVar.ThisWin);
         double relativeX = originalPoint.X + point.X;
         double relativeY = originalPoint.Y + point.Y;
-        ((Image)e.OriginalSource).CaptureMouse();
+        (e.OriginalSource as UIElement)?.CaptureMouse();
         LeftButtonDown(point.X, point.Y, relativeX, relativeY, PublicVar.ThisWin.textBox1);
     }
     /// <summary>
@@ -1308,7 +1310,7 @@ public partial class HostDevicePage : UiPage, INavigableView<HostDeviceViewModel
         if (point.Y < 0) point.Y = 0;
         if (point.Y > gridImg.ActualHeight) point.Y = gridImg.ActualHeight;
         LeftButtonUp(point.X, point.Y);
-        ((Image)e.OriginalSource).ReleaseMouseCapture();
+        (e.OriginalSource as UIElement)?.ReleaseMouseCapture();
     }
     /// <summary>
     /// Release must be remapped exactly like the press, or the device sees the finger lift

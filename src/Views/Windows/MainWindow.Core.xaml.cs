@@ -324,6 +324,11 @@ namespace ValdeTec.Views.Windows
         /// <summary>Makes the phone the keyboard target; the hidden box takes the keys at the click point (where the IME shows).</summary>
         public void ActiveControHost(string deviceId, double x, double y, TextBox box)
         {
+            // A phone shown in its own window takes keys in that window's box.
+            if (box == textBox1 && PublicVar.HostDeviceWindowDic.TryGetValue(deviceId, out var window))
+            {
+                box = window.textBox1;
+            }
             activeDeviceId = deviceId;
             Canvas.SetLeft(box, x);
             Canvas.SetTop(box, y);
