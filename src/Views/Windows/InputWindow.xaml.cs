@@ -70,8 +70,9 @@ namespace ValdeTec.Views.Windows
 
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
-            // An empty name is not taken: the window stays open for a name or Cancel.
-            if (string.IsNullOrEmpty(inputTb.Text.Trim()))
+            // An empty name is not taken: the window stays open for a name or Cancel. While a
+            // question is shown over the window, Enter does not confirm again.
+            if (string.IsNullOrEmpty(inputTb.Text.Trim()) || RootDialog.Visibility == Visibility.Visible)
             {
                 return;
             }
