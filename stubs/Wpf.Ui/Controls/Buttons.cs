@@ -106,9 +106,22 @@ namespace Wpf.Ui.Controls
     {
     }
 
-    /// <summary>On/off switch.</summary>
+    /// <summary>On/off switch; its text says which.</summary>
     public class ToggleSwitch : ToggleButton
     {
+        public ToggleSwitch() => Content = "Off";
+
+        protected override void OnChecked(RoutedEventArgs e)
+        {
+            Content = "On";
+            base.OnChecked(e);
+        }
+
+        protected override void OnUnchecked(RoutedEventArgs e)
+        {
+            Content = "Off";
+            base.OnUnchecked(e);
+        }
     }
 
     /// <summary>Shows a <see cref="SymbolRegular"/> icon as a glyph of the Segoe MDL2 Assets font.</summary>
