@@ -89,8 +89,18 @@ public class LocalDataTests : IClassFixture<LocalDb>
     private static async Task Connect(string serial, string model, int no)
     {
         PublicVar.UpdatePhoneChangeAction.Post(new Android { onlyMark = serial, markName = model, markNo = no, extend = "1" });
-        for (int i = 0; i < 100 && await Db.FindAsync<Android>(x => x.onlyMark == serial) == null; i++)
+        await Until(async () => await Db.FindAsync<Android>(x => x.onlyMark == serial) != null);
+    }
+
+    /// <summary>The ActionBlock writes in the background: waits up to 15 s for its row.</summary>
+    private static async Task Until(Func<Task<bool>> done)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(15);
+        while (!await done())
+        {
+            Assert.True(DateTime.UtcNow < deadline, "the row was not written in 15 s");
             await Task.Delay(20);
+        }
     }
 
     private static async Task<List<string>> GroupNamesInOrder() =>
@@ -139,8 +149,7 @@ public class LocalDataTests : IClassFixture<LocalDb>
         PublicVar.SetLastConnectPhoneInfo("t1-serial-r", "Pixel", 4, "1");
 
         await UIMasterControl.Instance.setDeviceRemark("t1-serial-r", "shelf 2");
-        for (int i = 0; i < 100 && (await Db.FindAsync<Android>(x => x.onlyMark == "t1-serial-r"))?.remark == null; i++)
-            await Task.Delay(20);
+        await Until(async () => (await Db.FindAsync<Android>(x => x.onlyMark == "t1-serial-r"))?.remark != null);
         await UILogin.Instance.editPhoneInfo("t1-serial-r", "Desk", 8);
 
         Assert.Equal("shelf 2", UIMasterControl.Instance.getDeviceRemark("t1-serial-r"));

@@ -1,3 +1,5 @@
+// Plain stand-in for the native Direct3D renderers of the first commit (small canvas and host views):
+// they draw through WPF WriteableBitmaps, see each class.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
