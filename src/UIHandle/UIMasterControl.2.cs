@@ -149,6 +149,11 @@ namespace ValdeTec.UIHandle
         {
             if (devicePhoneDic.TryGetValue(deviceId, out var phone))
             {
+                // The phone comes back as a thumbnail, so its open host view is closed first.
+                if (PublicVar.HostDevicePageDic.TryGetValue(deviceId, out var page))
+                {
+                    PublicVar.ThisWin.InvokeOnUiThreadIfRequired(() => page.Close(true));
+                }
                 // A stopped phone is not restarted by the connect worker, so a new one is made.
                 if (phone.isStop)
                 {
