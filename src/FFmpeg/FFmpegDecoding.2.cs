@@ -91,6 +91,11 @@ public unsafe partial class FfmpegDecoding
                 if (pkt->size > 0)
                 {
                     DecodePacket();
+                    // A decode error stops the phone, which frees the parser.
+                    if (isStop)
+                    {
+                        return;
+                    }
                 }
             }
         }

@@ -909,7 +909,7 @@ namespace ValdeTec.UIHandle
             {
                 return new List<FileData>();
             }
-            var output = (await phone.ExecuteRemoteCommand2($"ls -1 -p \"{root}/\"")).Output;
+            var output = (await phone.ExecuteRemoteCommand2($"ls -1 -p {ShellPath(root + "/")}")).Output;
             return output.Where(x => x.Length > 0 && !x.StartsWith("ls:")).Select(x => new FileData { isFile = !x.EndsWith("/"), Name = x.TrimEnd('/') }).ToList();
         }
 
@@ -936,7 +936,8 @@ namespace ValdeTec.UIHandle
             }
             progress?.Report(0);
             Directory.CreateDirectory(savePath);
-            var ret = await phone.ExecuteAdb($"pull -a \"{path}\" \"{savePath}\"");
+            // A drive root ends in \, which would escape the closing quote.
+            var ret = await phone.ExecuteAdb($"pull -a \"{path}\" \"{(savePath.EndsWith('\\') ? savePath + "\\" : savePath)}\"");
             progress?.Report(100);
             return ret.ExitCode == 0 ? UIResponse.Success("", savePath) : UIResponse.Fail(string.Join("\n", ret.Error));
         }
@@ -947,8 +948,16 @@ namespace ValdeTec.UIHandle
             {
                 return UIResponse.Fail("device no find");
             }
-            var ret = await phone.ExecuteRemoteCommand2(isFolder ? $"rm -rf \"{path}\"" : $"rm -f \"{path}\"");
+            var ret = await phone.ExecuteRemoteCommand2(isFolder ? $"rm -rf {ShellPath(path)}" : $"rm -f {ShellPath(path)}");
             return ret.ExitCode == 0 ? UIResponse.Success("") : UIResponse.Fail(string.Join("\n", ret.Error));
+        }
+
+        /// <summary>
+        /// A phone path as one word of the phone's shell: adb hands the shell words on unquoted.
+        /// </summary>
+        private static string ShellPath(string path)
+        {
+            return "'" + path.Replace("'", "'\\''") + "'";
         }
 
         /// <summary>
@@ -1032,9 +1041,19 @@ namespace ValdeTec.UIHandle
                     }
                     bool isApk = isAutoInstall && (path.EndsWith(".apk", StringComparison.OrdinalIgnoreCase) || path.EndsWith(".apk.1", StringComparison.OrdinalIgnoreCase));
                     bool isXapk = isAutoInstall && path.EndsWith(".xapk", StringComparison.OrdinalIgnoreCase);
-                    var ret = isApk ? await InstallApk(phone, path)
-                        : isXapk ? await InstallXapk(phone, path)
-                        : await phone.ExecuteAdb($"push \"{path}\" \"{SendFileFolder(path)}\"");
+                    PhoneControl.ShellResult ret;
+                    try
+                    {
+                        ret = isApk ? await InstallApk(phone, path)
+                            : isXapk ? await InstallXapk(phone, path)
+                            : await phone.ExecuteAdb($"push \"{path}\" \"{SendFileFolder(path)}\"");
+                    }
+                    catch (Exception ex)
+                    {
+                        // e.g. the file was moved away: the phone is told of a failed file.
+                        FlashLogger.Error("send " + path, ex);
+                        ret = new PhoneControl.ShellResult { ExitCode = 1 };
+                    }
                     // A stopped send reports nothing more; the windows have settled its rows.
                     if (cts.IsCancellationRequested)
                     {
@@ -1332,6 +1351,7 @@ namespace ValdeTec.UIHandle
                 executeAutoJs(ids, filePath, item.id);
                 return Task.CompletedTask;
             });
+            excuteDevicesTask.TryRemove(item.id, out _);
             if (!item.isStopRecordOperate)
             {
                 APIAdapter.ExecuteAutojsOperateComple(item);
