@@ -55,9 +55,9 @@ namespace ValdeTec.Network
             long now = Environment.TickCount64;
             foreach (var item in unacked)
             {
-                if (now - item.Value.sentAt >= ResendMs)
+                // A segment acked meanwhile is not put back.
+                if (now - item.Value.sentAt >= ResendMs && unacked.TryUpdate(item.Key, (item.Value.segment, now), item.Value))
                 {
-                    unacked[item.Key] = (item.Value.segment, now);
                     base.UDPWriteHandle(item.Value.segment);
                 }
             }

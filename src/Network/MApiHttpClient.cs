@@ -176,6 +176,7 @@ namespace ValdeTec.Network
             if (response.Code != UIResponseCode.Success)
             {
                 isBackHeartSuccess = false;
+                PublicVar.limit_script_tt = PublicVar.limit_script_rcs = PublicVar.limit_files_backup = PublicVar.limit_script_whatsapp = true;
                 APIAdapter.LimitChange(true);
                 return;
             }

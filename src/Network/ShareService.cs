@@ -226,31 +226,46 @@ namespace ValdeTec.Network
         }
 
         /// <summary>
-        /// Closes every backend session this service recorded and takes its share card away.
+        /// Closes every backend session this service recorded or received and takes its share card
+        /// away.
         /// </summary>
         public async Task StopBackSessionInfos()
         {
-            List<BackSessionInfo> infos;
-            lock (backSessionInfos)
-            {
-                infos = backSessionInfos.ToList();
-                backSessionInfos.Clear();
-            }
-            foreach (var info in infos)
+            foreach (var sessionId in TakeSessionIds())
             {
                 try
                 {
                     var data = MApiHttpClient.CreateDeviceMapField();
-                    data.Add("sessionId", info.sessionId.ToString());
+                    data.Add("sessionId", sessionId.ToString());
                     await MApiHttpClient.Instance.CommonRequest("share.invalid_session", data);
                     // Posted: the UI thread may be the one waiting for this stop (MainWindow.Quit).
-                    _ = Task.Run(() => APIAdapter.RemoveUiShare(info.sessionId));
+                    _ = Task.Run(() => APIAdapter.RemoveUiShare(sessionId));
                 }
                 catch (Exception ex)
                 {
                     FlashLogger.Error(ex.Message, ex);
                 }
             }
+        }
+
+        /// <summary>
+        /// The sessions this service recorded (sharing) and received (receiving); both lists are
+        /// emptied.
+        /// </summary>
+        private List<long> TakeSessionIds()
+        {
+            var ids = new List<long>();
+            lock (backSessionInfos)
+            {
+                ids.AddRange(backSessionInfos.Select(x => x.sessionId));
+                backSessionInfos.Clear();
+            }
+            if (BeShareIdBackSessionIdDic.TryRemove(ShareId, out var received))
+            {
+                lock (received)
+                    ids.AddRange(received);
+            }
+            return ids;
         }
 
         /// <summary>Queued send (in order).</summary>
@@ -306,14 +321,23 @@ namespace ValdeTec.Network
         {
             if (isStop)
                 return;
-            var sessionIds = new List<long>();
-            lock (backSessionInfos)
-                sessionIds.AddRange(backSessionInfos.Select(x => x.sessionId));
-            if (BeShareIdBackSessionIdDic.TryGetValue(ShareId, out var received))
-                sessionIds.AddRange(received);
-            APIAdapter.ShareBroken(ShareId, tarEmail, tarHostName, sessionIds);
-            MarkReceivedBroken(ShareDeviceIdDic.Keys);
-            Stop();
+            // Runs on the link's receive thread, which must not see an exception.
+            try
+            {
+                var sessionIds = new List<long>();
+                lock (backSessionInfos)
+                    sessionIds.AddRange(backSessionInfos.Select(x => x.sessionId));
+                if (BeShareIdBackSessionIdDic.TryGetValue(ShareId, out var received))
+                    lock (received)
+                        sessionIds.AddRange(received);
+                APIAdapter.ShareBroken(ShareId, tarEmail, tarHostName, sessionIds);
+                MarkReceivedBroken(ShareDeviceIdDic.Keys);
+                Stop();
+            }
+            catch (Exception ex)
+            {
+                FlashLogger.Error(ex.Message, ex);
+            }
         }
 
         private void MarkReceivedBroken(IEnumerable<string> deviceIds)
@@ -337,9 +361,12 @@ namespace ValdeTec.Network
             return null;
         }
 
-        private static IEnumerable<PhoneControl> FindPhones(string ids)
+        /// <summary>
+        /// The named devices this service carries; a peer reaches no other phone.
+        /// </summary>
+        private IEnumerable<PhoneControl> FindPhones(string ids)
         {
-            return (ids ?? "").Split(",", StringSplitOptions.RemoveEmptyEntries).Select(FindPhone).Where(x => x != null);
+            return (ids ?? "").Split(",", StringSplitOptions.RemoveEmptyEntries).Select(FindPhone).Where(x => x != null && ShareDeviceIdDic.ContainsKey(x.deviceId));
         }
 
         private void Recieve(MessageBuffer msg)
@@ -451,8 +478,10 @@ namespace ValdeTec.Network
                         }
                     case CMD.stopUDP:
                         {
-                            // The peer ended the share on purpose.
+                            // The peer ended the share on purpose: its cards go here too.
                             APIAdapter.sendStop(ShareId, tarEmail, tarHostName);
+                            foreach (var sessionId in TakeSessionIds())
+                                _ = Task.Run(() => APIAdapter.RemoveUiShare(sessionId));
                             MarkReceivedBroken(ShareDeviceIdDic.Keys);
                             Stop();
                             break;
