@@ -201,12 +201,15 @@ namespace ValdeTec.Network
             {
                 APIAdapter.updateLoad(true, data.GetValueOrDefault("latest") ?? "");
             }
-            else if (!string.IsNullOrEmpty(PublicVar.Latest) && PublicVar.Latest != PublicVar.Version)
+            else if (!isUpdateOffered && !string.IsNullOrEmpty(PublicVar.Latest) && PublicVar.Latest != PublicVar.Version)
             {
-                // A newer version is offered; ShowUpdate leaves out one the user postponed.
+                // A newer version is offered once a run; ShowUpdate leaves out one the user postponed.
+                isUpdateOffered = true;
                 APIAdapter.updateLoad(false, PublicVar.Latest);
             }
         }
+
+        private static bool isUpdateOffered;
 
         private static bool IsFlag(Dictionary<string, string> data, string key, string value)
         {
