@@ -238,8 +238,7 @@ namespace ValdeTec.Network
                     var data = MApiHttpClient.CreateDeviceMapField();
                     data.Add("sessionId", sessionId.ToString());
                     await MApiHttpClient.Instance.CommonRequest("share.invalid_session", data);
-                    // Posted: the UI thread may be the one waiting for this stop (MainWindow.Quit).
-                    _ = Task.Run(() => APIAdapter.RemoveUiShare(sessionId));
+                    APIAdapter.RemoveUiShare(sessionId);
                 }
                 catch (Exception ex)
                 {
@@ -307,8 +306,7 @@ namespace ValdeTec.Network
                 if (UIMasterControl.devicePhoneDic.TryGetValue(deviceId, out var phone) && phone.isShare && phone.shareId == ShareId)
                 {
                     phone.EndShare();
-                    // Posted, as in StopBackSessionInfos.
-                    _ = Task.Run(() => APIAdapter.endShare(deviceId));
+                    APIAdapter.endShare(deviceId);
                 }
             }
         }
@@ -481,7 +479,7 @@ namespace ValdeTec.Network
                             // The peer ended the share on purpose: its cards go here too.
                             APIAdapter.sendStop(ShareId, tarEmail, tarHostName);
                             foreach (var sessionId in TakeSessionIds())
-                                _ = Task.Run(() => APIAdapter.RemoveUiShare(sessionId));
+                                APIAdapter.RemoveUiShare(sessionId);
                             MarkReceivedBroken(ShareDeviceIdDic.Keys);
                             Stop();
                             break;

@@ -320,33 +320,7 @@ namespace ValdeTec.Views.Windows
                         item.Progress = progress;
                     }
                 }
-                // The overall bar is the integer mean of per-device progress, so it only reaches
-                // 100 when every device is at 100, whether it succeeded or failed.
-                ViewModel.TotalProgressBar = ViewModel.FileItem.Sum(x => x.Progress) / ViewModel.FileItem.Count;
-                if (ViewModel.TotalProgressBar == 100)
-                {
-                    if (ViewModel.FileItem.Any(x => x.IsFail))
-                    {
-                        gridprogress.Visibility = Visibility.Hidden;
-                        stackPanelprogress.Visibility = Visibility.Hidden;
-                        StopSendBtn.Visibility = Visibility.Hidden;
-                        BeSendBtn.Visibility = Visibility.Visible;
-                        var statistics = StatisticsCount();
-                        PublicVar.ShowMeg(MultiLanguageForXAML.LanService.Get("fileDistribute.stopTitle").Replace("{count}", statistics.Item2).Replace("{totleCount}", statistics.Item1));
-                    }
-                    else
-                    {
-                        // The guard stops the success message from showing again after the user
-                        // has already stopped the transfer.
-                        if (isSendIng)
-                        {
-                            SendSuccessUi();
-                        }
-                    }
-                    // Clearing the flag here lets the window close without the interrupt prompt
-                    // once everything has finished.
-                    isSendIng = false;
-                }
+                UpdateTotal();
             }
         }
 
@@ -390,6 +364,40 @@ namespace ValdeTec.Views.Windows
             return new Tuple<string, string>(tatlecount.ToString(), successcount.ToString());
         }
 
+        /// <summary>
+        /// The overall bar from the rows; at 100 the send is over and its summary is shown.
+        /// </summary>
+        private void UpdateTotal()
+        {
+            // The overall bar is the integer mean of per-device progress, so it only reaches
+            // 100 when every device is at 100, whether it succeeded or failed.
+            ViewModel.TotalProgressBar = ViewModel.FileItem.Sum(x => x.Progress) / ViewModel.FileItem.Count;
+            if (ViewModel.TotalProgressBar == 100)
+            {
+                if (ViewModel.FileItem.Any(x => x.IsFail))
+                {
+                    gridprogress.Visibility = Visibility.Hidden;
+                    stackPanelprogress.Visibility = Visibility.Hidden;
+                    StopSendBtn.Visibility = Visibility.Hidden;
+                    BeSendBtn.Visibility = Visibility.Visible;
+                    var statistics = StatisticsCount();
+                    PublicVar.ShowMeg(MultiLanguageForXAML.LanService.Get("fileDistribute.stopTitle").Replace("{count}", statistics.Item2).Replace("{totleCount}", statistics.Item1));
+                }
+                else
+                {
+                    // The guard stops the success message from showing again after the user
+                    // has already stopped the transfer.
+                    if (isSendIng)
+                    {
+                        SendSuccessUi();
+                    }
+                }
+                // Clearing the flag here lets the window close without the interrupt prompt
+                // once everything has finished.
+                isSendIng = false;
+            }
+        }
+
         public void OnSendFileNotifyFail(String deviceid, int count, String fileName, long fallcount)
         {
             var item = ViewModel.FileItem.FirstOrDefault(x => x.DeviceId == deviceid);
@@ -412,7 +420,7 @@ namespace ValdeTec.Views.Windows
                     item.Progress = 100;
                     ViewModel.FailCount++;
                     // The row is settled: the total bar and the summary follow as on success.
-                    OnSendFileNotifySuccess(deviceid, 0, fileName, 0, 1);
+                    UpdateTotal();
                 }
                 else
                 {

@@ -479,16 +479,31 @@ namespace ValdeTec.Views.Windows
         public static void Quit()
         {
             isStop = true;
-            try
-            {
-                Task.Run(() => UIShare.Instance.stopShare("")).Wait(3000);
-                Task.Run(() => Session.Stop()).Wait(3000);
-            }
-            catch (Exception ex)
-            {
-                FlashLogger.Error(ex.Message, ex);
-            }
+            WaitPumping(Task.Run(() => UIShare.Instance.stopShare("")), 3000);
+            WaitPumping(Task.Run(() => Session.Stop()), 3000);
             Environment.Exit(0);
+        }
+
+        /// <summary>
+        /// Waits for the task at most timeoutMs while this (UI) thread keeps running what the task
+        /// asks of it, such as the share cards it takes away.
+        /// </summary>
+        private static void WaitPumping(Task task, int timeoutMs)
+        {
+            var frame = new DispatcherFrame();
+            var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(timeoutMs) };
+            timer.Tick += (s, e) => frame.Continue = false;
+            task.ContinueWith(t =>
+            {
+                if (t.Exception != null)
+                {
+                    FlashLogger.Error(t.Exception.Message, t.Exception);
+                }
+                frame.Continue = false;
+            });
+            timer.Start();
+            Dispatcher.PushFrame(frame);
+            timer.Stop();
         }
     }
 }
