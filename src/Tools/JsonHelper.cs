@@ -15,7 +15,7 @@ namespace ValdeTec.Tools
 
         public static T ToObject<T>(this string json)
         {
-            return JsonConvert.DeserializeObject<T>(json);
+            return string.IsNullOrEmpty(json) ? default : JsonConvert.DeserializeObject<T>(json);
         }
 
         /// <summary>

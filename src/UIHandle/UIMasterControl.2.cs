@@ -1344,12 +1344,20 @@ namespace ValdeTec.UIHandle
 
         private async Task batControl(string filePath, List<string> deviceIds, RecordIngItem item, int exectCount, int minTimeSecond, bool isRandomTime)
         {
-            await RepeatRuns(item, () =>
+            await RepeatRuns(item, async () =>
             {
                 // Only phones still tracked for this run get the script.
-                var ids = excuteDevicesTask.TryGetValue(item.id, out var tracked) ? tracked.Select(x => x.deviceId).ToList() : new List<string>();
-                executeAutoJs(ids, filePath, item.id);
-                return Task.CompletedTask;
+                var tracked = excuteDevicesTask.TryGetValue(item.id, out var items) ? items : new List<AutojsOperateItem>();
+                // Each phone's end (APIAdapter.BatEnd/AutoJsEnd) clears its isIng; a phone the script is not started on here counts as ended.
+                foreach (var x in tracked)
+                {
+                    x.isIng = devicePhoneDic.TryGetValue(x.deviceId, out var phone) && !phone.isBeShare;
+                }
+                executeAutoJs(tracked.Select(x => x.deviceId).ToList(), filePath, item.id);
+                while (tracked.Any(x => x.isIng))
+                {
+                    await Task.Delay(500, item._cancellationTokenSources.Token);
+                }
             });
             excuteDevicesTask.TryRemove(item.id, out _);
             if (!item.isStopRecordOperate)
