@@ -251,6 +251,7 @@ public sealed partial class BackendServer
         {
             reply.data["expireDate"] = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss");
             reply.data["lastIp"] = remote.ToString();
+            reply.data["udp"] = "127.0.0.1:" + Link.Port;
         }
         return reply;
     }

@@ -1,4 +1,4 @@
-// Stand-in for the vendor's API server (and host of its share relay), written for ValdeTec.
+// Stand-in for the vendor's API server (and host of its share relay and UDP link), written for ValdeTec.
 // A minimal HTTP/1.1 server on 127.0.0.1 over TcpListener: POST /api takes the program's
 // RequestMessage envelope (JSON body, or multipart with the envelope in the "data" part),
 // GET /files/{id}/{part} serves uploaded backup files, GET /cloud/open answers that the cloud
@@ -20,6 +20,8 @@ public sealed partial class BackendServer : IDisposable
     private readonly CancellationTokenSource stopping = new();
 
     public ShareRelay Relay { get; } = new ShareRelay();
+    /// <summary>The backend UDP link; device.register names it as "udp".</summary>
+    public ShareLink Link { get; } = new ShareLink();
     /// <summary>The port listened on; the chosen one when 0 was asked for.</summary>
     public int Port { get; private set; }
     /// <summary>The API base address (the program posts to ApiUrl + "/api").</summary>
@@ -38,6 +40,7 @@ public sealed partial class BackendServer : IDisposable
         listener.Start();
         Port = ((IPEndPoint)listener.LocalEndpoint).Port;
         _ = AcceptLoop();
+        Link.Start();
         return this;
     }
 
@@ -45,6 +48,7 @@ public sealed partial class BackendServer : IDisposable
     {
         stopping.Cancel();
         listener.Stop();
+        Link.Dispose();
         foreach (var client in connections.Keys)
         {
             client.Close();
