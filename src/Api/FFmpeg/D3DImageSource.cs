@@ -2,6 +2,7 @@
 // they draw through WPF WriteableBitmaps, see each class.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using SharpDX.Direct2D1;
@@ -350,8 +351,38 @@ namespace ValdeTec.Api.FFmpeg
             Stretch = Stretch.Fill;
             // Keys go to the input box of the window the view is in.
             PreviewMouseDown += (s, e) => (Window.GetWindow(this) is Views.Windows.HostDeviceWindow window ? window.textBox1 : textBox1)?.Focus();
+            // As the native window did, moves with no button held (mouse-look) and the side buttons
+            // go to the page, in its gridImg units; the page's own handlers take the rest.
+            MouseMove += (s, e) =>
+            {
+                if (e.LeftButton == MouseButtonState.Released && e.RightButton == MouseButtonState.Released && e.MiddleButton == MouseButtonState.Released && e.XButton1 == MouseButtonState.Released && e.XButton2 == MouseButtonState.Released)
+                {
+                    var point = e.GetPosition(hostDevicePage.gridImg);
+                    hostDevicePage.Move(point.X, point.Y);
+                }
+            };
+            MouseDown += (s, e) => XButton(e, true);
+            MouseUp += (s, e) => XButton(e, false);
             IsSupportD3d11 = true;
             IsInitComple = true;
+        }
+
+        private void XButton(MouseButtonEventArgs e, bool isDown)
+        {
+            if (e.ChangedButton != MouseButton.XButton1 && e.ChangedButton != MouseButton.XButton2)
+            {
+                return;
+            }
+            var point = e.GetPosition(hostDevicePage.gridImg);
+            int button = e.ChangedButton == MouseButton.XButton1 ? 1 : 2;
+            if (isDown)
+            {
+                hostDevicePage.XButtonDown(point.X, point.Y, button);
+            }
+            else
+            {
+                hostDevicePage.XButtonUp(point.X, point.Y, button);
+            }
         }
 
         private byte[] frameData;

@@ -8,6 +8,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using AdvancedSharpAdbClient;
 using FFmpeg.AutoGen;
+using ValdeTec.Disruptor.UHIDKeycode.Host;
 using ValdeTec.Network;
 using ValdeTec.Network.IOCP;
 using ValdeTec.Sqllite;
@@ -20,6 +21,7 @@ using Wpf.Ui.Controls;
 using Wpf.Ui.Controls.Interfaces;
 using Wpf.Ui.Mvvm.Contracts;
 using GroupItem = ValdeTec.Models.GroupItem;
+using HidKeyboard = ValdeTec.ScrcpyNet.HidKeyboard;
 using ListBoxItem = System.Windows.Controls.ListBoxItem;
 using TextBox = System.Windows.Controls.TextBox;
 
@@ -376,6 +378,12 @@ namespace ValdeTec.Views.Windows
             {
                 e.Handled = (page.ViewModel.IsUIStopGameing && page.CheckStart(key)) || (page.ViewModel.IsGameing && page.HandleGameKeyDown(key, e.IsRepeat));
             }
+            // A key the map did not take that types no text goes to the phones' virtual keyboard
+            // and no further; a held key's repeats are the phone's own.
+            if (!e.Handled && IsHidKey(sender, e, key))
+            {
+                e.Handled = hidKeys.Contains(key) || (PublishHidKey(key, HidKeyboard.ScAction.Down) && hidKeys.Add(key));
+            }
         }
 
         public void textBox1_PreviewKeyUp(object sender, KeyEventArgs e)
@@ -385,6 +393,47 @@ namespace ValdeTec.Views.Windows
             {
                 e.Handled = page.ViewModel.IsGameing && page.HandleGameKeyUp(key);
             }
+            if (hidKeys.Remove(key))
+            {
+                PublishHidKey(key, HidKeyboard.ScAction.Up);
+            }
+        }
+
+        /// <summary>Keys whose press went to the phones as a HID report, so their release goes too.</summary>
+        private readonly HashSet<Key> hidKeys = new HashSet<Key>();
+
+        /// <summary>
+        /// A key goes as HID unless it is a modifier on its own (Keyboard.Modifiers carries those),
+        /// types text (TextChanged sends it, AltGr's too; Ctrl+V pastes there) or is a shortcut
+        /// MainWindow_KeyDown takes from this window's box (recording Esc/F2, Ctrl+F, phrase hotkeys).
+        /// </summary>
+        private bool IsHidKey(object sender, KeyEventArgs e, Key key)
+        {
+            var modifiers = Keyboard.Modifiers;
+            bool isText = (modifiers & (ModifierKeys.Control | ModifierKeys.Alt)) is ModifierKeys.None or (ModifierKeys.Control | ModifierKeys.Alt)
+                ? key == Key.Space || (key >= Key.D0 && key <= Key.Z) || (key >= Key.NumPad0 && key <= Key.Divide) || (key >= Key.Oem1 && key <= Key.Oem102)
+                : modifiers == ModifierKeys.Control && key == Key.V;
+            bool isShortcut = sender == textBox1 && ((Pages.HostDevicePage.isRecordIng && (e.Key == Key.Escape || e.Key == Key.F2))
+                || (modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.F)
+                || (modifiers != ModifierKeys.None && SpeechcraftWindow.SpeechcraftDic.ContainsKey($"{modifiers} + {e.Key}".Replace("Control", "Ctrl"))));
+            return !isText && !isShortcut && !new HidKeyboard().ScancodeIsModifier(HidKeyboard.TranslateKey(key));
+        }
+
+        /// <summary>Publishes the key's report to the input phones; false for a key HID has no report for.</summary>
+        private bool PublishHidKey(Key key, HidKeyboard.ScAction action)
+        {
+            var message = HidKeyboard.ScHidKeyboardEventFromKey(key, Keyboard.Modifiers, action);
+            if (message == null)
+            {
+                return false;
+            }
+            using (var context = UHIDKeycodeHostClient.Instance.disruptor.PublishEvent())
+            {
+                var data = context.Event();
+                data.msg = message.ToBytes().ToArray();
+                data.selectDeviceIds = GetInputDeviceId();
+            }
+            return true;
         }
 
         public void setTextBoxImeMode(bool isOpen)
