@@ -53,6 +53,7 @@ namespace ValdeTec
                     services.AddSingleton<INavigationWindow, MainWindow>();
                     services.AddSingleton<MainWindowViewModel>();
                     services.AddSingleton<DevicePage>();
+                    services.AddSingleton<NumberPage>();
                     services.AddSingleton<DeviceViewModel>();
                 })
                 .Build();

@@ -6,7 +6,7 @@ using Wpf.Ui.Mvvm.Contracts;
 
 namespace ValdeTec.Services
 {
-    /// <summary>Creates the main window and the device page, registers them in PublicVar and shows the window.</summary>
+    /// <summary>Creates the main window and the device page, registers them in PublicVar, puts the number page in the window's number frame and shows the window.</summary>
     public class ApplicationHostService : IHostedService
     {
         private readonly IServiceProvider _serviceProvider;
@@ -21,6 +21,7 @@ namespace ValdeTec.Services
             var navigationWindow = _serviceProvider.GetRequiredService<INavigationWindow>();
             PublicVar.SetThisWin((MainWindow)navigationWindow);
             PublicVar.SetDevicePage(_serviceProvider.GetRequiredService<DevicePage>());
+            PublicVar.ThisWin.NumberFrame.Navigate(_serviceProvider.GetRequiredService<NumberPage>());
             navigationWindow.ShowWindow();
             return Task.CompletedTask;
         }

@@ -24,6 +24,7 @@ namespace ValdeTec.Views.Pages
         public NumberPage(ViewModels.DeviceViewModel viewModel)
         {
             ViewModel = viewModel;
+            DataContext = viewModel;
             InitializeComponent();
         }
 
@@ -89,7 +90,7 @@ namespace ValdeTec.Views.Pages
                 }
 
                 // 找到名为 "deviceGroup" 的子菜单
-                foreach (MenuItem item in contextMenu.Items)
+                foreach (MenuItem item in contextMenu.Items.OfType<MenuItem>())
                 {
 
                     if (item.Tag != null)
