@@ -1287,12 +1287,18 @@ namespace ValdeTec.UIHandle
             }
             return new UIResponse() { Code = UIResponseCode.Failed, Message = "openFolderPath fail" };
         }
+        private Process recordProcess;
         /// <summary>
         /// When no save path is set, it defaults to ScreencapSave under the application directory
         /// and is saved. Recordings go into a per-day subfolder.
         /// </summary>
         public UIResponse startRecord()
         {
+            // A recording already running goes on; stopRecord ends it.
+            if (recordProcess != null && !recordProcess.HasExited)
+            {
+                return new UIResponse() { Code = UIResponseCode.Success };
+            }
             if (string.IsNullOrEmpty(PublicVar.Setting.screencap_save_path))
             {
                 PublicVar.Setting.screencap_save_path = AppDomain.CurrentDomain.BaseDirectory + "ScreencapSave";
@@ -1308,6 +1314,14 @@ namespace ValdeTec.UIHandle
             string filename = path + "/" + DateTime.Now.ToString("yyyy-MM-dd HH.mm.ss") + ".mp4";
             try
             {
+                // FFmpeg records the desktop (gdigrab) into the file: tools\ffmpeg.exe, else ffmpeg on PATH.
+                string ffmpegPath = Path.Combine(PublicVar.AppPath, "tools", "ffmpeg.exe");
+                recordProcess = Process.Start(new ProcessStartInfo(File.Exists(ffmpegPath) ? ffmpegPath : "ffmpeg", $"-f gdigrab -framerate 30 -i desktop -c:v mpeg4 -q:v 5 \"{filename}\"")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardInput = true,
+                    CreateNoWindow = true
+                });
                 return new UIResponse() { Code = UIResponseCode.Success };
 
             }
@@ -1320,6 +1334,28 @@ namespace ValdeTec.UIHandle
         }
         public UIResponse stopRecord()
         {
+            if (recordProcess != null)
+            {
+                try
+                {
+                    // "q" on stdin makes FFmpeg stop and write the end of the mp4.
+                    if (!recordProcess.HasExited)
+                    {
+                        recordProcess.StandardInput.Write("q");
+                        recordProcess.StandardInput.Flush();
+                        if (!recordProcess.WaitForExit(10000))
+                        {
+                            recordProcess.Kill();
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    FlashLogger.Error(ex.Message, ex);
+                }
+                recordProcess.Dispose();
+                recordProcess = null;
+            }
             return new UIResponse() { Code = UIResponseCode.Success };
         }
         public string setRemovePhoneSecond(int removePhoneSec)
