@@ -1,7 +1,10 @@
+using AdvancedSharpAdbClient;
 using Google.Protobuf;
 using System.Collections.Concurrent;
 using ValdeTec.Api.Common;
+using ValdeTec.Api.Decode;
 using ValdeTec.Api.Network;
+using ValdeTec.Disruptor.Connect;
 using ValdeTec.Model;
 using ValdeTec.Network.UDPSDK;
 using ValdeTec.ProtoBuf;
@@ -33,6 +36,9 @@ namespace ValdeTec.Network
 
         /// <summary>Devices this service carries: local device id → real device id.</summary>
         public ConcurrentDictionary<string, string> ShareDeviceIdDic = new ConcurrentDictionary<string, string>();
+        /// <summary>Received devices: local id → what the sharer announced, and the stream's last config packet.</summary>
+        public ConcurrentDictionary<string, NewDeviceConnect> BeShareDeviceDic = new ConcurrentDictionary<string, NewDeviceConnect>();
+        public ConcurrentDictionary<string, VideoStreamData> BeShareConfigDic = new ConcurrentDictionary<string, VideoStreamData>();
         /// <summary>The backend sessions this (sharing) side recorded.</summary>
         public List<BackSessionInfo> backSessionInfos = new List<BackSessionInfo>();
 
@@ -161,7 +167,8 @@ namespace ValdeTec.Network
                 DeviceIdShareIdDic[realId] = ShareId;
                 phone.isShare = true;
                 phone.shareId = ShareId;
-                phone.shareNewDeviceId = realId;
+                // The id its received phone has on the other machine (UIShare resolves it by this mark).
+                phone.shareNewDeviceId = realId + "feifeishare";
             }
             if (realIds.Count == 0)
             {
@@ -205,6 +212,11 @@ namespace ValdeTec.Network
                     toHostname = data["toHostname"],
                 });
             }
+            foreach (var deviceId in localIds)
+            {
+                if (UIMasterControl.devicePhoneDic.TryGetValue(deviceId, out var phone))
+                    phone.AnnounceShare(this, shareType, sessionId);
+            }
             string myEmail = UILogin.Instance.getMyEmail();
             string myHostName = Computer.Instance.HostName;
             Write(CMD.BeShareSuccessNotice, new BeShareSuccessNotice
@@ -214,7 +226,7 @@ namespace ValdeTec.Network
                 ShareId = ShareId,
                 TarEmail = myEmail ?? "",
                 TarhoseName = myHostName ?? "",
-                SuccessDeviceIds = string.Join(",", realIds),
+                SuccessDeviceIds = string.Join(",", realIds.Select(x => x + "feifeishare")),
                 IsAutoShare = isAutoShare,
                 TarPhone = UILogin.Instance.currenPhone ?? "",
                 TarIsHome = UIPay.GetIsHomeBack(true),
@@ -291,6 +303,7 @@ namespace ValdeTec.Network
             isStop = true;
             ShareServiceDic.TryRemove(new KeyValuePair<string, ShareService>(ShareId, this));
             EndSharedPhones();
+            MarkReceivedBroken(ShareDeviceIdDic.Keys);
             foreach (var item in DeviceIdShareIdDic.Where(x => x.Value == ShareId).ToList())
                 DeviceIdShareIdDic.TryRemove(item);
             udpClient.Stop();
@@ -338,12 +351,19 @@ namespace ValdeTec.Network
             }
         }
 
-        private void MarkReceivedBroken(IEnumerable<string> deviceIds)
+        /// <summary>
+        /// Received devices end as a broken local phone does: stopped, and their tiles taken away.
+        /// </summary>
+        private static void MarkReceivedBroken(IEnumerable<string> deviceIds)
         {
-            foreach (var deviceId in deviceIds)
+            foreach (var deviceId in deviceIds.ToList())
             {
-                if (UIMasterControl.devicePhoneDic.TryGetValue(deviceId, out var phone) && phone.isBeShare)
+                if (UIMasterControl.devicePhoneDic.TryGetValue(deviceId, out var phone) && phone.isBeShare && UIMasterControl.devicePhoneDic.TryRemove(new KeyValuePair<string, PhoneControl>(deviceId, phone)))
+                {
                     phone.isBreak = true;
+                    phone.Stop();
+                    APIAdapter.onUdpBreak(0, deviceId);
+                }
             }
         }
 
@@ -375,6 +395,61 @@ namespace ValdeTec.Network
             {
                 switch (msg.CMD)
                 {
+                    case CMD.NewDeviceConnect:
+                        {
+                            // A phone shared to this machine: it starts as a local phone does (ConnectClient → PhoneControl.Start).
+                            var m = NewDeviceConnect.Parser.ParseFrom(msg.Buffer);
+                            BeShareDeviceDic[m.Deviceid] = m;
+                            ShareDeviceIdDic[m.Deviceid] = m.Orideviceid;
+                            BeShareDeviceIdRealDeviceId[m.Deviceid] = m.RealAndroidId;
+                            UIMasterControl.WMSize[m.Deviceid] = m.WMSize;
+                            // One announced again while its received phone runs changes nothing, as a local phone found again.
+                            if (UIMasterControl.devicePhoneDic.TryGetValue(m.Deviceid, out var running) && !running.isStop)
+                                break;
+                            var phone = new PhoneControl(new DeviceData { Serial = m.Deviceid, Model = m.DeviceName }, (ConnectType)m.ConnectType, true);
+                            using (var context = ConnectClient.Instance.disruptor.PublishEvent())
+                            {
+                                context.Event().devideId = phone.deviceId;
+                            }
+                            break;
+                        }
+                    case CMD.ScreencapMes:
+                        {
+                            var m = ScreencapMes.Parser.ParseFrom(msg.Buffer);
+                            var data = new VideoStreamData { Sort = m.Sort, PresentationTimeUs = m.PresentationTimeUs, Data = m.PData.ToByteArray() };
+                            // A received phone that starts later, or again, begins its decoder with it.
+                            if (data.PresentationTimeUs < 0)
+                                BeShareConfigDic[m.Deviceid] = data;
+                            if (UIMasterControl.devicePhoneDic.TryGetValue(m.Deviceid, out var phone) && phone.isBeShare && phone.shareId == ShareId && !phone.isStop)
+                                phone.AddVideo(data);
+                            break;
+                        }
+                    case CMD.bathPointerEvent2:
+                        {
+                            var m = ProtoBuf.bathPointerEvent2.Parser.ParseFrom(msg.Buffer);
+                            foreach (var phone in FindPhones(m.DeviceIdStr))
+                                phone.PointerEvent((PointerEventType)m.Mask, m.X, m.Y, m.Endx, m.Endy);
+                            break;
+                        }
+                    case CMD.SendControlCommand:
+                        {
+                            var m = ProtoBuf.SendControlCommand.Parser.ParseFrom(msg.Buffer);
+                            foreach (var phone in FindPhones(m.Deviceids))
+                                phone.SendControl(m.Data.Span);
+                            break;
+                        }
+                    case CMD.BatEnd:
+                        {
+                            var m = BatEnd.Parser.ParseFrom(msg.Buffer);
+                            APIAdapter.BatEnd(m.Deviceid, m.FilePath, m.TaskId);
+                            break;
+                        }
+                    case CMD.AutoJsEnd:
+                        {
+                            var m = AutoJsEnd.Parser.ParseFrom(msg.Buffer);
+                            APIAdapter.AutoJsEnd(m.Deviceid, m.FilePath, m.IsSuccess, m.Errmsg, m.TaskId);
+                            break;
+                        }
                     case CMD.BasisOperate:
                         {
                             var m = ProtoBuf.BasisOperate.Parser.ParseFrom(msg.Buffer);
@@ -444,14 +519,13 @@ namespace ValdeTec.Network
                         }
                     case CMD.RemoveDevicePhone:
                         {
-                            // The sharer took one device back; the peer names it by its id there.
+                            // The sharer took one device back; it names it by its id here.
                             var m = ProtoBuf.RemoveDevicePhone.Parser.ParseFrom(msg.Buffer);
-                            foreach (var item in BeShareDeviceIdRealDeviceId.Where(x => x.Value == m.Deviceid).ToList())
+                            if (BeShareDeviceIdRealDeviceId.TryRemove(m.Deviceid, out _))
                             {
-                                BeShareDeviceIdRealDeviceId.TryRemove(item);
-                                ShareDeviceIdDic.TryRemove(item.Key, out _);
+                                ShareDeviceIdDic.TryRemove(m.Deviceid, out _);
                                 if (m.IsSetBreakTrue)
-                                    MarkReceivedBroken(new[] { item.Key });
+                                    MarkReceivedBroken(new[] { m.Deviceid });
                             }
                             break;
                         }

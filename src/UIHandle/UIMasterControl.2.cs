@@ -3,12 +3,15 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using AdvancedSharpAdbClient;
+using Google.Protobuf;
 using Newtonsoft.Json;
 using ValdeTec.Api.Common;
 using ValdeTec.Api.Model;
 using ValdeTec.Disruptor.Connect;
 using ValdeTec.Model;
 using ValdeTec.Models;
+using ValdeTec.Network;
+using ValdeTec.Network.UDPSDK;
 using ValdeTec.Tools;
 using ValdeTec.Views.Windows;
 using static ValdeTec.ScrcpyNet.GameKeyboard;
@@ -494,12 +497,45 @@ namespace ValdeTec.UIHandle
                 RecordOperateModelList.Add(new RecordOperateModel(RecordOperateType.bathPointerEvent, new string[] { "", ((int)type).ToString(), F(x), F(y), F(endx), F(endy) }, recordStartTime.ElapsedMilliseconds));
             }
             var isSynMouse = PublicVar.Setting.isMouseSyn == "1" || PublicVar.Setting.startSmallControl == "1" || issendAll;
-            foreach (var deviceId in deviceIds)
+            var phones = Phones(deviceIds).Where(x => x.isHost || isSynMouse).ToList();
+            foreach (var phone in phones.Where(x => !x.isBeShare))
             {
-                if (deviceId != null && devicePhoneDic.TryGetValue(deviceId, out var phone) && !phone.isBeShare && (phone.isHost || isSynMouse))
+                phone.PointerEvent(type, x, y, endx, endy);
+            }
+            foreach (var (service, ids) in ShareDevices(phones))
+            {
+                service.Write(CMD.bathPointerEvent2, new ProtoBuf.bathPointerEvent2 { DeviceIdStr = ids, Mask = (int)type, X = x, Y = y, Endx = endx, Endy = endy });
+            }
+        }
+
+        private static IEnumerable<PhoneControl> Phones(IEnumerable<string> deviceIds)
+        {
+            return deviceIds.Select(x => x != null && devicePhoneDic.TryGetValue(x, out var phone) ? phone : null).Where(x => x != null);
+        }
+
+        /// <summary>
+        /// The received phones among phones, by the share that carries them, named (comma-joined)
+        /// as the sharing machine knows them.
+        /// </summary>
+        private static IEnumerable<(ShareService, string)> ShareDevices(IEnumerable<PhoneControl> phones)
+        {
+            foreach (var share in phones.Where(x => x.isBeShare).GroupBy(x => x.shareId))
+            {
+                if (ShareService.ShareServiceDic.TryGetValue(share.Key ?? "", out var service))
                 {
-                    phone.PointerEvent(type, x, y, endx, endy);
+                    yield return (service, string.Join(",", share.Select(x => x.shareOrideviceid)));
                 }
+            }
+        }
+
+        /// <summary>
+        /// Control bytes for received phones go to the machines that share them; they perform them there.
+        /// </summary>
+        private static void SendShareControl(IEnumerable<PhoneControl> phones, byte[] data)
+        {
+            foreach (var (service, ids) in ShareDevices(phones))
+            {
+                service.Write(CMD.SendControlCommand, new ProtoBuf.SendControlCommand { Deviceids = ids, Data = ByteString.CopyFrom(data) });
             }
         }
 
@@ -532,6 +568,8 @@ namespace ValdeTec.UIHandle
                     }
                 }
             }
+            var paste = PhoneControl.ClipboardBytes(text, true);
+            SendShareControl(Phones(deviceIds), isEnter ? paste.Concat(PhoneControl.KeycodeBytes(66)).ToArray() : paste);
         }
 
         /// <summary>
@@ -568,6 +606,7 @@ namespace ValdeTec.UIHandle
                     phone.SendControl(msg);
                 }
             }
+            SendShareControl(Phones(deviceIds), msg);
         }
         #endregion
 
@@ -1348,13 +1387,13 @@ namespace ValdeTec.UIHandle
             {
                 // Only phones still tracked for this run get the script.
                 var tracked = excuteDevicesTask.TryGetValue(item.id, out var items) ? items : new List<AutojsOperateItem>();
-                // Each phone's end (APIAdapter.BatEnd/AutoJsEnd) clears its isIng; a phone the script is not started on here counts as ended.
+                // Each phone's end (APIAdapter.BatEnd/AutoJsEnd, from the sharing machine for a received phone) clears its isIng; a phone not here counts as ended.
                 foreach (var x in tracked)
                 {
-                    x.isIng = devicePhoneDic.TryGetValue(x.deviceId, out var phone) && !phone.isBeShare;
+                    x.isIng = devicePhoneDic.ContainsKey(x.deviceId);
                 }
                 executeAutoJs(tracked.Select(x => x.deviceId).ToList(), filePath, item.id);
-                while (tracked.Any(x => x.isIng))
+                while (tracked.Any(x => x.isIng && devicePhoneDic.ContainsKey(x.deviceId)))
                 {
                     await Task.Delay(500, item._cancellationTokenSources.Token);
                 }

@@ -1,10 +1,17 @@
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
+using AdvancedSharpAdbClient;
 using Backend;
 using Google.Protobuf;
 using Google.Protobuf.WellKnownTypes;
 using Newtonsoft.Json.Linq;
+using ValdeTec.Api.Decode;
+using ValdeTec.Api.Network;
+using ValdeTec.Model;
 using ValdeTec.Network;
+using ValdeTec.Network.UDPSDK;
+using ValdeTec.ProtoBuf;
 using ValdeTec.Tools;
 using ValdeTec.UIHandle;
 using Xunit;
@@ -39,7 +46,7 @@ public sealed class ShareLinkFixture : IDisposable
     }
 }
 
-/// <summary>J37: a share is announced to the target machine through the share server; an unknown target is offline.</summary>
+/// <summary>J37: a share is announced to the target machine through the share server; an unknown target is offline; a shared phone goes to the peer and is controlled from there.</summary>
 [Collection("Program")]
 public class ShareLinkTests : IClassFixture<ShareLinkFixture>
 {
@@ -80,5 +87,109 @@ public class ShareLinkTests : IClassFixture<ShareLinkFixture>
         Assert.Equal(BackUDP.BackCMD.NoticeShareed, cmd);
         var notice = JsonHelper.ToObject<BackUDP.NoticeModel>(message.data);
         Assert.Equal((shareId, 1, 3600L, Computer.Instance.HostName), (notice.shareId, notice.deviceRealIdCount, notice.keepTimeSecond, notice.shareHostName));
+    }
+
+    /// <summary>A connected peer link pair (as TransportTests sets one up); the second end's frames are collected.</summary>
+    private static (IUDPClient, IUDPClient, BlockingCollection<MessageBuffer>) Link()
+    {
+        int portA = PortHelper.GetUnUsePort(), portB = PortHelper.GetUnUsePort();
+        IUDPClient a = UDPFactory.GetUDPClient(), b = UDPFactory.GetUDPClient();
+        var listen = Task.Run(() => a.Connect(false, false, true, "127.0.0.1", "127.0.0.1", portA, portB, "idA", "idB"));
+        Assert.True(b.Connect(false, true, true, "127.0.0.1", "127.0.0.1", portB, portA, "idB", "idA"));
+        Assert.True(listen.Wait(Timeout) && listen.Result);
+        var frames = new BlockingCollection<MessageBuffer>();
+        b.OnRecieveHandle = frames.Add;
+        return (a, b, frames);
+    }
+
+    private static MessageBuffer Next(BlockingCollection<MessageBuffer> frames, CMD cmd)
+    {
+        Assert.True(frames.TryTake(out var frame, Timeout));
+        Assert.Equal(cmd, frame.CMD);
+        return frame;
+    }
+
+    // J37, sharing side: a shared phone is announced under the id its received phone takes on the other machine, with the
+    // stream's last config packet first; then its packets follow (not those of a phone the share does not carry), and a
+    // script's end goes back under that id. (ShareService.Recieve, which runs the peer's script, loads WPF types here.)
+    [Fact]
+    public async Task SharedPhoneIsAnnouncedStreamedAndReportsItsScriptEnd()
+    {
+        var (link, peer, frames) = Link();
+        var service = new ShareService(0, link, Guid.NewGuid().ToString(), "viewer@example.test", "viewer-pc", "", false, false, "");
+        var shared = new PhoneControl(new DeviceData { Serial = "SHARE1", Model = "Pixel 7" }, ConnectType.USB, false);
+        var other = new PhoneControl(new DeviceData { Serial = "OTHER1" }, ConnectType.USB, false);
+        UIMasterControl.RealDeviceId["SHARE1"] = "SHARE1";
+        UIMasterControl.RealDeviceId["OTHER1"] = "OTHER1";
+        try
+        {
+            shared.AddVideo(new VideoStreamData { Sort = 0, PresentationTimeUs = -1, Data = new byte[] { 0, 0, 0, 1, 0x67 } });
+            shared.AddVideo(new VideoStreamData { Sort = 1, PresentationTimeUs = 1000, Data = new byte[] { 0, 0, 0, 1, 0x41 } });
+            try
+            {
+                await service.BeginShareDevices(false, 3600, "1", "SHARE1", "");
+            }
+            catch (FileNotFoundException)
+            {
+                // APIAdapter.ShareSuccess (the sharer's own card) loads WPF types here; the peer has been told by then.
+            }
+            var announced = NewDeviceConnect.Parser.ParseFrom(Next(frames, CMD.NewDeviceConnect).Buffer);
+            Assert.Equal(("SHARE1feifeishare", "SHARE1", "Pixel 7", service.ShareId), (announced.Deviceid, announced.Orideviceid, announced.DeviceName, announced.ShareId));
+            var config = ScreencapMes.Parser.ParseFrom(Next(frames, CMD.ScreencapMes).Buffer);
+            Assert.Equal(("SHARE1feifeishare", -1L, 0x67), (config.Deviceid, config.PresentationTimeUs, (int)config.PData[4]));
+            Assert.Equal("SHARE1feifeishare", BeShareSuccessNotice.Parser.ParseFrom(Next(frames, CMD.BeShareSuccessNotice).Buffer).SuccessDeviceIds);
+
+            other.AddVideo(new VideoStreamData { Sort = 7, PresentationTimeUs = 1500, Data = new byte[] { 1 } });
+            shared.AddVideo(new VideoStreamData { Sort = 2, PresentationTimeUs = 2000, Data = new byte[] { 0, 0, 0, 1, 0x41, 9 } });
+            var packet = ScreencapMes.Parser.ParseFrom(Next(frames, CMD.ScreencapMes).Buffer);
+            Assert.Equal(("SHARE1feifeishare", 2L, 2000L, 6), (packet.Deviceid, packet.Sort, packet.PresentationTimeUs, packet.PData.Length));
+
+            // The call Recieve makes for the peer's executeAutoJs: an empty batch script ends at once.
+            shared.ExecuteAutoJs("run.bat", Array.Empty<byte>(), false, "t1");
+            var end = BatEnd.Parser.ParseFrom(Next(frames, CMD.BatEnd).Buffer);
+            Assert.Equal(("SHARE1feifeishare", "run.bat", "t1"), (end.Deviceid, end.FilePath, end.TaskId));
+        }
+        finally
+        {
+            shared.EndShare();
+            service.Stop();
+            peer.Stop();
+            foreach (var id in new[] { "SHARE1", "OTHER1" })
+            {
+                UIMasterControl.devicePhoneDic.TryRemove(id, out _);
+                UIMasterControl.RealDeviceId.TryRemove(id, out _);
+            }
+        }
+    }
+
+    // J37, receiving side: a tap and typed text (with Enter) on a received phone go to its share, named as the sharer knows it.
+    [Fact]
+    public void ReceivedPhoneTapsAndTextGoToItsShare()
+    {
+        var (link, peer, frames) = Link();
+        var service = new ShareService(0, link, Guid.NewGuid().ToString(), "sharer@example.test", "sharer-pc", "", false, false, "");
+        // What PhoneControl.StartBeShare sets from the sharer's NewDeviceConnect.
+        var received = new PhoneControl(new DeviceData { Serial = "R1feifeishare" }, ConnectType.USB, true) { shareId = service.ShareId, shareOrideviceid = "R1" };
+        var ids = new List<string> { received.deviceId };
+        try
+        {
+            UIMasterControl.Instance.bathPointerEvent2(ids, PointerEventType.DOWN, 0.5f, 0.25f, 0.5f, 0.25f, true);
+            var tap = bathPointerEvent2.Parser.ParseFrom(Next(frames, CMD.bathPointerEvent2).Buffer);
+            Assert.Equal(("R1", (int)PointerEventType.DOWN, 0.5f, 0.25f), (tap.DeviceIdStr, tap.Mask, tap.X, tap.Y));
+
+            UIMasterControl.SendText("hi", ids, true);
+            var text = SendControlCommand.Parser.ParseFrom(Next(frames, CMD.SendControlCommand).Buffer);
+            Assert.Equal("R1", text.Deviceids);
+            // Set clipboard and paste (type 9, paste flag, length 2, "hi"), then Enter (keycode 66) down and up.
+            var expected = new byte[] { 9, 0, 0, 0, 0, 0, 0, 0, 0, 1, 0, 0, 0, 2, (byte)'h', (byte)'i' }
+                .Concat(new byte[] { 0, 0, 0, 0, 0, 66, 0, 0, 0, 0, 0, 0, 0, 0, 0, 1, 0, 0, 0, 66, 0, 0, 0, 0, 0, 0, 0, 0 }).ToArray();
+            Assert.Equal(expected, text.Data.ToByteArray());
+        }
+        finally
+        {
+            service.Stop();
+            peer.Stop();
+            UIMasterControl.devicePhoneDic.TryRemove(received.deviceId, out _);
+        }
     }
 }

@@ -6,11 +6,17 @@ namespace ValdeTec.Network.UDPSDK;
 /// </summary>
 public enum CMD
 {
+    NewDeviceConnect = 1,
+    ScreencapMes = 2,
     BasisOperate = 4,
     gameBasisOperate = 8,
+    bathPointerEvent2 = 9,
+    SendControlCommand = 13,
     executeAutoJs = 16,
+    BatEnd = 65,
     RemoveDevicePhone = 66,
     RemoveDevicePhoneBeShare = 67,
+    AutoJsEnd = 76,
     CurrentAppInfoRequest = 77,
     CurrentAppInfoRespon = 78,
     stopUDP = 85,
