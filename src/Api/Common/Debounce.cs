@@ -158,6 +158,7 @@ namespace ValdeTec.Api.Common
             private readonly object _syncRoot = new ();
             private Action _pendingAction;
             private volatile bool _isExecuting;
+            private bool _tickMissed;
             private DateTime _lastActivity = DateTime.UtcNow;
 
             /// <summary>
@@ -179,6 +180,7 @@ namespace ValdeTec.Api.Common
                 lock (_syncRoot)
                 {
                     _pendingAction = action;
+                    _tickMissed = false;
 
                     // 重用Timer实例
                     if (_timer == null)
@@ -202,7 +204,10 @@ namespace ValdeTec.Api.Common
                 {
                     // 再次检查是否应该执行
                     if (_isExecuting || _pendingAction == null)
+                    {
+                        _tickMissed = _isExecuting && _pendingAction != null;
                         return;
+                    }
 
                     actionToExecute = _pendingAction;
                     // Clearing the pending action means a timer tick with no new Schedule does
@@ -224,6 +229,11 @@ namespace ValdeTec.Api.Common
                             lock (_syncRoot)
                             {
                                 _isExecuting = false;
+                                if (_tickMissed)
+                                {
+                                    _tickMissed = false;
+                                    _timer.Change(0, Timeout.Infinite);
+                                }
                             }
                         }
                     }));
