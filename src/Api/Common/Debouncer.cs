@@ -23,11 +23,17 @@ namespace ValdeTec.Api.Common
                 _timerDbc.AutoReset = false;
                 _timerDbc.Elapsed += (o, e) =>
                 {
-                    // Clears the static field from the timer thread; a Debounce call racing with
-                    // this can have its newly created timer nulled out.
-                    _timerDbc.Stop();
-                    _timerDbc.Close();
-                    _timerDbc = null;
+                    // Clears the static field from the timer thread only if it still holds this
+                    // timer; a timer replaced by a newer Debounce call does nothing.
+                    var t = (Timer)o;
+                    t.Stop();
+                    t.Close();
+                    lock (_dbcObj)
+                    {
+                        if (_timerDbc != t)
+                            return;
+                        _timerDbc = null;
+                    }
                     // Invoke blocks the timer thread until the action finishes on the UI thread.
                     dispatcherObject.Dispatcher.Invoke(action);
                 };
@@ -43,6 +49,7 @@ namespace ValdeTec.Api.Common
         static Timer _timerTrt;
         public static void Throttle(this DispatcherObject dispatcherObject, Action action,int timeMs = 2000)
         {
+            bool run = false;
             lock (_trtObj)
             {
                 // While a timer exists, calls are ignored; the action runs immediately on the
@@ -58,9 +65,11 @@ namespace ValdeTec.Api.Common
                         _timerTrt = null;
                     };
                     _timerTrt.Start();
-                    dispatcherObject.Dispatcher.Invoke(action); // Do it now. 
+                    run = true;
                 }
             }
+            if (run)
+                dispatcherObject.Dispatcher.Invoke(action); // Do it now. 
         }
 
         #endregion
