@@ -22,13 +22,17 @@ namespace ValdeTec.Api.Common
                 // Disposing the old timer cancels its pending action, so only the last call within
                 // timeMs runs.
                 _timerDbc?.Dispose();
-                _timerDbc = new Timer(timeMs);
+                var timer = _timerDbc = new Timer(timeMs);
                 _timerDbc.AutoReset = false;
                 _timerDbc.Elapsed += (o, e) =>
                 {
-                    _timerDbc.Stop();
-                    _timerDbc.Close();
-                    _timerDbc = null;
+                    lock (_dbcObj)
+                    {
+                        if (_timerDbc != timer) return;
+                        _timerDbc.Stop();
+                        _timerDbc.Close();
+                        _timerDbc = null;
+                    }
                     dispatcherObject.Dispatcher.Invoke(action);
                 };
                 _timerDbc.Start();
@@ -43,6 +47,7 @@ namespace ValdeTec.Api.Common
         static Timer _timerTrt;
         public static void Throttle(this DispatcherObject dispatcherObject, Action action, int timeMs = 2000)
         {
+            bool run = false;
             lock (_trtObj)
             {
                 // Calls are dropped until the timer clears itself after timeMs; the first call
@@ -58,9 +63,11 @@ namespace ValdeTec.Api.Common
                         _timerTrt = null;
                     };
                     _timerTrt.Start();
-                    dispatcherObject.Dispatcher.Invoke(action); // Do it now. 
+                    run = true;
                 }
             }
+            if (run)
+                dispatcherObject.Dispatcher.Invoke(action); // Do it now. 
         }
 
         #endregion
