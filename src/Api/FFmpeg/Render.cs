@@ -184,11 +184,13 @@ namespace ValdeTec.Api.FFmpeg
                                         // D3D9 path: Begin and EndD3d9(true) always bracket the
                                         // loop, even when no preview drew.
                                         PublicVar.D3DImageSourceSmall.Begin();
+                                        bool success = false;
+                                        try
+                                        {
                                         if (currentIsRefresh)
                                         {
                                             PublicVar.D3DImageSourceSmall.ClearD3d9();
                                         }
-                                        bool success = false;
                                         renderDeviceCount = 0;
                                         foreach (var item in UIHandle.UIMasterControl.EnableDevice)
                                         {
@@ -217,7 +219,11 @@ namespace ValdeTec.Api.FFmpeg
                                             }
                                         }
                                         totalCount = renderDeviceCount;
-                                        PublicVar.D3DImageSourceSmall.EndD3d9(true);
+                                        }
+                                        finally
+                                        {
+                                            PublicVar.D3DImageSourceSmall.EndD3d9(true);
+                                        }
                                         if (success | currentIsRefresh)
                                         {
                                             PublicVar.DevicePage.Dispatcher.Invoke(() =>
@@ -242,6 +248,8 @@ namespace ValdeTec.Api.FFmpeg
                                     lock (lockrender)
                                     {
                                         PublicVar.D3DImageSourceSmall._d3dImageWrite.Lock();
+                                        try
+                                        {
                                         if (currentIsRefresh)
                                         {
                                             PublicVar.D3DImageSourceSmall.ClearCanverWrite();
@@ -278,7 +286,11 @@ namespace ValdeTec.Api.FFmpeg
                                             isRefresh = false;
                                         }
                                         PublicVar.D3DImageSourceSmall._d3dImageWrite.AddDirtyRect(PublicVar.D3DImageSourceSmall.imageSourceRect);
-                                        PublicVar.D3DImageSourceSmall._d3dImageWrite.Unlock();
+                                        }
+                                        finally
+                                        {
+                                            PublicVar.D3DImageSourceSmall._d3dImageWrite.Unlock();
+                                        }
                                     }
                                 });
                             }
