@@ -48,11 +48,18 @@ namespace ValdeTec.Api.FFmpeg
                     {
                         await taskFunc().ConfigureAwait(false);
                     }
+                    catch (Exception)
+                    {
+                        // A failing action must not stop this worker.
+                    }
                     finally
                     {
-                        if (Interlocked.Decrement(ref _pendingCount) == 0)
+                        lock (_eventLock)
                         {
-                            _completionEvent.Set();
+                            if (Interlocked.Decrement(ref _pendingCount) == 0)
+                            {
+                                _completionEvent.Set();
+                            }
                         }
                     }
                 }
@@ -63,8 +70,11 @@ namespace ValdeTec.Api.FFmpeg
         {
             // Count up and reset before writing, so a fast worker cannot set the event before this
             // item is counted.
-            Interlocked.Increment(ref _pendingCount);
-            _completionEvent.Reset();
+            lock (_eventLock)
+            {
+                Interlocked.Increment(ref _pendingCount);
+                _completionEvent.Reset();
+            }
             if (!_channel.Writer.TryWrite(() =>
             {
                 action();
@@ -72,9 +82,12 @@ namespace ValdeTec.Api.FFmpeg
             }))
             {
                 // The write failed, so the item will never run; undo its count.
-                if (Interlocked.Decrement(ref _pendingCount) == 0)
+                lock (_eventLock)
                 {
-                    _completionEvent.Set();
+                    if (Interlocked.Decrement(ref _pendingCount) == 0)
+                    {
+                        _completionEvent.Set();
+                    }
                 }
             }
         }
