@@ -13,6 +13,7 @@ namespace ValdeTec.Api.FFmpeg
     {
         private readonly static ManualResetEventSlim _completionEvent = new(initialState: true); 
         private static int _pendingCount;
+        private readonly static object _countLock = new object();
 
         public static void WorkerLoop(Action action)
         {
@@ -24,7 +25,13 @@ namespace ValdeTec.Api.FFmpeg
             {
                 if (Interlocked.Decrement(ref _pendingCount) == 0)
                 {
-                    _completionEvent.Set();
+                    lock (_countLock)
+                    {
+                        if (Volatile.Read(ref _pendingCount) == 0)
+                        {
+                            _completionEvent.Set();
+                        }
+                    }
                 }
             }
         }
@@ -32,8 +39,11 @@ namespace ValdeTec.Api.FFmpeg
         public static void Enqueue(Action action)
         {
             // Counted and reset before publishing, so the consumer cannot signal completion early.
-            Interlocked.Increment(ref _pendingCount);
-            _completionEvent.Reset();
+            lock (_countLock)
+            {
+                Interlocked.Increment(ref _pendingCount);
+                _completionEvent.Reset();
+            }
             // Serializes claiming and filling ring-buffer slots.
             lock (lockooo)
             {
