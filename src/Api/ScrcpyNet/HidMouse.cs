@@ -147,7 +147,7 @@ namespace ValdeTec.Api.ScrcpyNet
 
             return new ValdeTec.ScrcpyNet.UHIDInputControlMessage
             {
-                Id = HidMouse.ScHidIdMouse + 1,
+                Id = HidMouse.ScHidIdMouse,
                 Data = data,
             };
         }
@@ -171,7 +171,7 @@ namespace ValdeTec.Api.ScrcpyNet
 
             return new ValdeTec.ScrcpyNet.UHIDInputControlMessage
             {
-                Id = HidMouse.ScHidIdMouse + 1,
+                Id = HidMouse.ScHidIdMouse,
                 Data = data,
             };
         }
