@@ -40,8 +40,8 @@ namespace ValdeTec.Disruptor.Connect
     {
 
         /// <summary>
-        /// async void: the worker returns at the first await, and an exception from Start is not
-        /// caught here.
+        /// async void: the worker returns at the first await, and an exception from Start is
+        /// caught and logged here.
         /// </summary>
         public async void OnEvent(CurrentPhoneControl currentFrameData)
         {
@@ -67,7 +67,14 @@ namespace ValdeTec.Disruptor.Connect
                     // devicePhoneDic here.
                     phoneControl = new PhoneControl(oldDeviceData, oldConnectType, oldIsBeShare);
                 }
-                await phoneControl.Start();
+                try
+                {
+                    await phoneControl.Start();
+                }
+                catch (Exception ex)
+                {
+                    FlashLogger.Error("phoneControl.Start failed: " + ex);
+                }
             }
         }
     }
