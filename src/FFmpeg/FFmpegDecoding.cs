@@ -170,8 +170,7 @@ public unsafe partial class FfmpegDecoding : IDisposable
     private static AVCodec* getdecoder(AVCodecID aVCodecID)
     {
         // Decoder lookups are cached per codec in statics under the same lock as the hardware
-        // context. Codecs other than H.264 and HEVC return null here, so the context is allocated
-        // without a decoder.
+        // context. Codecs other than H.264 and HEVC are looked up on each call without caching.
         lock (lockhw)
         {
             if (aVCodecID == AVCodecID.AV_CODEC_ID_H264)
@@ -192,7 +191,7 @@ public unsafe partial class FfmpegDecoding : IDisposable
                 
                 return codecH265;
             }
-            return null;
+            return ffmpeg.avcodec_find_decoder(aVCodecID);
         }
        
     }
