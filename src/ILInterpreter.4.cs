@@ -523,15 +523,18 @@ public partial class ILInterpreter
 			{
 				throw new ArgumentException();
 			}
-			// Value-type elements are copied through marshalling, which writes the marshaled
-			// layout of the whole struct. Other element types are written by the runtime type of
-			// the value.
-			if (ElementType.IsValueType)
+			// Numeric and char elements, enums included, are written at the width of the element
+			// type. Other value-type elements are copied through marshalling, which writes the
+			// marshaled layout of the whole struct. Remaining element types are written by the
+			// runtime type of the value.
+			TypeCode elementCode = Type.GetTypeCode(ElementType);
+			bool typedElement = elementCode >= TypeCode.Char && elementCode <= TypeCode.Double;
+			if (ElementType.IsValueType && !typedElement)
 			{
 				Marshal.StructureToPtr(value, Pointer, false);
 				return;
 			}
-			switch (Type.GetTypeCode(value.GetType()))
+			switch (typedElement ? elementCode : Type.GetTypeCode(value.GetType()))
 			{
 			case TypeCode.Char:
 				Marshal.WriteInt16(Pointer, Convert.ToChar(value));
