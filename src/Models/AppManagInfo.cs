@@ -179,7 +179,7 @@ public class AppManagInfo : ObservableObject
     /// <returns></returns>
     private static List<string> GetInputDeviceIds(string deviceId)
     {
-        var deviceIds = PublicVar.DevicePage.ViewModel.SelectedDeviceIds;
+        var deviceIds = PublicVar.DevicePage.ViewModel.SelectedDeviceIds.ToList();
         if (PublicVar.ThisWin.ViewModel.IsBathSync)
         {
             // In display mode "2" the device is appended to a new list, leaving SelectedDeviceIds
@@ -193,8 +193,7 @@ public class AppManagInfo : ObservableObject
         {
             deviceIds = new List<string> { deviceId };
         }
-        // This Add can grow the shared SelectedDeviceIds list itself when batch sync is on, since
-        // deviceIds may still refer to it.
+        // This Add grows only the local copy, never the shared SelectedDeviceIds list.
         if (!deviceIds.Contains(deviceId))
         {
             deviceIds.Add(deviceId);

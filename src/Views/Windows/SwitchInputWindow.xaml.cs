@@ -116,9 +116,9 @@ public partial class SwitchInputWindow : UiWindow
             return;
         }
 
-        // Starts from the live selection list. In batch mode without display mode "2" no copy is
-        // made, so the Add below changes the shared selection itself.
-        List<string> selectedDevicesIds = PublicVar.DevicePage.ViewModel.SelectedDeviceIds;
+        // Starts from a copy of the selection list, so the Add below never changes the shared
+        // selection itself.
+        List<string> selectedDevicesIds = PublicVar.DevicePage.ViewModel.SelectedDeviceIds.ToList();
         if (PublicVar.ThisWin.ViewModel.IsBathSync)
         {
             if (PublicVar.Setting.host_display_mode == "2" && !PublicVar.DevicePage.ViewModel.SelectedDeviceIds.Contains(ViewModel.DeviceId))
