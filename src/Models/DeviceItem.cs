@@ -752,7 +752,7 @@ namespace ValdeTec.Models
                                         {
                                             if (PublicVar.HostDevicePageDic.TryGetValue(item.DeviceId, out HostDevicePage hostDevicePage))
                                             {
-                                                hostDevicePage.ViewModel.Name = name;
+                                                hostDevicePage.ViewModel.Name = item.MarkName;
                                             }
                                             if (PublicVar.HostDeviceWindowDic.TryGetValue(item.DeviceId, out HostDeviceWindow hostDeviceWindow))
                                             {
