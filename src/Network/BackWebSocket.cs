@@ -1395,12 +1395,13 @@ namespace ValdeTec.Network
                 int waitTimeMs = 0;
                 while (!isStop)
                 {
-                    if (upload != null)
+                    if (upload != null || upload5780 != null)
                     {
                         // The peer sends the public port from its STUN list entry, and it is
-                        // matched against RemotePort in this side's upload list, which holds this
+                        // matched against RemotePort in this side's upload lists, which hold this
                         // side's own public ports.
-                        var info = upload.FirstOrDefault(x => x.RemotePort == mydata.SwitchSucceespublicPort);
+                        var info = upload?.FirstOrDefault(x => x.RemotePort == mydata.SwitchSucceespublicPort && x.isStop)
+                            ?? upload5780?.FirstOrDefault(x => x.RemotePort == mydata.SwitchSucceespublicPort && x.isStop);
                         if (info != null)
                         {
                             if (info.isStop)
@@ -2459,10 +2460,9 @@ namespace ValdeTec.Network
                         {
                             isMyStunIPV4Success = true;
                         }
-                        // This reassigns the same upload field the first IPv4 STUN task fills.
-                        // Barrier requests from the peer are answered against whichever list was
-                        // assigned last.
-                        upload = new List<StunClient.UploadStunInfo>();
+                        // This set keeps its own upload5780 list. Barrier requests from the peer
+                        // are answered against both this list and the first task's list.
+                        upload5780 = new List<StunClient.UploadStunInfo>();
                         var sort = 1;
                         foreach (var item in stunList)
                         {
@@ -2471,7 +2471,7 @@ namespace ValdeTec.Network
                                 break;
                             }
                             queue.Enqueue(item);
-                            upload.Add(new StunClient.UploadStunInfo
+                            upload5780.Add(new StunClient.UploadStunInfo
                             {
                                 RemoteIp = item.PublicEndPoint.Address.ToString(),
                                 RemotePort = item.PublicEndPoint.Port,
@@ -2479,8 +2479,8 @@ namespace ValdeTec.Network
                             });
                             sort++;
                         }
-                        FlashLogger.Info($"SwitchStunInfoStarrt5780 {upload.Count}");
-                        var tarStunInfo = await SwitchUploadStunInfo5780(upload);
+                        FlashLogger.Info($"SwitchStunInfoStarrt5780 {upload5780.Count}");
+                        var tarStunInfo = await SwitchUploadStunInfo5780(upload5780);
                         FlashLogger.Info($"SwitchStunInfoEnd5780 {tarStunInfo?.Count}");
                         if (tarStunInfo != null && tarStunInfo.Count > 0)
                         {
@@ -2537,7 +2537,7 @@ namespace ValdeTec.Network
                                             {
                                                 return;
                                             }
-                                            var myItem = upload.FirstOrDefault(x => x.RemotePort == info.PublicEndPoint.Port);
+                                            var myItem = upload5780.FirstOrDefault(x => x.RemotePort == info.PublicEndPoint.Port);
                                             if (myItem != null)
                                             {
                                                 myItem.isStop = true;
@@ -3259,6 +3259,7 @@ namespace ValdeTec.Network
         }
         const long timeoutWSMs = 30000;
         private List<StunClient.UploadStunInfo> upload;
+        private List<StunClient.UploadStunInfo> upload5780;
         public async Task<List<StunClient.UploadStunInfo>> SwitchUploadStunInfo(List<StunClient.UploadStunInfo> uploadStunInfos)
         {
             // This side's list is stored before sending, so that the peer's matching request can
