@@ -249,6 +249,7 @@ namespace ValdeTec.Network
                         if (client.IsRunning) {
                             await client.Stop(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, "");
                         }
+                        client.Dispose();
                     }
                     catch (Exception ep)
                     {
@@ -271,6 +272,8 @@ namespace ValdeTec.Network
                 // receives it. Frames with blank content are ignored.
                 client.MessageReceived.Subscribe(async (msg) =>
                 {
+                  try
+                  {
 
                     FromData resp_data = ValdeTec.Tools.JsonHelper.ToObject<FromData>(msg.Text);
 
@@ -513,6 +516,11 @@ namespace ValdeTec.Network
                                 break;
                         }
                     }
+                  }
+                  catch (Exception ex)
+                  {
+                      FlashLogger.Error(ex.Message, ex);
+                  }
 
                 });
 
