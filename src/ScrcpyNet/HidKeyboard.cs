@@ -369,7 +369,7 @@ namespace ValdeTec.ScrcpyNet
                     ScancodeValue = ScScanCode.SC_SCANCODE_BACKSLASH;
                     break;
                 case Key.Oem3:
-                    ScancodeValue = ScScanCode.SC_SCANCODE_NONUSHASH;
+                    ScancodeValue = ScScanCode.SC_SCANCODE_GRAVE;
                     break;
                 case Key.Oem1:
                     ScancodeValue = ScScanCode.SC_SCANCODE_SEMICOLON;
@@ -587,8 +587,8 @@ namespace ValdeTec.ScrcpyNet
         }
 
         /// <summary>
-        /// Only a value equal to exactly one flag is matched. Any combination of flags, and None,
-        /// gives 0, so no modifier bits are set.
+        /// Each flag sets its left-hand modifier bit, so a combination of flags sets several bits,
+        /// and None gives 0.
         /// </summary>
         private static byte ScHidModFromSdlKeyMod(ModifierKeys mod)
         {
@@ -604,7 +604,12 @@ namespace ValdeTec.ScrcpyNet
                     return 8;
             }
 
-            return 0;
+            byte combined = SC_HID_MOD_NONE;
+            if ((mod & ModifierKeys.Control) != 0) combined |= SC_HID_MOD_LEFT_CONTROL;
+            if ((mod & ModifierKeys.Shift) != 0) combined |= SC_HID_MOD_LEFT_SHIFT;
+            if ((mod & ModifierKeys.Alt) != 0) combined |= SC_HID_MOD_LEFT_ALT;
+            if ((mod & ModifierKeys.Windows) != 0) combined |= SC_HID_MOD_LEFT_GUI;
+            return combined;
         }
 
         /// <summary>
@@ -669,7 +674,7 @@ namespace ValdeTec.ScrcpyNet
                 // 04 05 00 00 00 00.
                 for (var i = 0; i < hid.Length; i++)
                 {
-                    if (!hid[i])
+                    if (!hid[i] || i >= (int)ScScanCode.SC_SCANCODE_LCTRL)
                     {
                         continue;
                     }
