@@ -31,6 +31,11 @@ namespace ValdeTec.ScrcpyNet
             Position.ToBytes().CopyTo(data[1..]);
             byte[] HS = BitConverter.GetBytes(HorizontalScroll);
             byte[] VS = BitConverter.GetBytes(VerticalScroll);
+            if (BitConverter.IsLittleEndian)
+            {
+                Array.Reverse(HS);
+                Array.Reverse(VS);
+            }
             HS.CopyTo(data.Slice(13, 2));
             VS.CopyTo(data.Slice(15, 2));
             System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(data[17..], Buttons);

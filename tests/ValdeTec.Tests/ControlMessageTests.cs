@@ -52,7 +52,7 @@ public class ControlMessageTests
         {
             Position = At(5, 6),
             HorizontalScroll = 0,
-            VerticalScroll = -1,
+            VerticalScroll = 1,
             Buttons = 2,
         }.ToBytes().ToArray();
 
@@ -62,8 +62,8 @@ public class ControlMessageTests
         Assert.Equal(6, BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(5)));
         Assert.Equal(1080, BinaryPrimitives.ReadUInt16BigEndian(bytes.AsSpan(9)));
         Assert.Equal(2400, BinaryPrimitives.ReadUInt16BigEndian(bytes.AsSpan(11)));
-        Assert.Equal(0, BitConverter.ToInt16(bytes, 13));
-        Assert.Equal(-1, BitConverter.ToInt16(bytes, 15));
+        Assert.Equal(0, BinaryPrimitives.ReadInt16BigEndian(bytes.AsSpan(13)));
+        Assert.Equal(1, BinaryPrimitives.ReadInt16BigEndian(bytes.AsSpan(15)));
         Assert.Equal(2, BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(17)));
     }
 }
