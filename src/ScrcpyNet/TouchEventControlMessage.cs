@@ -39,7 +39,7 @@ namespace ValdeTec.ScrcpyNet
             BinaryPrimitives.WriteUInt16BigEndian(buffer.Slice(18, buffer.Length - 18), this.Position.ScreenSize.Width);
             BinaryPrimitives.WriteUInt16BigEndian(buffer.Slice(20, buffer.Length - 20), this.Position.ScreenSize.Height);
             var pressure = this.Action == AndroidMotionEventAction.AMOTION_EVENT_ACTION_UP ? 0f : 1f;
-            BinaryPrimitives.WriteUInt16BigEndian(buffer.Slice(22, buffer.Length - 22), (ushort)pressure);
+            BinaryPrimitives.WriteUInt16BigEndian(buffer.Slice(22, buffer.Length - 22), (ushort)(pressure * ushort.MaxValue));
             BinaryPrimitives.WriteInt32BigEndian(buffer.Slice(24, buffer.Length - 24), this.Buttons);
             BinaryPrimitives.WriteInt32BigEndian(buffer.Slice(28, buffer.Length - 28), this.Buttons);
             return buffer;

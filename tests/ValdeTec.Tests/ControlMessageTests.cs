@@ -31,7 +31,7 @@ public class ControlMessageTests
         Assert.Equal(700, BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(14)));
         Assert.Equal(1080, BinaryPrimitives.ReadUInt16BigEndian(bytes.AsSpan(18)));
         Assert.Equal(2400, BinaryPrimitives.ReadUInt16BigEndian(bytes.AsSpan(20)));
-        Assert.Equal(1, BinaryPrimitives.ReadUInt16BigEndian(bytes.AsSpan(22)));
+        Assert.Equal(ushort.MaxValue, BinaryPrimitives.ReadUInt16BigEndian(bytes.AsSpan(22)));
         Assert.Equal(1, BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(24)));
         Assert.Equal(1, BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(28)));
     }
