@@ -179,6 +179,8 @@ namespace ValdeTec.Sqllite
 
             var NoRelaceDeviceGroups= await SessionDB.Table<NoRelaceDeviceGroup>().ToListAsync();
 
+            var JsTasks = await SessionDB.Table<JsTask>().ToListAsync();
+
             var CloudSubscribe = await SessionDB.Table<Api.Sqllite.Entities.CloudSubscribe>().ToListAsync();
 
             await SessionDBTemp.InsertAllAsync(Androids, true);
@@ -189,7 +191,7 @@ namespace ValdeTec.Sqllite
             await SessionDBTemp.InsertAllAsync(SpeechcraftGroups, true);
             await SessionDBTemp.InsertAllAsync(CloudBackIdAndroids, true);
             await SessionDBTemp.InsertAllAsync(NoRelaceDeviceGroups, true);
-            
+            await SessionDBTemp.InsertAllAsync(JsTasks, true);
             await SessionDBTemp.InsertAllAsync(CloudSubscribe, true);
             SessionDB = SessionDBTemp;
         }

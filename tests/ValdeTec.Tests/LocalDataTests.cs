@@ -225,6 +225,8 @@ public class LocalDataTests : IClassFixture<LocalDb>
         await Db.InsertAsync(new DeviceGroup { groupName = "G1", index = 0, androidIds = "t1-serial-d" });
         await Db.InsertAsync(new Speechcraft { text = "hello", hotkey = "F5" });
         await Db.InsertAsync(new SettingModel { id = 1, value = "{\"refresh_rate\":\"2\"}" });
+        PublicVar.InsertJsTaskAction.Post(new JsTask { name = "run.js", fileName = "run.js", createTime = DateTime.Now, deviceCount = 2, isIng = true });
+        await Until(async () => await Db.Table<JsTask>().CountAsync() == 1);
 
         await Session.BackUp();
 
@@ -233,6 +235,7 @@ public class LocalDataTests : IClassFixture<LocalDb>
         Assert.Equal(new[] { "G1" }, await GroupNamesInOrder());
         Assert.False(File.Exists(db.DataTemp));
         Assert.Equal("F5", (await UISpeechcraft.Instance.getSpeechcraft()).Single().hotkey);
+        Assert.Equal("run.js", (await Db.Table<JsTask>().ToListAsync()).Single().name);
         await PublicVar.LoadSetting();
         Assert.Equal("2", PublicVar.Setting.refresh_rate);
     }
