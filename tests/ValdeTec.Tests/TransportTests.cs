@@ -98,6 +98,31 @@ public class TransportTests
         }
     }
 
+    // J38: an empty packet (length 0) is a whole packet too; the agent stays and its next packet arrives.
+    [Fact]
+    public async Task EmptyPacketKeepsTheAgentSession()
+    {
+        var service = new AppService();
+        service.Start();
+        try
+        {
+            var bodies = new List<byte[]>();
+            service.DataReceived += (serial, body) => { lock (bodies) bodies.Add(body); };
+            using var agent = await ConnectAgent(service.Port, "empty", 2, 720, 1280);
+            var body = Encoding.UTF8.GetBytes("{\"cmd\":\"ping\"}");
+            await agent.GetStream().WriteAsync(Frame(Array.Empty<byte>()).Concat(Frame(body)).ToArray());
+
+            await Until(() => { lock (bodies) return bodies.Count == 2; });
+            Assert.Empty(bodies[0]);
+            Assert.Equal(body, bodies[1]);
+            Assert.True(service.TcpSocketSaeaSessions.ContainsKey("empty"));
+        }
+        finally
+        {
+            service.Stop();
+        }
+    }
+
     // J38 error path: a length over 10 MB closes the session and the agent is forgotten.
     [Fact]
     public async Task OversizeLengthClosesTheAgentSession()

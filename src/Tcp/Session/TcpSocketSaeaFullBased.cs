@@ -270,6 +270,14 @@ namespace ValdeTec.Tcp.Session
                         CompletedBuffer = new byte[bufferLength];
                         // From here on the offset counts body bytes instead of header bytes.
                         _packageRecvOffset = 0;//重制偏移量
+                        if (bufferLength == 0)
+                        {
+                            ReceiveBytesTransferred = 0;
+                            PackageProcess();
+                            awaiter.Saea.SetBuffer(_headBuffer, _packageRecvOffset, _headBuffer.Length);
+                            SaeaExHelper.ReceiveAsync(Socket, awaiter, HeadProcess);
+                            return;
+                        }
                         awaiter.Saea.SetBuffer(CompletedBuffer, _packageRecvOffset, CompletedBuffer.Length);
                         SaeaExHelper.ReceiveAsync(Socket, awaiter, PacketPartProcess);
                     }
