@@ -42,7 +42,7 @@ namespace ValdeTec.Tools
                     {
                         File.Create(filename).Close();
                     }
-                    var fs = new FileStream(filename, FileMode.OpenOrCreate, FileAccess.Write);
+                    var fs = new FileStream(filename, FileMode.Create, FileAccess.Write);
                     var sr = new StreamWriter(fs);
                     foreach (var item in phoneList) {
                         sr.WriteLine(item);
@@ -71,7 +71,7 @@ namespace ValdeTec.Tools
                         File.Create(filename).Close();
                     }
                     SendSucessPhoneList.Add(phone);
-                    var fs = new FileStream(filename, FileMode.OpenOrCreate, FileAccess.Write);
+                    var fs = new FileStream(filename, FileMode.Create, FileAccess.Write);
                     var sr = new StreamWriter(fs);
                     foreach (var item in SendSucessPhoneList)
                     {
@@ -103,7 +103,7 @@ namespace ValdeTec.Tools
                         File.Create(filename).Close();
                     }
                     SendFailSendPhoneList.Add(phone);
-                    var fs = new FileStream(filename, FileMode.OpenOrCreate, FileAccess.Write);
+                    var fs = new FileStream(filename, FileMode.Create, FileAccess.Write);
                     var sr = new StreamWriter(fs);
                     foreach (var item in SendFailSendPhoneList)
                     {
