@@ -541,6 +541,7 @@ namespace ValdeTec.UIHandle
                                         shareService.Stop();
                                     }
                                     shareService.backSessionInfos.Remove(backSessionInfo);
+                                    i--;
                                 }
                                 else
                                 {
@@ -571,6 +572,7 @@ namespace ValdeTec.UIHandle
                                     };
                                     shareService.backSessionInfos.Remove(backSessionInfo);
                                     shareService.backSessionInfos.Add(newInfo);
+                                    i--;
                                 }
 
                             }
@@ -641,6 +643,7 @@ namespace ValdeTec.UIHandle
                                         }
                                         APIAdapter.RemoveUiShare(backSessionInfo.sessionId);
                                         listrets.send.Remove(backSessionInfo);
+                                        i--;
                                     }
                                     else
                                     {
@@ -719,6 +722,7 @@ namespace ValdeTec.UIHandle
                                         await Network.MApiHttpClient.Instance.CommonRequest("share.invalid_session", item3);
                                         APIAdapter.RemoveUiShare(backSessionInfo.sessionId);
                                         listrets.recv.Remove(backSessionInfo);
+                                        i--;
                                     }
                                     else
                                     {
@@ -885,6 +889,7 @@ namespace ValdeTec.UIHandle
                                     }
 
                                     shareService.backSessionInfos.Remove(backSessionInfo);
+                                    i--;
                                 }
                                 else
                                 {
@@ -911,6 +916,7 @@ namespace ValdeTec.UIHandle
                                     };
                                     shareService.backSessionInfos.Remove(backSessionInfo);
                                     shareService.backSessionInfos.Add(newInfo);
+                                    i--;
                                 }
 
                             }
@@ -972,6 +978,7 @@ namespace ValdeTec.UIHandle
                                     }
                                     APIAdapter.RemoveUiShare(backSessionInfo.sessionId);
                                     listrets.send.Remove(backSessionInfo);
+                                    i--;
                                 }
                                 else
                                 {

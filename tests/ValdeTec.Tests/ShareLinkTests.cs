@@ -162,6 +162,48 @@ public class ShareLinkTests : IClassFixture<ShareLinkFixture>
         }
     }
 
+    // J37, sharing side: phones taken out of a share leave every cloud session of it that holds them, also the one after a
+    // session that is saved again.
+    [Fact]
+    public async Task RemovedPhonesLeaveEverySessionOfTheirShare()
+    {
+        var (link, peer, _) = Link();
+        var service = new ShareService(0, link, Guid.NewGuid().ToString(), "viewer@example.test", "viewer-pc", "", false, false, "");
+        var ids = new[] { "RM1", "RM2", "RM3", "RM4" };
+        var phones = ids.Select(id => new PhoneControl(new DeviceData { Serial = id }, ConnectType.USB, false)).ToList();
+        foreach (var id in ids)
+            UIMasterControl.RealDeviceId[id] = id;
+        try
+        {
+            foreach (var pair in new[] { "RM1,RM2", "RM3,RM4" })
+            {
+                try
+                {
+                    await service.BeginShareDevices(false, 3600, "1", pair, "");
+                }
+                catch (FileNotFoundException)
+                {
+                    // APIAdapter.ShareSuccess loads WPF types here; the session is recorded by then.
+                }
+            }
+            var sessionIds = service.backSessionInfos.Select(x => x.sessionId).ToList();
+            Assert.Equal(UIResponse.SuccessStr, await UIShare.Instance.removeShareDevices(new List<string> { "RM1", "RM3" }, true));
+            var cloud = (await ShareService.RefeashLassSession()).send.Where(x => sessionIds.Contains(x.sessionId));
+            Assert.Equal(new[] { "RM2", "RM4" }, cloud.Select(x => x.deviceIds).OrderBy(x => x));
+        }
+        finally
+        {
+            phones.ForEach(x => x.EndShare());
+            service.Stop();
+            peer.Stop();
+            foreach (var id in ids)
+            {
+                UIMasterControl.devicePhoneDic.TryRemove(id, out _);
+                UIMasterControl.RealDeviceId.TryRemove(id, out _);
+            }
+        }
+    }
+
     // J37, receiving side: a tap and typed text (with Enter) on a received phone go to its share, named as the sharer knows it.
     [Fact]
     public void ReceivedPhoneTapsAndTextGoToItsShare()
