@@ -1163,7 +1163,9 @@ namespace ValdeTec.UIHandle
                 foreach (var item in ret)
                 {
                     string apkName = Path.GetFileNameWithoutExtension(item.FileName);
-                    if (APKIconDic.ContainsKey(apkName))
+                    bool isCached;
+                    lock (APKIconDic) { isCached = APKIconDic.ContainsKey(apkName); }
+                    if (isCached)
                     {
                         continue;
                     }
@@ -1178,7 +1180,7 @@ namespace ValdeTec.UIHandle
                 // Polls for up to 50 × 100 ms = 5 s until every selected name has a cache entry.
                 // Entries without an icon are never cached, so such a file makes this wait the
                 // full 5 s. Files not ready by then are returned without a name or icon.
-                while (APKIconDic.Keys.Where(X => listnames.Contains(X)).Count() != listnames.Count && i < 50)
+                while (!ContainsAllApkNames(listnames) && i < 50)
                 {
                     i++;
                     Thread.Sleep(100);
@@ -1186,10 +1188,13 @@ namespace ValdeTec.UIHandle
                 foreach (var item in ret)
                 {
                     string apkName = Path.GetFileNameWithoutExtension(item.FileName);
-                    if (APKIconDic.ContainsKey(apkName))
+                    lock (APKIconDic)
                     {
-                        item.APKName = APKIconDic[apkName].Item1;
-                        item.APKIcon = APKIconDic[apkName].Item2;
+                        if (APKIconDic.ContainsKey(apkName))
+                        {
+                            item.APKName = APKIconDic[apkName].Item1;
+                            item.APKIcon = APKIconDic[apkName].Item2;
+                        }
                     }
                 }
             }
@@ -1253,9 +1258,12 @@ namespace ValdeTec.UIHandle
                 return UICommonResponse.ToJsonResponse(new UIResponse() { Code = UIResponseCode.Failed, Data = "apkPath no fild" });
             }
             string apkName = Path.GetFileNameWithoutExtension(apkPath);
-            if (APKIconDic.ContainsKey(apkName))
+            Tuple<string, string> cachedInfo;
+            bool isCached;
+            lock (APKIconDic) { isCached = APKIconDic.TryGetValue(apkName, out cachedInfo); }
+            if (isCached)
             {
-                APIAdapter.ApkDecoderInfoParsed(apkName, APKIconDic[apkName].Item1, APKIconDic[apkName].Item2);
+                APIAdapter.ApkDecoderInfoParsed(apkName, cachedInfo.Item1, cachedInfo.Item2);
                 return UIResponse.SuccessStr;
             }
             ApkDecoder apkDecoder = new ApkDecoder(apkPath);
@@ -1269,14 +1277,24 @@ namespace ValdeTec.UIHandle
             if (!string.IsNullOrEmpty(apkDecoder.AppIcon))
             {
                 string apkName = Path.GetFileNameWithoutExtension(apkDecoder.ApkPath);
-                if (!APKIconDic.ContainsKey(apkName))
+                lock (APKIconDic)
                 {
-                    APKIconDic.Add(apkName, new Tuple<string, string>(apkDecoder.AppName, apkDecoder.AppIcon));
+                    if (!APKIconDic.ContainsKey(apkName))
+                    {
+                        APKIconDic.Add(apkName, new Tuple<string, string>(apkDecoder.AppName, apkDecoder.AppIcon));
+                    }
                 }
             }
         }
         private void apkDecoder_AaptNotFound()
         {
+        }
+        private static bool ContainsAllApkNames(List<string> listnames)
+        {
+            lock (APKIconDic)
+            {
+                return APKIconDic.Keys.Where(X => listnames.Contains(X)).Count() == listnames.Count;
+            }
         }
         public UIResponse openFilePath(string openFolderPath)
         {
