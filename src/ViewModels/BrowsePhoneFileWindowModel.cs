@@ -77,46 +77,67 @@ namespace ValdeTec.ViewModels
         /// </summary>
         private async void GetFiles(string root, ObservableCollection<MyTreeView.Local.Models.TreeFileItem> source, int depth)
         {
-            if (IsExport)
+            try
             {
-                var data = await UIMasterControl.Instance.getFile(DeviceId, root);
-                foreach (FileData fileData in data)
+                if (IsExport)
                 {
-                    // Every entry gets an empty child collection so Selection can fill it in
-                    // later.
-                    var children = new ObservableCollection<MyTreeView.Local.Models.TreeFileItem>();                    
-                    var file = new MyTreeView.Local.Models.TreeFileItem()
+                    var data = await UIMasterControl.Instance.getFile(DeviceId, root);
+                    foreach (FileData fileData in data)
                     {
-                        Name = fileData.Name,
-                        Path = root +"/"+ fileData.Name,
-                        Size =null ,
-                        Type = fileData.isFile ? "File" : "Folder",
-                        Depth = depth,
-                        Children = children,
-                    };
-                    source.Add(file);
+                        // Every entry gets an empty child collection so Selection can fill it in
+                        // later.
+                        var children = new ObservableCollection<MyTreeView.Local.Models.TreeFileItem>();                    
+                        var file = new MyTreeView.Local.Models.TreeFileItem()
+                        {
+                            Name = fileData.Name,
+                            Path = root +"/"+ fileData.Name,
+                            Size =null ,
+                            Type = fileData.isFile ? "File" : "Folder",
+                            Depth = depth,
+                            Children = children,
+                        };
+                        source.Add(file);
+                    }
+                }
+                else
+                {
+                    // This branch lists folders only, so every entry is typed "Folder".
+                    var data = await UIMasterControl.Instance.getCatalog(DeviceId, root);
+                    foreach (var data2 in data)
+                    {
+                        var children = new ObservableCollection<MyTreeView.Local.Models.TreeFileItem>();
+                        var file = new MyTreeView.Local.Models.TreeFileItem()
+                        {
+                            Name = data2,
+                            Path = root + "/" + data2,
+                            Size = null,
+                            Type = "Folder",
+                            Depth = depth,
+                            Children = children,
+                        };
+                        source.Add(file);
+                    }
                 }
             }
-            else
+            catch (Exception)
             {
-                // This branch lists folders only, so every entry is typed "Folder".
-                var data = await UIMasterControl.Instance.getCatalog(DeviceId, root);
-                foreach (var data2 in data)
+                // Listing failed; keep whatever entries were already added.
+                foreach (var owner in FindOwners(Files, source))
                 {
-                    var children = new ObservableCollection<MyTreeView.Local.Models.TreeFileItem>();
-                    var file = new MyTreeView.Local.Models.TreeFileItem()
-                    {
-                        Name = data2,
-                        Path = root + "/" + data2,
-                        Size = null,
-                        Type = "Folder",
-                        Depth = depth,
-                        Children = children,
-                    };
-                    source.Add(file);
+                    owner.IsSearched = false;
                 }
             }
 
+        }
+
+        private static IEnumerable<MyTreeView.Local.Models.TreeFileItem> FindOwners(ObservableCollection<MyTreeView.Local.Models.TreeFileItem> items, ObservableCollection<MyTreeView.Local.Models.TreeFileItem> children)
+        {
+            if (items == null) yield break;
+            foreach (var item in items.ToList())
+            {
+                if (ReferenceEquals(item.Children, children)) yield return item;
+                foreach (var found in FindOwners(item.Children, children)) yield return found;
+            }
         }
 
         [RelayCommand]
