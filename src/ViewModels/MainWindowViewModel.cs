@@ -294,9 +294,7 @@ namespace ValdeTec.ViewModels
             set
             {
                 this.isNormal = value;
-                // The change notice uses the field name, not the property name, so bindings to
-                // IsNormal are not refreshed by this name.
-                OnPropertyChanged("isNormal");
+                OnPropertyChanged(nameof(IsNormal));
             }
         }
         bool isStartSmallControl = false;
@@ -413,7 +411,7 @@ namespace ValdeTec.ViewModels
             set
             {
                 this.isMouseSyn = value;
-                OnPropertyChanged("isMouseSyn");
+                OnPropertyChanged(nameof(IsMouseSyn));
                 if (isChangeBack)
                 {
                     if (isMouseSyn)
@@ -435,7 +433,7 @@ namespace ValdeTec.ViewModels
             set
             {
                 this.isKeyboardSyn = value;
-                OnPropertyChanged("isKeyboardSyn");
+                OnPropertyChanged(nameof(IsKeyboardSyn));
                 if (isChangeBack)
                 {
                     if (isKeyboardSyn)
@@ -457,7 +455,7 @@ namespace ValdeTec.ViewModels
             set
             {
                 this.isDeepColor = value;
-                OnPropertyChanged("isDeepColor");
+                OnPropertyChanged(nameof(IsDeepColor));
                 if (isChangeBack)
                 {
                     // The theme is saved before it is applied; with no main window only the
