@@ -2285,10 +2285,12 @@ namespace ValdeTec.Views.Pages
 
             // A release past the right or bottom edge reuses the last in-bounds move point, so the
             // Up event lands where the drag was last seen.
+            bool useLastMove = false;
             if (x > 1 || y > 1)
             {
                 x = lastMoveX;
                 y = lastMoveY;
+                useLastMove = true;
             }
 
             int rotate;
@@ -2300,6 +2302,10 @@ namespace ValdeTec.Views.Pages
             else
             {
                 rotate = ro;
+            }
+            if (useLastMove)
+            {
+                rotate = 0;
             }
 
             // Must use the same rotation mapping as Down and Move, so that Down, Move and Up all
