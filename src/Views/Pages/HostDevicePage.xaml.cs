@@ -709,7 +709,7 @@ public partial class HostDevicePage : UiPage, INavigableView<HostDeviceViewModel
                 // After the eye key is released, a cursor left of GameKeyboard.Right presses the
                 // mouse-look node again; otherwise a new touch is placed at the last cursor
                 // position.
-                if (node.KeyMapNodeType == KeyMapNodeType.smallEyes)
+                if (node.KeyMapNodeType == KeyMapNodeType.smallEyes && GameKeyboard.CurrentMouseMoveMap != null)
                 {
                     bool isLeft = false;
                     if (lastMoveX < GameKeyboard.Right)
