@@ -80,8 +80,8 @@ namespace ValdeTec.Views.Windows
 
         /// <summary>
         /// Validation stops at the first empty field, so only one error line is shown per click.
-        /// Both lines are hidden again only after a successful request path, and the window closes
-        /// even when the service returned an error code, after showing its message.
+        /// Both lines are hidden again only after a successful request path, and the window stays
+        /// open when the service returned an error code, after showing its message.
         /// </summary>
         private async void SaveButton_Click(object sender, RoutedEventArgs e)
         {
@@ -103,6 +103,7 @@ namespace ValdeTec.Views.Windows
                     if (res.Code != UIResponseCode.Success)
                     {
                         PublicVar.ShowMeg(res.Message);
+                        return;
                     }
                     else
                     {
@@ -118,6 +119,7 @@ namespace ValdeTec.Views.Windows
                     if (res.Code != UIResponseCode.Success)
                     {
                         PublicVar.ShowMeg(res.Message);
+                        return;
                     }
                     else
                     {
