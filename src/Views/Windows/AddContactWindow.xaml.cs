@@ -196,9 +196,10 @@ namespace ValdeTec.Views.Windows
                             ver = "2.1";
                         }
                     }
-                    // In random mode a fresh list replaces any contacts loaded from a file. An
-                    // empty prefix becomes "18". In file mode the list from the last file pick is
-                    // sent, which is null if no file was read.
+                    // In random mode a fresh list is sent instead of any contacts loaded from a
+                    // file. An empty prefix becomes "18". In file mode the list from the last file
+                    // pick is sent, which is null if no file was read.
+                    var books = BooksModels;
                     if (!ViewModel.IsLocal)
                     {
                         var pix = "";
@@ -211,11 +212,18 @@ namespace ValdeTec.Views.Windows
                             pix = ViewModel.NumberPix;
                         }
                         // GenerateData throws when Count is 0 or less, or when the prefix is
-                        // longer than the length. There is no catch here, so the exception escapes
-                        // this async void handler.
-                        BooksModels = GenerateData(ViewModel.Count, pix, ViewModel.NumberLenght);
+                        // longer than the length. The message is shown and nothing is imported.
+                        try
+                        {
+                            books = GenerateData(ViewModel.Count, pix, ViewModel.NumberLenght);
+                        }
+                        catch (ArgumentException ex)
+                        {
+                            PublicVar.ShowMeg(ex.Message);
+                            return;
+                        }
                     }
-                    var res = await UIMasterControl.Instance.importBooks(ArrayHelper.ToLMyist<string>(PublicVar.DevicePage.ViewModel.SelectedDeviceIds), BooksModels, ver);
+                    var res = await UIMasterControl.Instance.importBooks(ArrayHelper.ToLMyist<string>(PublicVar.DevicePage.ViewModel.SelectedDeviceIds), books, ver);
                     if (res.Code == UIResponseCode.Success)
                     {
                         PublicVar.ShouTitle(MultiLanguageForXAML.LanService.Get("system.addContact.success"));
@@ -274,10 +282,10 @@ namespace ValdeTec.Views.Windows
             if (!string.IsNullOrEmpty(ViewModel.FileDicText))
             {
                 BooksModels = new List<BooksModel>();
-                // Lines are split only on CRLF, so a file with LF-only endings is read as one
-                // line. Only lines with exactly one comma become contacts, which means a name
-                // containing a comma causes that line to be skipped silently.
-                var data = File.ReadAllText(ViewModel.FileDicText).Split(new string[] { "\r\n" }, StringSplitOptions.None);
+                // Lines are split on CRLF or LF. Only lines with exactly one comma become
+                // contacts, which means a name containing a comma causes that line to be skipped
+                // silently.
+                var data = File.ReadAllText(ViewModel.FileDicText).Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                 foreach (var item in data)
                 {
                     var name = item.Split(",");
