@@ -254,8 +254,16 @@ namespace ValdeTec.Views.Windows
                 // cancelled earlier does not end this one at once. Closing the window cancels
                 // whichever source is current.
                 _cancellationTokenSource = new CancellationTokenSource();
-                var op = await _dialogControl.ShowAndWaitAsync(MultiLanguageForXAML.LanService.Get("system.exportalldevices"), opTip)
+                IDialogControl.ButtonPressed op;
+                try
+                {
+                    op = await _dialogControl.ShowAndWaitAsync(MultiLanguageForXAML.LanService.Get("system.exportalldevices"), opTip)
                                      .WaitAsync(_cancellationTokenSource.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
                 _dialogControl.Hide();
                 // Only the left dialog button goes on with the export; any other choice returns
                 // before a folder is asked for.
@@ -313,18 +321,15 @@ namespace ValdeTec.Views.Windows
                                 {
                                     var pth = Path.Combine(path, $"{pc.markNo}-{pc.markName}");
                                     // Strips every whitespace character and percent sign from the
-                                    // whole combined path, including the folder the user picked,
-                                    // so a target such as D:\My Files\07-Phone A becomes
-                                    // D:\MyFiles\07-PhoneA and may point to a different folder
-                                    // than the one chosen.
-                                    pth = Regex.Replace(pth, @"\s", "").Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "").Replace("%", "");
+                                    // device part of the name only, so the folder the user picked
+                                    // is kept as chosen.
+                                    pth = Path.Combine(path, Regex.Replace($"{pc.markNo}-{pc.markName}", @"\s", "").Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "").Replace("%", ""));
                                     // When the device part of the name is still not accepted as a
-                                    // file name, the target becomes just the mark number as a bare
-                                    // relative path, so it is resolved against the process working
-                                    // directory and not the chosen folder.
+                                    // file name, the target becomes just the mark number inside
+                                    // the chosen folder.
                                     if (!ScrcpySendFile.IsValidFilename(System.IO.Path.GetFileName(pth)))
                                     {
-                                        pth = $"{pc.markNo}";
+                                        pth = Path.Combine(path, $"{pc.markNo}");
                                     }
                                     
                                     if (!Directory.Exists(pth))
@@ -365,10 +370,10 @@ namespace ValdeTec.Views.Windows
                         if (UIMasterControl.devicePhoneDic.TryGetValue(deviceIdc, out var pc))
                         {
                             var pth = Path.Combine(path, $"{pc.markNo}-{pc.markName}");
-                            pth = Regex.Replace(pth, @"\s", "").Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "").Replace("%", "");
+                            pth = Path.Combine(path, Regex.Replace($"{pc.markNo}-{pc.markName}", @"\s", "").Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "").Replace("%", ""));
                             if (!ScrcpySendFile.IsValidFilename(System.IO.Path.GetFileName(pth)))
                             {
-                                pth = $"{pc.markNo}";
+                                pth = Path.Combine(path, $"{pc.markNo}");
                             }
                             if (!Directory.Exists(pth))
                             {
