@@ -123,7 +123,15 @@ namespace ValdeTec.Views.Windows
                 // The dialog body is the localized delete word plus the comma-joined ids, for
                 // example "Delete 3,7,12"; if the localized word is empty, only that empty string
                 // is shown.
-                var result = await _dialogControl.ShowAndWaitAsync(MultiLanguageForXAML.LanService.Get("global.delete"), deleteTitle).WaitAsync(_cancellationTokenSource.Token);
+                IDialogControl.ButtonPressed result;
+                try
+                {
+                    result = await _dialogControl.ShowAndWaitAsync(MultiLanguageForXAML.LanService.Get("global.delete"), deleteTitle).WaitAsync(_cancellationTokenSource.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
                 _dialogControl.Hide();
                 if (result == IDialogControl.ButtonPressed.Left)
                 {
@@ -174,7 +182,15 @@ namespace ValdeTec.Views.Windows
                         deleteTitle = $"{deleteTitle} " + wifiInfo.address;
                     }
                     _cancellationTokenSource = new CancellationTokenSource();
-                    var result = await _dialogControl.ShowAndWaitAsync(MultiLanguageForXAML.LanService.Get("global.delete"), deleteTitle).WaitAsync(_cancellationTokenSource.Token);
+                    IDialogControl.ButtonPressed result;
+                    try
+                    {
+                        result = await _dialogControl.ShowAndWaitAsync(MultiLanguageForXAML.LanService.Get("global.delete"), deleteTitle).WaitAsync(_cancellationTokenSource.Token);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        return;
+                    }
                     _dialogControl.Hide();
                     if (result == IDialogControl.ButtonPressed.Left)
                     {

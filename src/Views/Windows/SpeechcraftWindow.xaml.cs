@@ -145,9 +145,17 @@ public partial class SpeechcraftWindow : UiWindow
                 // A fresh token for each confirmation. Closing the window cancels it, and then
                 // WaitAsync throws instead of returning a button.
                 _cancellationTokenSource = new CancellationTokenSource();
-                var result = await _dialogControl
-                    .ShowAndWaitAsync(MultiLanguageForXAML.LanService.Get("global.delete"), value)
-                    .WaitAsync(_cancellationTokenSource.Token);
+                IDialogControl.ButtonPressed result;
+                try
+                {
+                    result = await _dialogControl
+                        .ShowAndWaitAsync(MultiLanguageForXAML.LanService.Get("global.delete"), value)
+                        .WaitAsync(_cancellationTokenSource.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
 
                 // Hide the dialog
                 _dialogControl.Hide();
