@@ -208,8 +208,14 @@ public partial class DeviceShareWindow : Wpf.Ui.Controls.UiWindow
         _dialogControl.ButtonLeftName = LanService.Get("global.confirm");
         _dialogControl.ButtonRightName = LanService.Get("global.cancel");
 
-        var res = await _dialogControl.ShowAndWaitAsync(LanService.Get("system.share.fail"), msg).WaitAsync(_cancellationTokenSource.Token);
-        _dialogControl.Hide();
+        try
+        {
+            var res = await _dialogControl.ShowAndWaitAsync(LanService.Get("system.share.fail"), msg).WaitAsync(_cancellationTokenSource.Token);
+            _dialogControl.Hide();
+        }
+        catch (OperationCanceledException)
+        {
+        }
     }
 
 
@@ -220,8 +226,14 @@ public partial class DeviceShareWindow : Wpf.Ui.Controls.UiWindow
         _dialogControl.ButtonLeftName = LanService.Get("global.confirm");
         _dialogControl.ButtonRightName = LanService.Get("global.cancel");
 
-        var res = await _dialogControl.ShowAndWaitAsync(LanService.Get("system.share.fail"), msg).WaitAsync(_cancellationTokenSource.Token);
-        _dialogControl.Hide();
+        try
+        {
+            var res = await _dialogControl.ShowAndWaitAsync(LanService.Get("system.share.fail"), msg).WaitAsync(_cancellationTokenSource.Token);
+            _dialogControl.Hide();
+        }
+        catch (OperationCanceledException)
+        {
+        }
     }
 
     public async Task Refuse(string msg)
@@ -231,8 +243,14 @@ public partial class DeviceShareWindow : Wpf.Ui.Controls.UiWindow
         _dialogControl.ButtonLeftName = LanService.Get("global.confirm");
         _dialogControl.ButtonRightName = LanService.Get("global.cancel");
 
-        var res = await _dialogControl.ShowAndWaitAsync(LanService.Get("system.share.refusetip"), msg).WaitAsync(_cancellationTokenSource.Token);
-        _dialogControl.Hide();
+        try
+        {
+            var res = await _dialogControl.ShowAndWaitAsync(LanService.Get("system.share.refusetip"), msg).WaitAsync(_cancellationTokenSource.Token);
+            _dialogControl.Hide();
+        }
+        catch (OperationCanceledException)
+        {
+        }
     }
 
     public async Task holefail(string msg)
@@ -242,8 +260,14 @@ public partial class DeviceShareWindow : Wpf.Ui.Controls.UiWindow
         _dialogControl.ButtonLeftName = LanService.Get("global.confirm");
         _dialogControl.ButtonRightName = LanService.Get("global.cancel");
         _dialogControl.DialogHeight = 289;
-        var res = await _dialogControl.ShowAndWaitAsync(LanService.Get("system.share.fail"), msg).WaitAsync(_cancellationTokenSource.Token);
-        _dialogControl.Hide();
+        try
+        {
+            var res = await _dialogControl.ShowAndWaitAsync(LanService.Get("system.share.fail"), msg).WaitAsync(_cancellationTokenSource.Token);
+            _dialogControl.Hide();
+        }
+        catch (OperationCanceledException)
+        {
+        }
     }
     public async Task ShareSuccess(string msg)
     {
@@ -256,8 +280,14 @@ public partial class DeviceShareWindow : Wpf.Ui.Controls.UiWindow
         _dialogControl.ButtonRightName = LanService.Get("global.cancel");
         _dialogControl.DialogHeight = 289;
 
-        var res = await _dialogControl.ShowAndWaitAsync(LanService.Get("system.share.successtitle"), msg).WaitAsync(_cancellationTokenSource.Token);
-        _dialogControl.Hide();
+        try
+        {
+            var res = await _dialogControl.ShowAndWaitAsync(LanService.Get("system.share.successtitle"), msg).WaitAsync(_cancellationTokenSource.Token);
+            _dialogControl.Hide();
+        }
+        catch (OperationCanceledException)
+        {
+        }
     }
 
     private async void Cancel_Click(object sender, RoutedEventArgs e)
@@ -270,14 +300,20 @@ public partial class DeviceShareWindow : Wpf.Ui.Controls.UiWindow
             _dialogControl.ButtonLeftName = LanService.Get("global.confirm");
             _dialogControl.ButtonRightName = LanService.Get("global.cancel");
 
-            var res = await _dialogControl.ShowAndWaitAsync(LanService.Get("system.share.stopsharetitle"), str).WaitAsync(_cancellationTokenSource.Token);
-            _dialogControl.Hide();
-
-            if (res == IDialogControl.ButtonPressed.Left)
+            try
             {
-                // CurrentShareId is the id that beginShare returned in SaveButton_Click.
-                await UIHandle.UIShare.Instance.stopShare(CurrentShareId);
-                ViewModel.IsIng = false;
+                var res = await _dialogControl.ShowAndWaitAsync(LanService.Get("system.share.stopsharetitle"), str).WaitAsync(_cancellationTokenSource.Token);
+                _dialogControl.Hide();
+
+                if (res == IDialogControl.ButtonPressed.Left)
+                {
+                    // CurrentShareId is the id that beginShare returned in SaveButton_Click.
+                    await UIHandle.UIShare.Instance.stopShare(CurrentShareId);
+                    ViewModel.IsIng = false;
+                }
+            }
+            catch (OperationCanceledException)
+            {
             }
 
         }
@@ -328,9 +364,12 @@ public partial class DeviceShareWindow : Wpf.Ui.Controls.UiWindow
             }
 
         }
-        // Reached on every pass, including the one that was cancelled while the prompt was shown.
-        Owner?.Activate();
-        PublicVar.SetDeviceShareWindow(null);
+        // Reached on every pass; the registration is cleared only when the close goes ahead.
+        if (!e.Cancel)
+        {
+            Owner?.Activate();
+            PublicVar.SetDeviceShareWindow(null);
+        }
     }
 
     private void SaveButton_Click(object sender, RoutedEventArgs e)
@@ -356,6 +395,11 @@ public partial class DeviceShareWindow : Wpf.Ui.Controls.UiWindow
                 // When sharing with one's own machine, the target e-mail is the user's own.
                 tarEmail = ViewModel.MyEmail;
             }
+            else
+            {
+                PublicVar.ShowMeg(LanService.Get("system.share.selectAccountwarr"));
+                return;
+            }
 
 
         }
@@ -363,8 +407,7 @@ public partial class DeviceShareWindow : Wpf.Ui.Controls.UiWindow
         {
             tarEmail = tbemail.Text;
         }
-        // Also catches the case where no own machine is checked, because tarEmail then keeps its
-        // earlier value or stays empty.
+        // Catches an empty target e-mail; the case with no own machine checked is rejected above.
         if (string.IsNullOrWhiteSpace(tarEmail))
         {
             PublicVar.ShowMeg(LanService.Get("system.share.selectAccountwarr"));
