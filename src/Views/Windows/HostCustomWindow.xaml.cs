@@ -82,7 +82,7 @@ public partial class HostCustomWindow : UiWindow
                 // 检查鼠标是否在自定义的主机ListBox上
                 var position = e.GetPosition(GroupListBox);
                 var hitTestResult = VisualTreeHelper.HitTest(GroupListBox, position);
-                listBoxItem = HostCustomWindow.FindVisualParent<ListBoxItem>(hitTestResult.VisualHit);
+                listBoxItem = HostCustomWindow.FindVisualParent<ListBoxItem>(hitTestResult?.VisualHit);
                 // 没找到，或者拖动的不是当前选择的项目
                 if (listBoxItem == null || listBoxItem.Content != GroupListBox.SelectedItem)
                 {
@@ -124,7 +124,7 @@ public partial class HostCustomWindow : UiWindow
                 return false;
             }
             // 鼠标当前所在的 新的待定 ListBoxItem
-            var targetItem = HostCustomWindow.FindVisualParent<ListBoxItem>(hitTestResult.VisualHit);
+            var targetItem = HostCustomWindow.FindVisualParent<ListBoxItem>(hitTestResult?.VisualHit);
             if (targetItem == null)
             {
                 return false;
