@@ -62,8 +62,8 @@ namespace ValdeTec.Views.Windows
                         // gaps, so it is limited to the primary screen.
                         if (!AreScreensSeamless())
                         {
-                            desiredWidth = Convert.ToInt32(Screen.PrimaryScreen.WorkingArea.Width);
-                            desiredHeight = Convert.ToInt32(Screen.PrimaryScreen.WorkingArea.Height);
+                            desiredWidth = Convert.ToInt32(Screen.PrimaryScreen.WorkingArea.Width / DpiHelper.xAdapter);
+                            desiredHeight = Convert.ToInt32(Screen.PrimaryScreen.WorkingArea.Height / DpiHelper.yAdapter);
 
                         }
                     }
