@@ -673,14 +673,19 @@ namespace ValdeTec.Views.Windows
                                     List<int> ports = PortHelper.GetProcessPorts(proc.Id.ToString());
                                     if (ports != null && ports.Count > 0)
                                     {
-
-                                        Process current = Process.GetCurrentProcess();
-                                        if (proc.Id != current.Id)
+                                        try
                                         {
-                                            proc.Kill();
-                                            proc.WaitForExit(2000);
+                                            Process current = Process.GetCurrentProcess();
+                                            if (proc.Id != current.Id)
+                                            {
+                                                proc.Kill();
+                                                proc.WaitForExit(2000);
+                                            }
                                         }
+                                        catch (Exception)
+                                        {
 
+                                        }
                                     }
 
                                 }
