@@ -136,9 +136,9 @@ namespace ValdeTec.Views.Windows
         }
         private void actionButton_Click(object sender, RoutedEventArgs e)
         {
-            // Throws if nothing is selected; the empty check only covers an item whose text is
-            // empty.
-            var name = comboxSelect.SelectedItem.ToString();
+            // With nothing selected the name is null, which the empty check below rejects along
+            // with an item whose text is empty.
+            var name = comboxSelect.SelectedItem?.ToString();
             if (string.IsNullOrEmpty(name))
             {
                 PublicVar.ShowMeg(MultiLanguageForXAML.LanService.Get("system.mapkeyboard.actionfail"));
