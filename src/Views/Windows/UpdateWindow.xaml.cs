@@ -99,14 +99,14 @@ namespace ValdeTec.Views.Windows
         }
 
         /// <summary>
-        /// The double is turned into an int by parsing its string form. Fractional values such as
-        /// 42.5 fail the parse and are dropped, so only whole-number progress values move the bar.
+        /// The double is truncated to an int before parsing its string form. Fractional values such as
+        /// 42.5 are shown as their whole-number part, so every progress value moves the bar.
         /// </summary>
         public void ProgressBarCallBack(double value)
         {
 
             int intValue;
-            if (int.TryParse(value.ToString(), out intValue))
+            if (int.TryParse(((int)value).ToString(), out intValue))
             {
                 this.progressBar.Value = intValue;
             }
