@@ -605,9 +605,13 @@ public partial class bki
             {
                 throw new System.ArgumentException();
             }
-            // A value-type target takes the whole struct via StructureToPtr; fDeleteOld is false,
-            // so nothing already at the address is released before it is overwritten.
-            if (mcs.IsValueType)
+            // A numeric or char target, enums included, is written at the width of the stored
+            // type. Any other value-type target takes the whole struct via StructureToPtr;
+            // fDeleteOld is false, so nothing already at the address is released before it is
+            // overwritten.
+            System.TypeCode code = System.Type.GetTypeCode(mcs);
+            bool typed = code >= System.TypeCode.Char && code <= System.TypeCode.Double;
+            if (mcs.IsValueType && !typed)
             {
                 System.Runtime.InteropServices.Marshal.StructureToPtr(a, mct, false);
                 return;
@@ -615,7 +619,7 @@ public partial class bki
             // For a non-value-type target the width written comes from the runtime type of the
             // argument, not from the stored type: an int writes four bytes and a long writes
             // eight, whatever the location holds.
-            switch (System.Type.GetTypeCode(a.GetType()))
+            switch (typed ? code : System.Type.GetTypeCode(a.GetType()))
             {
                 case System.TypeCode.Char:
                     System.Runtime.InteropServices.Marshal.WriteInt16(mct, System.Convert.ToChar(a));
