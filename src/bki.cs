@@ -372,11 +372,13 @@ public partial class bki
                     return checked((int)value);
                 case TypeCode.UInt32:
                     return checked((uint)value);
+                case TypeCode.Int64:
+                    return checked((long)value);
                 case TypeCode.UInt64:
                     return checked((ulong)value);
             }
 
-            // Any target not listed above throws ArgumentException. This includes Int64, Single,
+            // Any target not listed above throws ArgumentException. This includes Single,
             // Double and Boolean.
             throw new ArgumentException();
         }
