@@ -1,6 +1,6 @@
 namespace ValdeTec.Helpers
 {
-    /// <summary>Imported with "using static" (MainWindow.6); the language is applied by MainWindow's constructor.</summary>
+    /// <summary>Imported with "using static" (MainWindow.PhoneActions); the language is applied by MainWindow's constructor.</summary>
     public static class MultiLanguageServiceHelper
     {
     }
