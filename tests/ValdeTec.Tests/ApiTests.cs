@@ -16,7 +16,7 @@ using Xunit;
 namespace ValdeTec.Tests;
 
 /// <summary>
-/// The account API jobs (J36, J39, J40, J42, J43) against the backend stand-in on loopback.
+/// The account API jobs against the backend stand-in on loopback.
 /// UILogin.getCurrentLoginInfo, UIUpload.backup/load and UICloud.getSubscribeDeviceList read
 /// MainWindow.isLogin, a static on a WPF class that cannot load here, so those jobs are run
 /// through the requests those methods make.
@@ -80,7 +80,7 @@ public class ApiTests : IClassFixture<ApiFixture>
         typeof(UIUpload).Assembly.GetType("ValdeTec.Api.Tools.DownloadHelper")!.GetMethod("DownloadFileAsync")!
             .CreateDelegate<Func<string, string, Action<double>, CancellationToken, Task<bool>>>();
 
-    [Fact] // J39: signing in hands out the token that later requests carry.
+    [Fact] // Signing in hands out the token that later requests carry.
     public async Task SignInSetsTheTokenLaterRequestsCarry()
     {
         PublicVar.Setting.apiUrl = f.Server.ApiUrl;
@@ -93,7 +93,7 @@ public class ApiTests : IClassFixture<ApiFixture>
         Assert.Equal(BackendServer.CodeNotFound, update.ServiceCode); // known token, no update offered
     }
 
-    [Fact] // J39: a server that cannot be reached gives the failure response.
+    [Fact] // A server that cannot be reached gives the failure response.
     public async Task AnUnreachableServerGivesTheFailureResponse()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -107,7 +107,7 @@ public class ApiTests : IClassFixture<ApiFixture>
         Assert.False(MApiHttpClient.NetworkSuccess);
     }
 
-    [Fact] // J40: every key is refused and the abilities answer keeps every limit on.
+    [Fact] // Every key is refused and the abilities answer keeps every limit on.
     public async Task KeysAreRefusedAndTheLimitsStayOn()
     {
         PublicVar.Setting.apiUrl = f.Server.ApiUrl;
@@ -129,7 +129,7 @@ public class ApiTests : IClassFixture<ApiFixture>
         Assert.True(PublicVar.limit_files_backup && PublicVar.limit_script_tt && PublicVar.limit_script_rcs && PublicVar.limit_script_whatsapp);
     }
 
-    [Fact] // J36: a subscription is added, listed and deleted through the server (sync mode).
+    [Fact] // A subscription is added, listed and deleted through the server (sync mode).
     public async Task CloudSubscriptionIsAddedListedAndDeleted()
     {
         await f.SignIn();
@@ -155,7 +155,7 @@ public class ApiTests : IClassFixture<ApiFixture>
         }
     }
 
-    [Fact] // J36: the parse answer fills SubscribeInfo as getSubscribeDeviceList reads it; a bad address is refused.
+    [Fact] // The parse answer fills SubscribeInfo as getSubscribeDeviceList reads it; a bad address is refused.
     public async Task ASubscriptionAddressIsParsedOrRefused()
     {
         await f.SignIn();
@@ -175,7 +175,7 @@ public class ApiTests : IClassFixture<ApiFixture>
         Assert.Equal(UIResponseCode.Failed, (await Parse("not an address")).Code);
     }
 
-    [Fact] // J43: the database goes up as UIUpload.backup sends it and comes back as load fetches it.
+    [Fact] // The database goes up as UIUpload.backup sends it and comes back as load fetches it.
     public async Task BackupUploadsTheDatabaseAndRestoreBringsItBack()
     {
         await f.SignIn();
@@ -199,7 +199,7 @@ public class ApiTests : IClassFixture<ApiFixture>
         Assert.Equal(("phone one", 3), (row.markName, row.markNo));
     }
 
-    [Fact] // J42: the offered update file is downloaded with its progress.
+    [Fact] // The offered update file is downloaded with its progress.
     public async Task AnUpdateFileIsDownloadedWithItsProgress()
     {
         await f.SignIn();

@@ -202,7 +202,7 @@ public class LocalDataTests : IClassFixture<LocalDb>
         Assert.Single(await Db.Table<SettingModel>().ToListAsync());
     }
 
-    // J43 restore: UIUpload downloads the backed-up database to Session.databasePathUpload; the next
+    // Restore: UIUpload downloads the backed-up database to Session.databasePathUpload; the next
     // open keeps the current file as <time>.data and takes the downloaded one.
     [Fact]
     public async Task DownloadedDatabaseReplacesTheCurrentOneAtNextOpen()

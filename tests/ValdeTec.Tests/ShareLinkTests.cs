@@ -46,7 +46,7 @@ public sealed class ShareLinkFixture : IDisposable
     }
 }
 
-/// <summary>J37: a share is announced to the target machine through the share server; an unknown target is offline; a shared phone goes to the peer and is controlled from there.</summary>
+/// <summary>A share is announced to the target machine through the share server; an unknown target is offline; a shared phone goes to the peer and is controlled from there.</summary>
 [Collection("Program")]
 public class ShareLinkTests : IClassFixture<ShareLinkFixture>
 {
@@ -109,7 +109,7 @@ public class ShareLinkTests : IClassFixture<ShareLinkFixture>
         return frame;
     }
 
-    // J37, sharing side: a shared phone is announced under the id its received phone takes on the other machine, with the
+    // Sharing side: a shared phone is announced under the id its received phone takes on the other machine, with the
     // stream's last config packet first; then its packets follow (not those of a phone the share does not carry), and a
     // script's end goes back under that id. (ShareService.Recieve, which runs the peer's script, loads WPF types here.)
     [Fact]
@@ -162,7 +162,7 @@ public class ShareLinkTests : IClassFixture<ShareLinkFixture>
         }
     }
 
-    // J37, sharing side: phones taken out of a share leave every cloud session of it that holds them, also the one after a
+    // Sharing side: phones taken out of a share leave every cloud session of it that holds them, also the one after a
     // session that is saved again.
     [Fact]
     public async Task RemovedPhonesLeaveEverySessionOfTheirShare()
@@ -204,7 +204,7 @@ public class ShareLinkTests : IClassFixture<ShareLinkFixture>
         }
     }
 
-    // J37, receiving side: a tap and typed text (with Enter) on a received phone go to its share, named as the sharer knows it.
+    // Receiving side: a tap and typed text (with Enter) on a received phone go to its share, named as the sharer knows it.
     [Fact]
     public void ReceivedPhoneTapsAndTextGoToItsShare()
     {

@@ -15,8 +15,8 @@ using Xunit;
 namespace ValdeTec.Tests;
 
 /// <summary>
-/// The program's links: the phone agent's TCP server (J38), the peer link and the share relay
-/// (J37), the adb server path (J33/J35). Everything stays on loopback; no STUN or UPnP is started.
+/// The program's links: the phone agent's TCP server, the peer link and the share relay,
+/// the adb server path. Everything stays on loopback; no STUN or UPnP is started.
 /// In the "Program" collection: the relay client, the share tables and the adb port are static.
 /// </summary>
 [Collection("Program")]
@@ -60,7 +60,7 @@ public class TransportTests
         }
     }
 
-    // J38: the agent is known by its hello name (UTF-8) and size, its packet is delivered whole
+    // The agent is known by its hello name (UTF-8) and size, its packet is delivered whole
     // (even when it arrives in parts), and a packet sent to it arrives framed.
     [Fact]
     public async Task AgentIsSeenWithItsHelloAndPacketsCrossBothWays()
@@ -98,7 +98,7 @@ public class TransportTests
         }
     }
 
-    // J38: an empty packet (length 0) is a whole packet too; the agent stays and its next packet arrives.
+    // An empty packet (length 0) is a whole packet too; the agent stays and its next packet arrives.
     [Fact]
     public async Task EmptyPacketKeepsTheAgentSession()
     {
@@ -123,7 +123,7 @@ public class TransportTests
         }
     }
 
-    // J38 error path: a length over 10 MB closes the session and the agent is forgotten.
+    // Error path: a length over 10 MB closes the session and the agent is forgotten.
     [Fact]
     public async Task OversizeLengthClosesTheAgentSession()
     {
@@ -156,7 +156,7 @@ public class TransportTests
         }
     }
 
-    // J37: two peer links from UDPFactory, set up as BackWebSocket's LAN attempt does (one side
+    // Two peer links from UDPFactory, set up as BackWebSocket's LAN attempt does (one side
     // listens on its port, the other connects to it), carry a CMD-framed protobuf message both
     // ways. (ShareService.Recieve, which takes the frames in the program, loads WPF types on this
     // machine, so the frames are read here by OnRecieveHandle itself.)
@@ -196,7 +196,7 @@ public class TransportTests
         Assert.False(a.GetIsRun());
     }
 
-    // J37: the share notices go through the relay stand-in. SwitchWebSocket is one static client,
+    // The share notices go through the relay stand-in. SwitchWebSocket is one static client,
     // so the program's own client is one end and a plain WebSocket speaking the program's
     // ToData/FromData types is the other. GetWSURL keeps an address under 120 s old, so the
     // address the passport call would give is set directly (no MApiHttpClient state needed).
@@ -248,7 +248,7 @@ public class TransportTests
         }
     }
 
-    // J33/J35: an adb server started as StartADBTask starts it, on its own port, lists no devices
+    // An adb server started as StartADBTask starts it, on its own port, lists no devices
     // through ADBFactory, and a connect to a closed port comes back as a refusal, which the
     // program (beginScanner, changeOtg) does not count as "connected".
     [Fact]
