@@ -319,11 +319,10 @@ namespace ValdeTec.Views.Windows
                                 }
                                 else
                                 {
-                                    var pth = Path.Combine(path, $"{pc.markNo}-{pc.markName}");
                                     // Strips every whitespace character and percent sign from the
                                     // device part of the name only, so the folder the user picked
                                     // is kept as chosen.
-                                    pth = Path.Combine(path, Regex.Replace($"{pc.markNo}-{pc.markName}", @"\s", "").Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "").Replace("%", ""));
+                                    var pth = Path.Combine(path, Regex.Replace($"{pc.markNo}-{pc.markName}", @"\s", "").Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "").Replace("%", ""));
                                     // When the device part of the name is still not accepted as a
                                     // file name, the target becomes just the mark number inside
                                     // the chosen folder.
@@ -369,8 +368,7 @@ namespace ValdeTec.Views.Windows
                     {
                         if (UIMasterControl.devicePhoneDic.TryGetValue(deviceIdc, out var pc))
                         {
-                            var pth = Path.Combine(path, $"{pc.markNo}-{pc.markName}");
-                            pth = Path.Combine(path, Regex.Replace($"{pc.markNo}-{pc.markName}", @"\s", "").Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "").Replace("%", ""));
+                            var pth = Path.Combine(path, Regex.Replace($"{pc.markNo}-{pc.markName}", @"\s", "").Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "").Replace("%", ""));
                             if (!ScrcpySendFile.IsValidFilename(System.IO.Path.GetFileName(pth)))
                             {
                                 pth = Path.Combine(path, $"{pc.markNo}");
