@@ -6,7 +6,7 @@ using System.Threading;
 
 public partial class ILInterpreter
 {
-    private sealed partial class CompareFactory2 : NumericValue
+    private sealed partial class BoxedPointer : NumericValue
     {
         /// <summary>
         /// Pointer plus integer for the interpreter: the sum is done at the native word width, with
@@ -16,13 +16,13 @@ public partial class ILInterpreter
         public static unsafe ConvertibleValue Add(ConvertibleValue left, ConvertibleValue right, bool checkOverflow, bool isUnsigned)
         {
             // Either operand may be the pointer and the other a plain number; the pointer one
-            // supplies the pointee type for the result. If neither is a CompareFactory2 the cast
+            // supplies the pointee type for the result. If neither is a BoxedPointer the cast
             // throws InvalidCastException.
-            CompareFactory2 pointerOperand;
-            if (left is CompareFactory2)
-                pointerOperand = (CompareFactory2)left;
+            BoxedPointer pointerOperand;
+            if (left is BoxedPointer)
+                pointerOperand = (BoxedPointer)left;
             else
-                pointerOperand = (CompareFactory2)right;
+                pointerOperand = (BoxedPointer)right;
             // On a 32-bit process GetTypeCode reports UInt32 for every pointer holder, so this
             // branch is the 32-bit path; the result must fit a 4-byte IntPtr.
             if (pointerOperand.GetTypeCode() == TypeCode.UInt32)
@@ -65,7 +65,7 @@ public partial class ILInterpreter
                 }
                 IntPtr address32 = new IntPtr(sum32);
                 void* target32 = address32.ToPointer();
-                return new CompareFactory2(Pointer.Box(target32, pointerOperand.AsType()), pointerOperand.AsType());
+                return new BoxedPointer(Pointer.Box(target32, pointerOperand.AsType()), pointerOperand.AsType());
             }
             // 64-bit path: both operands are widened to 64 bits before adding, so a 32-bit offset
             // added to a high address is not truncated.
@@ -104,12 +104,12 @@ public partial class ILInterpreter
             }
             IntPtr address64 = new IntPtr(sum64);
             void* target64 = address64.ToPointer();
-            return new CompareFactory2(Pointer.Box(target64, pointerOperand.AsType()), pointerOperand.AsType());
+            return new BoxedPointer(Pointer.Box(target64, pointerOperand.AsType()), pointerOperand.AsType());
         }
 
         public override ConvertibleValue Dereference()
         {
-            return new CompareFactory2(boxedValue, valueType);
+            return new BoxedPointer(boxedValue, valueType);
         }
 
         public override int AsInt32()
@@ -182,11 +182,11 @@ public partial class ILInterpreter
         /// </summary>
         public static unsafe ConvertibleValue Subtract(ConvertibleValue left, ConvertibleValue right, bool checkOverflow, bool isUnsigned)
         {
-            CompareFactory2 pointerOperand;
-            if (left is CompareFactory2)
-                pointerOperand = (CompareFactory2)left;
+            BoxedPointer pointerOperand;
+            if (left is BoxedPointer)
+                pointerOperand = (BoxedPointer)left;
             else
-                pointerOperand = (CompareFactory2)right;
+                pointerOperand = (BoxedPointer)right;
             if (pointerOperand.GetTypeCode() == TypeCode.UInt32)
             {
                 if (isUnsigned)
@@ -209,7 +209,7 @@ public partial class ILInterpreter
                     int unsignedResult = (int)unsignedDifference;
                     IntPtr unsignedAddress = new IntPtr(unsignedResult);
                     void* unsignedTarget = unsignedAddress.ToPointer();
-                    return new CompareFactory2(Pointer.Box(unsignedTarget, pointerOperand.AsType()), pointerOperand.AsType());
+                    return new BoxedPointer(Pointer.Box(unsignedTarget, pointerOperand.AsType()), pointerOperand.AsType());
                 }
                 int leftSigned = left.AsInt32();
                 int rightSigned = right.AsInt32();
@@ -225,7 +225,7 @@ public partial class ILInterpreter
                 int signedResult = signedDifference;
                 IntPtr signedAddress = new IntPtr(signedResult);
                 void* signedTarget = signedAddress.ToPointer();
-                return new CompareFactory2(Pointer.Box(signedTarget, pointerOperand.AsType()), pointerOperand.AsType());
+                return new BoxedPointer(Pointer.Box(signedTarget, pointerOperand.AsType()), pointerOperand.AsType());
             }
             long difference64;
             if (isUnsigned)
@@ -260,7 +260,7 @@ public partial class ILInterpreter
             }
             IntPtr address64 = new IntPtr(difference64);
             void* target64 = address64.ToPointer();
-            return new CompareFactory2(Pointer.Box(target64, pointerOperand.AsType()), pointerOperand.AsType());
+            return new BoxedPointer(Pointer.Box(target64, pointerOperand.AsType()), pointerOperand.AsType());
         }
 
         public override short AsInt16()
@@ -429,7 +429,7 @@ public partial class ILInterpreter
     /// Wraps another value and places a full memory barrier after every read and before every
     /// write, so accesses through this holder are not reordered with surrounding memory operations.
     /// </summary>
-    private sealed class ValueBox : NumericValue
+    private sealed class VolatileValue : NumericValue
     {
         private ConvertibleValue source;
 

@@ -289,26 +289,26 @@ public partial class ILInterpreter
 		}
 	}
 
-	private sealed partial class BinaryFactory : NumericValue
+	private sealed partial class ObjectValue : NumericValue
 	{
 		public override Type AsType()
 		{
 			return typeof(object);
 		}
 
-		public BinaryFactory(object value)
+		public ObjectValue(object value)
 		{
 			objectValue = value;
 		}
 	}
 
-	private sealed partial class CompareFactory2 : NumericValue
+	private sealed partial class BoxedPointer : NumericValue
 	{
 		/// <summary>
 		/// boxed is a System.Reflection.Pointer (or null) and type the pointer type it was boxed
 		/// with. The numeric view is built at once, as SetValue does.
 		/// </summary>
-		public CompareFactory2(object boxed, Type type)
+		public BoxedPointer(object boxed, Type type)
 		{
 			boxedValue = boxed;
 			valueType = type;

@@ -212,7 +212,7 @@ public partial class ILInterpreter
     /// to an integer type truncates toward zero. Out-of-range or NaN inputs give results that
     /// depend on the platform, because these casts are unchecked.
     /// </summary>
-    private sealed class CompareFactory : NumericValue
+    private sealed class SingleConstant : NumericValue
     {
         private float floatValue;
 
@@ -236,7 +236,7 @@ public partial class ILInterpreter
             // infinity instead.
             float x = (isUnsigned ? left.AsValue() : left).AsSingle();
             float y = (isUnsigned ? right.AsValue() : right).AsSingle();
-            return new CompareFactory(x + y);
+            return new SingleConstant(x + y);
         }
 
         public override byte AsByte()
@@ -246,7 +246,7 @@ public partial class ILInterpreter
 
         public override ConvertibleValue Dereference()
         {
-            return new CompareFactory(floatValue);
+            return new SingleConstant(floatValue);
         }
 
         public override double AsDouble()
@@ -268,7 +268,7 @@ public partial class ILInterpreter
         {
             float x = (isUnsigned ? left.AsValue() : left).AsSingle();
             float y = (isUnsigned ? right.AsValue() : right).AsSingle();
-            return new CompareFactory(x / y);
+            return new SingleConstant(x / y);
         }
 
         public override float AsSingle()
@@ -315,7 +315,7 @@ public partial class ILInterpreter
         {
             float x = (isUnsigned ? left.AsValue() : left).AsSingle();
             float y = (isUnsigned ? right.AsValue() : right).AsSingle();
-            return new CompareFactory(x - y);
+            return new SingleConstant(x - y);
         }
 
         public override ulong AsUInt64()
@@ -366,7 +366,7 @@ public partial class ILInterpreter
         {
             float x = (isUnsigned ? left.AsValue() : left).AsSingle();
             float y = (isUnsigned ? right.AsValue() : right).AsSingle();
-            return new CompareFactory(x * y);
+            return new SingleConstant(x * y);
         }
 
         public override long AsInt64()
@@ -379,7 +379,7 @@ public partial class ILInterpreter
             // The operand is read as single precision even when it is a double, so its precision
             // is reduced before negation.
             float operand = value.AsSingle();
-            return new CompareFactory(-operand);
+            return new SingleConstant(-operand);
         }
 
         public override nint AsNativeInt()
@@ -396,7 +396,7 @@ public partial class ILInterpreter
             return new IntPtr(value);
         }
 
-        public CompareFactory(float value)
+        public SingleConstant(float value)
         {
             floatValue = value;
         }

@@ -619,7 +619,7 @@ public partial class ILInterpreter
 			ulongValue = value;
 		}
 	}
-	private sealed partial class BinaryFactory : NumericValue
+	private sealed partial class ObjectValue : NumericValue
 	{
 		private object objectValue;
 
@@ -660,7 +660,7 @@ public partial class ILInterpreter
 
 		public override ConvertibleValue Dereference()
 		{
-			return new BinaryFactory(objectValue);
+			return new ObjectValue(objectValue);
 		}
 
 		public override bool AsBoolean()
@@ -674,7 +674,7 @@ public partial class ILInterpreter
 			return TypeCode.Object;
 		}
 	}
-	private sealed partial class CompareFactory2 : NumericValue
+	private sealed partial class BoxedPointer : NumericValue
 	{
 		private Type valueType;
 
@@ -683,7 +683,7 @@ public partial class ILInterpreter
 		private object boxedValue;
 
 		/// <summary>
-		/// Either left or right must be a CompareFactory2, or the cast below throws
+		/// Either left or right must be a BoxedPointer, or the cast below throws
 		/// InvalidCastException. When the wrapped side reports TypeCode.UInt32, both operands are
 		/// compared at 32 bits; otherwise they are compared at 64 bits. The unsigned flag chooses
 		/// the reading of the bits. For example, 0xFFFFFFFF against 1 gives 2 when unsigned and 32
@@ -691,14 +691,14 @@ public partial class ILInterpreter
 		/// </summary>
 		public static ConvertibleValue CompareMixed(ConvertibleValue left, ConvertibleValue right, bool unsigned)
 		{
-			CompareFactory2 wrapped;
-			if (left is CompareFactory2)
+			BoxedPointer wrapped;
+			if (left is BoxedPointer)
 			{
-				wrapped = (CompareFactory2)left;
+				wrapped = (BoxedPointer)left;
 			}
 			else
 			{
-				wrapped = (CompareFactory2)right;
+				wrapped = (BoxedPointer)right;
 			}
 			int result;
 			if (wrapped.GetTypeCode() == TypeCode.UInt32)
