@@ -161,9 +161,9 @@ public partial class ILInterpreter
             return inner.AsDouble();
         }
 
-        public override object ReadAs(Type type, bool strict)
+        public override object ReadAs(Type type, bool isUnsigned)
         {
-            return inner.ReadAs(type, strict);
+            return inner.ReadAs(type, isUnsigned);
         }
 
         public override ushort AsUInt16()

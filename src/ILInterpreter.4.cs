@@ -175,9 +175,9 @@ public partial class ILInterpreter
 			return new IntPtrAccessor(pointer);
 		}
 
-		public override object ReadAs(Type type, bool flag)
+		public override object ReadAs(Type type, bool isUnsigned)
 		{
-			return inner.ReadAs(type, flag);
+			return inner.ReadAs(type, isUnsigned);
 		}
 
 		public override uint AsUInt32()
@@ -320,9 +320,9 @@ public partial class ILInterpreter
 			return inner.AsUInt64();
 		}
 
-		public override object ReadAs(Type type, bool flag)
+		public override object ReadAs(Type type, bool isUnsigned)
 		{
-			return inner.ReadAs(type, flag);
+			return inner.ReadAs(type, isUnsigned);
 		}
 
 		public override float AsSingle()
@@ -458,9 +458,9 @@ public partial class ILInterpreter
 			return inner.AsInt64();
 		}
 
-		public override object ReadAs(Type type, bool flag)
+		public override object ReadAs(Type type, bool isUnsigned)
 		{
-			return inner.ReadAs(type, flag);
+			return inner.ReadAs(type, isUnsigned);
 		}
 
 		public override sbyte AsSByte()

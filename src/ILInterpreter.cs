@@ -346,7 +346,7 @@ public partial class ILInterpreter
 		}
 
 		// Comparison flags: 0x10 equal, 0x20 less, 0x02 greater.
-		public static ConvertibleValue SelectInt32(ConvertibleValue left, ConvertibleValue right, bool isUnsigned)
+		public static ConvertibleValue Compare(ConvertibleValue left, ConvertibleValue right, bool isUnsigned)
 		{
 			int flags;
 			if (isUnsigned)
