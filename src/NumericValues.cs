@@ -5,8 +5,8 @@ public partial class NumericValues
         public override string ToString()
         {
             var that = this;
-            var value = that.__nee19e0120053dd01abeb21ee();
-            // A null from __nee19e0120053dd01abeb21ee gives null rather than an empty string.
+            var value = that.GetValue();
+            // A null from GetValue gives null rather than an empty string.
             if (value == null)
             {
                 return null;
@@ -20,7 +20,7 @@ public partial class NumericValues
         public virtual NumericValues.AccessorBase AsTyped()
             => throw new System.InvalidOperationException();
         public virtual float AsSingle()
-            => System.Convert.ToSingle(__nee19e0120053dd01abeb21ee());
+            => System.Convert.ToSingle(GetValue());
         public virtual object ConvertTo(System.Type type, bool isUnsigned)
             => throw new System.InvalidOperationException();
         public virtual System.Type GetValueType()
@@ -28,18 +28,18 @@ public partial class NumericValues
         public virtual long ToInt64()
         {
             var that = this;
-            return System.Convert.ToInt64(that.__nee19e0120053dd01abeb21ee());
+            return System.Convert.ToInt64(that.GetValue());
         }
         protected StackValue() { }
         public virtual char AsChar()
         {
             var that = this;
-            return System.Convert.ToChar(that.__nee19e0120053dd01abeb21ee());
+            return System.Convert.ToChar(that.GetValue());
         }
         public virtual short AsInt16()
         {
             var that = this;
-            return System.Convert.ToInt16(that.__nee19e0120053dd01abeb21ee());
+            return System.Convert.ToInt16(that.GetValue());
         }
     }
     private abstract class AccessorBase : NumericValues.StackValue
@@ -153,7 +153,7 @@ public partial class NumericValues
             }
             return new NumericValues.Int32Value(result);
         }
-        public override object __nee19e0120053dd01abeb21ee()
+        public override object GetValue()
         {
             var that = this;
             return that.intValue;
