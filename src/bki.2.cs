@@ -1,65 +1,65 @@
 using System;
 using System.Reflection;
 
-public partial class bki
+public partial class ILStackValues
 {
-    private sealed partial class bli : bki.ble
+    private sealed partial class DoubleConstant : ILStackValues.NumericValue
     {
         /// <summary>
         /// Divides two values as doubles. When isUnsigned is set, each operand first passes through
-        /// __n530326616293180a56dab661. Division by zero raises no exception: 1/0 gives +Infinity
+        /// AsValue. Division by zero raises no exception: 1/0 gives +Infinity
         /// and 0/0 gives NaN, and either is wrapped as it stands.
         /// </summary>
-        public static bki.bld mbd(bki.bld left, bki.bld right, bool isUnsigned)
+        public static ILStackValues.ConvertibleValue Divide(ILStackValues.ConvertibleValue left, ILStackValues.ConvertibleValue right, bool isUnsigned)
         {
-            bki.bld dividend = isUnsigned ? left.__n530326616293180a56dab661() : left;
-            double numerator = dividend.__n2f3b6023c8231b2b50c5e8ba();
-            bki.bld divisor = isUnsigned ? right.__n530326616293180a56dab661() : right;
-            double denominator = divisor.__n2f3b6023c8231b2b50c5e8ba();
+            ILStackValues.ConvertibleValue dividend = isUnsigned ? left.AsValue() : left;
+            double numerator = dividend.AsDouble();
+            ILStackValues.ConvertibleValue divisor = isUnsigned ? right.AsValue() : right;
+            double denominator = divisor.AsDouble();
             // Both operands are already doubles, so this is floating division, not integer
             // division. 7 and 2 give 3.5, not 3.
-            return new bki.bli(numerator / denominator);
+            return new ILStackValues.DoubleConstant(numerator / denominator);
         }
 
-        public override float __nec7a9376f1a603f8a2cbce83()
+        public override float AsSingle()
         {
             // Narrowing from double. A value outside float range becomes float Infinity.
-            return (float)this.maz;
+            return (float)this.doubleValue;
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
             // The cast to an integer type truncates toward zero, so 65.7 gives 65. Out-of-range
             // values follow the unchecked conversion rules, not an exception.
-            return (byte)this.maz;
+            return (byte)this.doubleValue;
         }
 
-        public override char __n47973ed5af2ea427de8b5307()
+        public override char AsChar()
         {
             // The double is narrowed to ushort first and that ushort is reinterpreted as a char
             // code. For example, 65.0 gives 'A'.
-            return (char)(ushort)this.maz;
+            return (char)(ushort)this.doubleValue;
         }
 
         /// <summary>
         /// Adds the two operands as doubles, so no integer overflow exception is raised here. A sum
         /// past double range becomes Infinity.
         /// </summary>
-        public static bki.bld mbe(bki.bld left, bki.bld right, bool isChecked, bool isUnsigned)
+        public static ILStackValues.ConvertibleValue Add(ILStackValues.ConvertibleValue left, ILStackValues.ConvertibleValue right, bool isChecked, bool isUnsigned)
         {
-            bki.bld first = isUnsigned ? left.__n530326616293180a56dab661() : left;
-            double firstValue = first.__n2f3b6023c8231b2b50c5e8ba();
-            bki.bld second = isUnsigned ? right.__n530326616293180a56dab661() : right;
-            double secondValue = second.__n2f3b6023c8231b2b50c5e8ba();
-            return new bki.bli(firstValue + secondValue);
+            ILStackValues.ConvertibleValue first = isUnsigned ? left.AsValue() : left;
+            double firstValue = first.AsDouble();
+            ILStackValues.ConvertibleValue second = isUnsigned ? right.AsValue() : right;
+            double secondValue = second.AsDouble();
+            return new ILStackValues.DoubleConstant(firstValue + secondValue);
         }
 
-        public static bki.bld mbf(bki.bld left, bki.bld right, bool isUnsigned)
+        public static ILStackValues.ConvertibleValue CompareValues(ILStackValues.ConvertibleValue left, ILStackValues.ConvertibleValue right, bool isUnsigned)
         {
-            bki.bld first = isUnsigned ? left.__n530326616293180a56dab661() : left;
-            double firstValue = first.__n2f3b6023c8231b2b50c5e8ba();
-            bki.bld second = isUnsigned ? right.__n530326616293180a56dab661() : right;
-            double secondValue = second.__n2f3b6023c8231b2b50c5e8ba();
+            ILStackValues.ConvertibleValue first = isUnsigned ? left.AsValue() : left;
+            double firstValue = first.AsDouble();
+            ILStackValues.ConvertibleValue second = isUnsigned ? right.AsValue() : right;
+            double secondValue = second.AsDouble();
             // 8 = equal, 2 = less (or unordered), 16 = greater
             int flags;
             if (firstValue == secondValue)
@@ -74,128 +74,128 @@ public partial class bki
             {
                 flags = 16;
             }
-            return new bki.blf(flags);
+            return new ILStackValues.IntValue(flags);
         }
 
-        public override long __n9da50fdb50ac732b6b5cdcfc()
+        public override long AsInt64()
         {
             // Truncates toward zero: -2.9 gives -2.
-            return (long)this.maz;
+            return (long)this.doubleValue;
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
-            return this.maz;
+            return this.doubleValue;
         }
     }
 
     [Serializable]
-    private sealed partial class blj : bki.ble
+    private sealed partial class StringConstant : ILStackValues.NumericValue
     {
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.blj(this.mbg);
+            return new ILStackValues.StringConstant(this.stringValue);
         }
 
-        public override bool __n0a8e76f4d8c0d71c2d98183b()
+        public override bool AsBoolean()
         {
             // The flag is true for any non-null string, including an empty one.
-            return this.mbg != null;
+            return this.stringValue != null;
         }
 
         public override string ToString()
         {
-            return this.mbg;
+            return this.stringValue;
         }
 
-        public override void __n13f7afff330bebd58ae77284(object value)
+        public override void SetValue(object value)
         {
             // Null is kept as null rather than turned into an empty string, so the null check
             // below still reports false.
-            this.mbg = value == null ? null : Convert.ToString(value);
+            this.stringValue = value == null ? null : Convert.ToString(value);
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
-            return this.mbg;
+            return this.stringValue;
         }
 
-        public override TypeCode __nb0fd3983c81ef155b47ed1d8()
+        public override TypeCode GetTypeCode()
         {
             return TypeCode.Object;
         }
 
-        public override Type __n505f60f28ec8cd658fc879ab()
+        public override Type AsType()
         {
             return typeof(string);
         }
 
-        private string mbg;
+        private string stringValue;
     }
 
     [Serializable]
-    private sealed class blk : bki.bld
+    private sealed class Int16Constant : ILStackValues.ConvertibleValue
     {
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
             return this.value;
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
             return (byte)this.value;
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.blk(this.value);
+            return new ILStackValues.Int16Constant(this.value);
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
             // Negative shorts wrap when cast: -1 gives 65535 here.
             return (ushort)this.value;
         }
 
-        public blk(short initial)
+        public Int16Constant(short initial)
         {
             this.value = initial;
         }
 
-        public override Type __n505f60f28ec8cd658fc879ab()
+        public override Type AsType()
         {
             return typeof(short);
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
             return (sbyte)this.value;
         }
 
-        public override bki.ble __n8a4572e1efabc9f2251f564f()
+        public override ILStackValues.NumericValue AsPrimitive()
         {
-            return new bki.blf(this.__n21dc7d8353d73c4b0ce092b4());
+            return new ILStackValues.IntValue(this.AsInt32());
         }
 
-        public override void __n13f7afff330bebd58ae77284(object value)
+        public override void SetValue(object value)
         {
             // Convert.ToInt16 gives 0 for null. It throws OverflowException for values outside
             // -32768..32767 and FormatException for text that is not a number.
             this.value = Convert.ToInt16(value);
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
             return this.value;
         }
 
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
             // A negative short is sign-extended before the cast, so -1 gives 4294967295.
             return (uint)this.value;
         }
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
             return this.value;
         }
@@ -204,226 +204,226 @@ public partial class bki
     }
 
     [Serializable]
-    private sealed partial class bll : bki.bld
+    private sealed partial class UInt16Constant : ILStackValues.ConvertibleValue
     {
-        public override bki.ble __n8a4572e1efabc9f2251f564f()
+        public override ILStackValues.NumericValue AsPrimitive()
         {
-            return new bki.blf(this.__n21dc7d8353d73c4b0ce092b4());
+            return new ILStackValues.IntValue(this.AsInt32());
         }
 
-        public override void __n13f7afff330bebd58ae77284(object value)
+        public override void SetValue(object value)
         {
             // Convert.ToUInt16 throws OverflowException for negatives or for values above 65535.
-            this.mbi = Convert.ToUInt16(value);
+            this.ushortValue = Convert.ToUInt16(value);
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.bll(this.mbi);
+            return new ILStackValues.UInt16Constant(this.ushortValue);
         }
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
             // Values above 32767 wrap to negatives: 65535 gives -1.
-            return (short)this.mbi;
+            return (short)this.ushortValue;
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
-            return (sbyte)this.mbi;
+            return (sbyte)this.ushortValue;
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
-            return this.mbi;
+            return this.ushortValue;
         }
 
-        public override Type __n505f60f28ec8cd658fc879ab()
+        public override Type AsType()
         {
             return typeof(ushort);
         }
 
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
-            return this.mbi;
+            return this.ushortValue;
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
-            return (byte)this.mbi;
+            return (byte)this.ushortValue;
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
-            return this.mbi;
+            return this.ushortValue;
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
-            return this.mbi;
+            return this.ushortValue;
         }
 
-        private ushort mbi;
+        private ushort ushortValue;
     }
 
     [Serializable]
-    private sealed partial class blm : bki.bld
+    private sealed partial class BoolValue : ILStackValues.ConvertibleValue
     {
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.blm(this.mbj);
+            return new ILStackValues.BoolValue(this.boolValue);
         }
 
-        public override void __n13f7afff330bebd58ae77284(object value)
+        public override void SetValue(object value)
         {
             // Convert.ToBoolean gives false for null. Text must read "True" or "False", ignoring
             // case.
-            this.mbj = Convert.ToBoolean(value);
+            this.boolValue = Convert.ToBoolean(value);
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
             // True maps to 1 and false to 0, and the int-based wrapper is built from that number.
-            return this.mbj ? 1 : 0;
+            return this.boolValue ? 1 : 0;
         }
 
-        public override bki.ble __n8a4572e1efabc9f2251f564f()
+        public override ILStackValues.NumericValue AsPrimitive()
         {
-            return new bki.blf(this.__n21dc7d8353d73c4b0ce092b4());
+            return new ILStackValues.IntValue(this.AsInt32());
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
-            return this.mbj;
+            return this.boolValue;
         }
 
-        private bool mbj;
+        private bool boolValue;
     }
 
     [Serializable]
-    private sealed partial class bln : bki.bld
+    private sealed partial class CharConstant : ILStackValues.ConvertibleValue
     {
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
-            return this.mbk;
+            return this.charValue;
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
-            return this.mbk;
+            return this.charValue;
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
-            return (sbyte)this.mbk;
+            return (sbyte)this.charValue;
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
-            return this.mbk;
+            return this.charValue;
         }
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
-            return (short)this.mbk;
+            return (short)this.charValue;
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
-            return this.mbk;
+            return this.charValue;
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
-            return (byte)this.mbk;
+            return (byte)this.charValue;
         }
 
-        public override bki.ble __n8a4572e1efabc9f2251f564f()
+        public override ILStackValues.NumericValue AsPrimitive()
         {
-            return new bki.blf(this.__n21dc7d8353d73c4b0ce092b4());
+            return new ILStackValues.IntValue(this.AsInt32());
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.bln(this.mbk);
+            return new ILStackValues.CharConstant(this.charValue);
         }
 
-        public override Type __n505f60f28ec8cd658fc879ab()
+        public override Type AsType()
         {
             return typeof(char);
         }
 
-        public override void __n13f7afff330bebd58ae77284(object value)
+        public override void SetValue(object value)
         {
             // Convert.ToChar throws for null-free values that are out of range, such as a negative
             // number.
-            this.mbk = Convert.ToChar(value);
+            this.charValue = Convert.ToChar(value);
         }
 
-        private char mbk;
+        private char charValue;
     }
 
     [Serializable]
-    private sealed class blo : bki.bld
+    private sealed class ByteConstant : ILStackValues.ConvertibleValue
     {
-        public override Type __n505f60f28ec8cd658fc879ab()
+        public override Type AsType()
         {
             return typeof(byte);
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
             return this.value;
         }
 
-        public override void __n13f7afff330bebd58ae77284(object value)
+        public override void SetValue(object value)
         {
             // Convert.ToByte throws OverflowException outside 0..255.
             this.value = Convert.ToByte(value);
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
             // Bytes above 127 wrap when cast: 255 gives -1.
             return (sbyte)this.value;
         }
 
-        public override bki.ble __n8a4572e1efabc9f2251f564f()
+        public override ILStackValues.NumericValue AsPrimitive()
         {
-            return new bki.blf(this.__n21dc7d8353d73c4b0ce092b4());
+            return new ILStackValues.IntValue(this.AsInt32());
         }
 
-        public override uint __n00d0cba9f0e21821244397f3()
-        {
-            return this.value;
-        }
-
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override uint AsUInt32()
         {
             return this.value;
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override short AsInt16()
         {
             return this.value;
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override ushort AsUInt16()
         {
             return this.value;
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
-        {
-            return new bki.blo(this.value);
-        }
-
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override object GetValue()
         {
             return this.value;
         }
 
-        public blo(byte initial)
+        public override ILStackValues.ConvertibleValue Dereference()
+        {
+            return new ILStackValues.ByteConstant(this.value);
+        }
+
+        public override int AsInt32()
+        {
+            return this.value;
+        }
+
+        public ByteConstant(byte initial)
         {
             this.value = initial;
         }
@@ -432,130 +432,130 @@ public partial class bki
     }
 
     [Serializable]
-    private sealed partial class blp : bki.bld
+    private sealed partial class SByteConstant : ILStackValues.ConvertibleValue
     {
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
-            return this.mbm;
+            return this.sbyteValue;
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
-            return this.mbm;
+            return this.sbyteValue;
         }
 
-        public override bki.ble __n8a4572e1efabc9f2251f564f()
+        public override ILStackValues.NumericValue AsPrimitive()
         {
-            return new bki.blf(this.__n21dc7d8353d73c4b0ce092b4());
+            return new ILStackValues.IntValue(this.AsInt32());
         }
 
-        public override void __n13f7afff330bebd58ae77284(object value)
+        public override void SetValue(object value)
         {
             // Convert.ToSByte throws OverflowException outside -128..127.
-            this.mbm = Convert.ToSByte(value);
+            this.sbyteValue = Convert.ToSByte(value);
         }
 
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
             // A negative sbyte is sign-extended, so -1 gives 4294967295.
-            return (uint)this.mbm;
+            return (uint)this.sbyteValue;
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.blp(this.mbm);
+            return new ILStackValues.SByteConstant(this.sbyteValue);
         }
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
-            return this.mbm;
+            return this.sbyteValue;
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
-            return (ushort)this.mbm;
+            return (ushort)this.sbyteValue;
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
             // The bit pattern is kept: -1 gives 255.
-            return (byte)this.mbm;
+            return (byte)this.sbyteValue;
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
-            return this.mbm;
+            return this.sbyteValue;
         }
 
-        public override Type __n505f60f28ec8cd658fc879ab()
+        public override Type AsType()
         {
             return typeof(sbyte);
         }
 
-        private sbyte mbm;
+        private sbyte sbyteValue;
     }
 
     [Serializable]
-    private sealed class blq : bki.bld
+    private sealed class UInt32Constant : ILStackValues.ConvertibleValue
     {
-        public override Type __n505f60f28ec8cd658fc879ab()
+        public override Type AsType()
         {
             return typeof(uint);
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.blq(this.value);
+            return new ILStackValues.UInt32Constant(this.value);
         }
 
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
             return this.value;
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
             // Values above int.MaxValue wrap: 4294967295 gives -1.
             return (int)this.value;
         }
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
             return (short)this.value;
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
             return (sbyte)this.value;
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
             return this.value;
         }
 
-        public override void __n13f7afff330bebd58ae77284(object value)
+        public override void SetValue(object value)
         {
             // Convert.ToUInt32 throws OverflowException for negatives.
             this.value = Convert.ToUInt32(value);
         }
 
-        public override bki.ble __n8a4572e1efabc9f2251f564f()
+        public override ILStackValues.NumericValue AsPrimitive()
         {
-            return new bki.blf(this.__n21dc7d8353d73c4b0ce092b4());
+            return new ILStackValues.IntValue(this.AsInt32());
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
             return (ushort)this.value;
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
             return (byte)this.value;
         }
 
-        public blq(uint initial)
+        public UInt32Constant(uint initial)
         {
             this.value = initial;
         }
@@ -564,74 +564,74 @@ public partial class bki
     }
 
     [Serializable]
-    private sealed class blr : bki.bld
+    private sealed class UInt64Constant : ILStackValues.ConvertibleValue
     {
-        public override bki.ble __n8a4572e1efabc9f2251f564f()
+        public override ILStackValues.NumericValue AsPrimitive()
         {
             // Widens through the long getter, so values above long.MaxValue arrive negative.
             // ulong.MaxValue becomes -1.
-            return new bki.blg(this.__n9da50fdb50ac732b6b5cdcfc());
+            return new ILStackValues.Int64Constant(this.AsInt64());
         }
 
-        public override void __n13f7afff330bebd58ae77284(object value)
+        public override void SetValue(object value)
         {
             // Convert.ToUInt64 throws OverflowException for negative input.
             this.value = Convert.ToUInt64(value);
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.blr(this.value);
+            return new ILStackValues.UInt64Constant(this.value);
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
             // Keeps only the low 32 bits: 4294967296 gives 0.
             return (int)this.value;
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
             return (sbyte)this.value;
         }
 
-        public override ulong __ncb534f18951b57212c52264b()
+        public override ulong AsUInt64()
         {
             return this.value;
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
             return (byte)this.value;
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
             return (ushort)this.value;
         }
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
             return (short)this.value;
         }
 
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
             return (uint)this.value;
         }
 
-        public override long __n9da50fdb50ac732b6b5cdcfc()
+        public override long AsInt64()
         {
             // Reinterprets the bits in unchecked form: 9223372036854775808 gives long.MinValue.
             return (long)this.value;
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
             return this.value;
         }
 
-        public blr(ulong initial)
+        public UInt64Constant(ulong initial)
         {
             this.value = initial;
         }
@@ -640,16 +640,16 @@ public partial class bki
     }
 
     [Serializable]
-    private sealed class bls : bki.ble
+    private sealed class ObjectValue : ILStackValues.NumericValue
     {
         /// <summary>
         /// Compares by reference only, through the == operator on object. Two separately boxed
         /// equal numbers are different references and give 2.
         /// </summary>
-        public static bki.bld mbq(bki.bld left, bki.bld right)
+        public static ILStackValues.ConvertibleValue CompareObjects(ILStackValues.ConvertibleValue left, ILStackValues.ConvertibleValue right)
         {
-            object first = left.__nb711421dfc777a0e4a628b70();
-            object second = right.__nb711421dfc777a0e4a628b70();
+            object first = left.GetValue();
+            object second = right.GetValue();
             // 8 = same reference, 16 = second is null, 2 = otherwise
             int flags;
             if (first == second)
@@ -664,15 +664,15 @@ public partial class bki
             {
                 flags = 2;
             }
-            return new bki.blf(flags);
+            return new ILStackValues.IntValue(flags);
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.bls(this.value);
+            return new ILStackValues.ObjectValue(this.value);
         }
 
-        public override Type __n505f60f28ec8cd658fc879ab()
+        public override Type AsType()
         {
             return typeof(object);
         }
@@ -680,27 +680,27 @@ public partial class bki
         /// <summary>
         /// Stores the given reference as it is, with no conversion; null is accepted.
         /// </summary>
-        public override void __n13f7afff330bebd58ae77284(object value)
+        public override void SetValue(object value)
         {
             this.value = value;
         }
 
-        public override TypeCode __nb0fd3983c81ef155b47ed1d8()
+        public override TypeCode GetTypeCode()
         {
             return TypeCode.Object;
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
             return this.value;
         }
 
-        public override bool __n0a8e76f4d8c0d71c2d98183b()
+        public override bool AsBoolean()
         {
             return this.value != null;
         }
 
-        public bls(object initial)
+        public ObjectValue(object initial)
         {
             this.value = initial;
         }
@@ -709,62 +709,62 @@ public partial class bki
     }
 
     [Serializable]
-    private sealed partial class blt : bki.ble
+    private sealed partial class BoxedPointer : ILStackValues.NumericValue
     {
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
-            return this.mbs.__nc6b9e12a8d338e128257f263();
+            return this.inner.AsUInt16();
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
-            return this.mbs.__n7efe1ce1b8f0da5e538c84af();
+            return this.inner.AsByte();
         }
 
-        public override bool __n0a8e76f4d8c0d71c2d98183b()
+        public override bool AsBoolean()
         {
-            return this.mbt != null;
+            return this.boxedValue != null;
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
-            return this.mbs.__nb12be4547dd661bdddfc69d5();
+            return this.inner.AsSByte();
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            // The copy is built from the same mbt object and the same mbr type, so both holders
+            // The copy is built from the same boxedValue object and the same valueType type, so both holders
             // refer to one boxed pointer.
-            return new bki.blt(this.mbt, this.mbr);
+            return new ILStackValues.BoxedPointer(this.boxedValue, this.valueType);
         }
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
-            return this.mbs.__nbc6ff565f698135608b8d0e0();
+            return this.inner.AsInt16();
         }
 
-        public override Type __n505f60f28ec8cd658fc879ab()
+        public override Type AsType()
         {
-            return this.mbr;
+            return this.valueType;
         }
 
-        public static bki.bld mbu(bki.bld left, bki.bld right, bool isUnsigned)
+        public static ILStackValues.ConvertibleValue CompareMixed(ILStackValues.ConvertibleValue left, ILStackValues.ConvertibleValue right, bool isUnsigned)
         {
-            // The pointer operand is taken from left if it is a blt, otherwise right is cast to
-            // blt. If neither side is a blt, the cast throws InvalidCastException.
-            bki.blt pointer = (left as bki.blt) ?? (bki.blt)right;
+            // The pointer operand is taken from left if it is a BoxedPointer, otherwise right is cast to
+            // BoxedPointer. If neither side is a BoxedPointer, the cast throws InvalidCastException.
+            ILStackValues.BoxedPointer pointer = (left as ILStackValues.BoxedPointer) ?? (ILStackValues.BoxedPointer)right;
             // 8 = equal, 2 = less, 16 = greater
             int flags;
             // The pointer's type code picks the width. UInt32 compares 32 bits; any other code
             // compares all 64 bits.
-            if (pointer.__nb0fd3983c81ef155b47ed1d8() == TypeCode.UInt32)
+            if (pointer.GetTypeCode() == TypeCode.UInt32)
             {
                 if (isUnsigned)
                 {
                     // With isUnsigned, the high bit counts as magnitude. 0xFFFFFFFF is greater
                     // than 1 here, but as signed ints it is -1 and is less.
-                    uint first = left.__n00d0cba9f0e21821244397f3();
-                    uint second = right.__n00d0cba9f0e21821244397f3();
+                    uint first = left.AsUInt32();
+                    uint second = right.AsUInt32();
                     if (first == second)
                     {
                         flags = 8;
@@ -780,8 +780,8 @@ public partial class bki
                 }
                 else
                 {
-                    int first = left.__n21dc7d8353d73c4b0ce092b4();
-                    int second = right.__n21dc7d8353d73c4b0ce092b4();
+                    int first = left.AsInt32();
+                    int second = right.AsInt32();
                     if (first == second)
                     {
                         flags = 8;
@@ -798,8 +798,8 @@ public partial class bki
             }
             else if (isUnsigned)
             {
-                ulong first = left.__ncb534f18951b57212c52264b();
-                ulong second = right.__ncb534f18951b57212c52264b();
+                ulong first = left.AsUInt64();
+                ulong second = right.AsUInt64();
                 if (first == second)
                 {
                     flags = 8;
@@ -815,8 +815,8 @@ public partial class bki
             }
             else
             {
-                long first = left.__n9da50fdb50ac732b6b5cdcfc();
-                long second = right.__n9da50fdb50ac732b6b5cdcfc();
+                long first = left.AsInt64();
+                long second = right.AsInt64();
                 if (first == second)
                 {
                     flags = 8;
@@ -830,42 +830,42 @@ public partial class bki
                     flags = 16;
                 }
             }
-            return new bki.blf(flags);
+            return new ILStackValues.IntValue(flags);
         }
 
         /// <summary>
-        /// Pointer.Unbox expects mbt to be a boxed System.Reflection.Pointer. Any other object
+        /// Pointer.Unbox expects boxedValue to be a boxed System.Reflection.Pointer. Any other object
         /// makes it throw ArgumentException.
         /// </summary>
-        public override unsafe void* __n77a358f2ab37243954d1416a()
+        public override unsafe void* AsPointer()
         {
-            return Pointer.Unbox(this.mbt);
+            return Pointer.Unbox(this.boxedValue);
         }
 
-        public override object __n56d3bcdd8eb8b6b654a4fa41(Type targetType, bool flag)
+        public override object ReadAs(Type targetType, bool flag)
         {
-            return this.mbs.__n56d3bcdd8eb8b6b654a4fa41(targetType, flag);
+            return this.inner.ReadAs(targetType, flag);
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
-            return this.mbt;
+            return this.boxedValue;
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
-            return this.mbs.__n21dc7d8353d73c4b0ce092b4();
+            return this.inner.AsInt32();
         }
 
-        public override double __n2f3b6023c8231b2b50c5e8ba()
+        public override double AsDouble()
         {
-            return this.mbs.__n2f3b6023c8231b2b50c5e8ba();
+            return this.inner.AsDouble();
         }
 
-        private Type mbr;
+        private Type valueType;
 
-        private bki.bld mbs;
+        private ILStackValues.ConvertibleValue inner;
 
-        private object mbt;
+        private object boxedValue;
     }
 }

@@ -1,14 +1,14 @@
-public partial class bki
+public partial class ILStackValues
 {
-    private sealed partial class bmb : bki.blw
+    private sealed partial class ArrayElementAccessor : ILStackValues.BaseHolder
     {
-        public override void __n13f7afff330bebd58ae77284(object a)
+        public override void SetValue(object a)
         {
             // The incoming value is converted to the array's element type because Array.SetValue
             // rejects a boxed value of another type, for example a boxed int stored into a long[].
             // Convert throws OverflowException when the value does not fit, for instance 300 into
             // a byte element.
-            System.Type elementType = mch.GetType().GetElementType();
+            System.Type elementType = array.GetType().GetElementType();
             switch (System.Type.GetTypeCode(elementType))
             {
                 case System.TypeCode.Char:
@@ -41,309 +41,309 @@ public partial class bki
             }
             // Element types not listed, such as float, double, bool or reference types, are passed
             // through unchanged, so they must already match the element type.
-            mch.SetValue(a, mcg);
+            array.SetValue(a, index);
         }
     }
 
-    private sealed partial class bmc : bki.ble
+    private sealed partial class MethodReference : ILStackValues.NumericValue
     {
-        private System.Reflection.MethodBase mci;
+        private System.Reflection.MethodBase method;
 
-        public override void __n13f7afff330bebd58ae77284(object a)
+        public override void SetValue(object a)
         {
-            mci = (System.Reflection.MethodBase)a;
+            method = (System.Reflection.MethodBase)a;
         }
 
-        public override nint __nc20449458f8f79e7cf0bddbd()
+        public override nint AsNativeInt()
         {
             // This gives the native entry point of the method held by the handle.
             // GetFunctionPointer may need the method to be compiled first.
-            System.RuntimeMethodHandle methodHandle = mci.MethodHandle;
+            System.RuntimeMethodHandle methodHandle = method.MethodHandle;
             return methodHandle.GetFunctionPointer();
         }
 
-        public override System.Type __n505f60f28ec8cd658fc879ab()
+        public override System.Type AsType()
         {
             return typeof(System.Reflection.MethodBase);
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.bmc(mci);
+            return new ILStackValues.MethodReference(method);
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
-            return mci;
+            return method;
         }
 
         /// <summary>
         /// This reports whether a method has been stored yet.
         /// </summary>
-        public override bool __n0a8e76f4d8c0d71c2d98183b()
+        public override bool AsBoolean()
         {
-            return mci != null;
+            return method != null;
         }
     }
 
-    private sealed partial class bmd : bki.ble
+    private sealed partial class IntPtrAccessor : ILStackValues.NumericValue
     {
-        private bki.bld mcj;
+        private ILStackValues.ConvertibleValue inner;
 
-        private nint mck;
+        private nint pointer;
 
-        public override nint __nc20449458f8f79e7cf0bddbd()
+        public override nint AsNativeInt()
         {
-            return mck;
+            return pointer;
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
-            return mcj.__n7efe1ce1b8f0da5e538c84af();
+            return inner.AsByte();
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
-            return mck;
+            return pointer;
         }
 
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
-            return mcj.__n00d0cba9f0e21821244397f3();
+            return inner.AsUInt32();
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
-            return mcj.__nc6b9e12a8d338e128257f263();
+            return inner.AsUInt16();
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.bmd(mck);
+            return new ILStackValues.IntPtrAccessor(pointer);
         }
 
-        public override nuint __n74194f11f22569500742f21f()
+        public override nuint AsUIntPtr()
         {
-            return mcj.__n74194f11f22569500742f21f();
+            return inner.AsUIntPtr();
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
-            return mcj.__n21dc7d8353d73c4b0ce092b4();
+            return inner.AsInt32();
         }
 
-        public override object __n56d3bcdd8eb8b6b654a4fa41(System.Type a, bool b)
+        public override object ReadAs(System.Type a, bool b)
         {
-            return mcj.__n56d3bcdd8eb8b6b654a4fa41(a, b);
+            return inner.ReadAs(a, b);
         }
 
         /// <summary>
         /// The wrapped pointer is kept as a 32-bit or a 64-bit numeric value, matching the pointer
         /// size, so every numeric getter can forward to it.
         /// </summary>
-        private static bki.bld mcl(nint a)
+        private static ILStackValues.ConvertibleValue FromIntPtr(nint a)
         {
             if (System.IntPtr.Size == 4)
             {
-                return new bki.blf(a.ToInt32());
+                return new ILStackValues.IntValue(a.ToInt32());
             }
-            return new bki.blg(a.ToInt64());
+            return new ILStackValues.Int64Constant(a.ToInt64());
         }
 
-        public override unsafe void* __n77a358f2ab37243954d1416a()
+        public override unsafe void* AsPointer()
         {
-            return mck.ToPointer();
+            return pointer.ToPointer();
         }
 
-        public override long __n9da50fdb50ac732b6b5cdcfc()
+        public override long AsInt64()
         {
-            return mcj.__n9da50fdb50ac732b6b5cdcfc();
+            return inner.AsInt64();
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
-            return mcj.__nb12be4547dd661bdddfc69d5();
+            return inner.AsSByte();
         }
 
-        public override System.Type __n505f60f28ec8cd658fc879ab()
+        public override System.Type AsType()
         {
             return typeof(nint);
         }
 
-        public override double __n2f3b6023c8231b2b50c5e8ba()
+        public override double AsDouble()
         {
-            return mcj.__n2f3b6023c8231b2b50c5e8ba();
+            return inner.AsDouble();
         }
 
-        public override ulong __ncb534f18951b57212c52264b()
+        public override ulong AsUInt64()
         {
-            return mcj.__ncb534f18951b57212c52264b();
+            return inner.AsUInt64();
         }
 
-        public override void __n13f7afff330bebd58ae77284(object a)
+        public override void SetValue(object a)
         {
             // The cast needs a boxed nint; a boxed int or long throws InvalidCastException. The
             // numeric view is rebuilt on every set so it never goes stale.
-            mck = (nint)a;
-            mcj = mcl(mck);
+            pointer = (nint)a;
+            inner = FromIntPtr(pointer);
         }
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
-            return mcj.__nbc6ff565f698135608b8d0e0();
+            return inner.AsInt16();
         }
 
-        public override float __nec7a9376f1a603f8a2cbce83()
+        public override float AsSingle()
         {
-            return mcj.__nec7a9376f1a603f8a2cbce83();
+            return inner.AsSingle();
         }
 
-        public override System.TypeCode __nb0fd3983c81ef155b47ed1d8()
+        public override System.TypeCode GetTypeCode()
         {
-            return mcj.__nb0fd3983c81ef155b47ed1d8();
+            return inner.GetTypeCode();
         }
     }
 
-    private sealed partial class bme : bki.ble
+    private sealed partial class UIntPtrAccessor : ILStackValues.NumericValue
     {
-        private bki.bld mcm;
+        private ILStackValues.ConvertibleValue inner;
 
-        private nuint mcn;
+        private nuint pointer;
 
-        public override float __nec7a9376f1a603f8a2cbce83()
+        public override float AsSingle()
         {
-            return mcm.__nec7a9376f1a603f8a2cbce83();
+            return inner.AsSingle();
         }
 
-        public override ulong __ncb534f18951b57212c52264b()
+        public override ulong AsUInt64()
         {
-            return mcm.__ncb534f18951b57212c52264b();
+            return inner.AsUInt64();
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
-            return mcm.__n21dc7d8353d73c4b0ce092b4();
+            return inner.AsInt32();
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
-            return mcm.__n7efe1ce1b8f0da5e538c84af();
+            return inner.AsByte();
         }
 
-        public override long __n9da50fdb50ac732b6b5cdcfc()
+        public override long AsInt64()
         {
-            return mcm.__n9da50fdb50ac732b6b5cdcfc();
+            return inner.AsInt64();
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
-            return mcn;
+            return pointer;
         }
 
-        public override object __n56d3bcdd8eb8b6b654a4fa41(System.Type a, bool b)
+        public override object ReadAs(System.Type a, bool b)
         {
-            return mcm.__n56d3bcdd8eb8b6b654a4fa41(a, b);
+            return inner.ReadAs(a, b);
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.bme(mcn);
+            return new ILStackValues.UIntPtrAccessor(pointer);
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
-            return mcm.__nb12be4547dd661bdddfc69d5();
+            return inner.AsSByte();
         }
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
-            return mcm.__nbc6ff565f698135608b8d0e0();
+            return inner.AsInt16();
         }
 
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
-            return mcm.__n00d0cba9f0e21821244397f3();
+            return inner.AsUInt32();
         }
 
-        public override System.TypeCode __nb0fd3983c81ef155b47ed1d8()
+        public override System.TypeCode GetTypeCode()
         {
-            return mcm.__nb0fd3983c81ef155b47ed1d8();
+            return inner.GetTypeCode();
         }
 
-        public override unsafe void* __n77a358f2ab37243954d1416a()
+        public override unsafe void* AsPointer()
         {
-            return mcn.ToPointer();
+            return pointer.ToPointer();
         }
 
-        public override nint __nc20449458f8f79e7cf0bddbd()
+        public override nint AsNativeInt()
         {
-            return mcm.__nc20449458f8f79e7cf0bddbd();
+            return inner.AsNativeInt();
         }
 
         /// <summary>
         /// On 32-bit the unsigned value is reinterpreted as int, so 0xFFFFFFFF is held as -1. On
         /// 64-bit the value is reinterpreted as long in the same way.
         /// </summary>
-        private static bki.bld mco(nuint a)
+        private static ILStackValues.ConvertibleValue FromUIntPtr(nuint a)
         {
             if (System.IntPtr.Size == 4)
             {
                 uint value = a.ToUInt32();
-                return new bki.blf((int)value);
+                return new ILStackValues.IntValue((int)value);
             }
             ulong longValue = a.ToUInt64();
-            return new bki.blg((long)longValue);
+            return new ILStackValues.Int64Constant((long)longValue);
         }
 
-        public override nuint __n74194f11f22569500742f21f()
+        public override nuint AsUIntPtr()
         {
-            return mcn;
+            return pointer;
         }
 
-        public override void __n13f7afff330bebd58ae77284(object a)
+        public override void SetValue(object a)
         {
             // The cast needs a boxed nuint; the numeric view is rebuilt in step with the stored
             // value.
-            mcn = (nuint)a;
-            mcm = mco(mcn);
+            pointer = (nuint)a;
+            inner = FromUIntPtr(pointer);
         }
 
-        public override double __n2f3b6023c8231b2b50c5e8ba()
+        public override double AsDouble()
         {
-            return mcm.__n2f3b6023c8231b2b50c5e8ba();
+            return inner.AsDouble();
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
-            return mcm.__nc6b9e12a8d338e128257f263();
+            return inner.AsUInt16();
         }
     }
 
-    private sealed partial class bmf : bki.ble
+    private sealed partial class EnumAccessor : ILStackValues.NumericValue
     {
-        private bki.bld mcp;
+        private ILStackValues.ConvertibleValue inner;
 
-        private System.Enum mcq;
+        private System.Enum enumValue;
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
-            return mcp.__nbc6ff565f698135608b8d0e0();
+            return inner.AsInt16();
         }
 
         /// <summary>
         /// The pointer-sized result is built from the 32-bit or the 64-bit getter, chosen to match
         /// the platform pointer size.
         /// </summary>
-        public override nint __nc20449458f8f79e7cf0bddbd()
+        public override nint AsNativeInt()
         {
             long value;
             if (System.IntPtr.Size == 4)
             {
-                value = __n21dc7d8353d73c4b0ce092b4();
+                value = AsInt32();
             }
             else
             {
-                value = __n9da50fdb50ac732b6b5cdcfc();
+                value = AsInt64();
             }
             return new System.IntPtr(value);
         }
@@ -352,94 +352,94 @@ public partial class bki
         /// On 32-bit the unsigned 32-bit getter is used, so the value is zero-extended rather than
         /// sign-extended.
         /// </summary>
-        public override nuint __n74194f11f22569500742f21f()
+        public override nuint AsUIntPtr()
         {
             ulong value;
             if (System.IntPtr.Size != 4)
             {
-                value = __ncb534f18951b57212c52264b();
+                value = AsUInt64();
             }
             else
             {
-                value = __n00d0cba9f0e21821244397f3();
+                value = AsUInt32();
             }
             return new System.UIntPtr(value);
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
-            return mcp.__nb12be4547dd661bdddfc69d5();
+            return inner.AsSByte();
         }
 
-        public override long __n9da50fdb50ac732b6b5cdcfc()
+        public override long AsInt64()
         {
-            return mcp.__n9da50fdb50ac732b6b5cdcfc();
+            return inner.AsInt64();
         }
 
-        public override object __n56d3bcdd8eb8b6b654a4fa41(System.Type a, bool b)
+        public override object ReadAs(System.Type a, bool b)
         {
-            return mcp.__n56d3bcdd8eb8b6b654a4fa41(a, b);
+            return inner.ReadAs(a, b);
         }
 
-        public override void __n13f7afff330bebd58ae77284(object a)
+        public override void SetValue(object a)
         {
-            // A null value is rejected before the cast, so mcq and mcp are always set together.
+            // A null value is rejected before the cast, so enumValue and inner are always set together.
             if (a == null)
             {
                 throw new System.ArgumentException();
             }
-            mcq = (System.Enum)a;
-            mcp = mcr(mcq);
+            enumValue = (System.Enum)a;
+            inner = FromEnum(enumValue);
         }
 
-        public override float __nec7a9376f1a603f8a2cbce83()
+        public override float AsSingle()
         {
-            return mcp.__nec7a9376f1a603f8a2cbce83();
+            return inner.AsSingle();
         }
 
-        public override System.TypeCode __nb0fd3983c81ef155b47ed1d8()
+        public override System.TypeCode GetTypeCode()
         {
-            return mcp.__nb0fd3983c81ef155b47ed1d8();
+            return inner.GetTypeCode();
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
-            return mcp.__nc6b9e12a8d338e128257f263();
+            return inner.AsUInt16();
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
-            return mcp.__n7efe1ce1b8f0da5e538c84af();
+            return inner.AsByte();
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
-            return mcq;
+            return enumValue;
         }
 
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
-            return mcp.__n00d0cba9f0e21821244397f3();
+            return inner.AsUInt32();
         }
 
-        public override System.Type __n505f60f28ec8cd658fc879ab()
+        public override System.Type AsType()
         {
-            return mcq.GetType();
+            return enumValue.GetType();
         }
 
-        public override bki.bld __n530326616293180a56dab661()
+        public override ILStackValues.ConvertibleValue AsValue()
         {
-            return mcp.__n530326616293180a56dab661();
+            return inner.AsValue();
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
-            return mcp.__n21dc7d8353d73c4b0ce092b4();
+            return inner.AsInt32();
         }
 
-        public override double __n2f3b6023c8231b2b50c5e8ba()
+        public override double AsDouble()
         {
-            return mcp.__n2f3b6023c8231b2b50c5e8ba();
+            return inner.AsDouble();
         }
 
         /// <summary>
@@ -447,114 +447,114 @@ public partial class bki
         /// a uint enum of 0xFFFFFFFF is held as -1. Types of 64 bits go to the 64-bit holder. Any
         /// other underlying code throws.
         /// </summary>
-        private static bki.bld mcr(System.Enum a)
+        private static ILStackValues.ConvertibleValue FromEnum(System.Enum a)
         {
             switch (a.GetTypeCode())
             {
                 case System.TypeCode.Byte:
                 case System.TypeCode.UInt16:
                 case System.TypeCode.UInt32:
-                    return new bki.blf((int)System.Convert.ToUInt32(a));
+                    return new ILStackValues.IntValue((int)System.Convert.ToUInt32(a));
                 case System.TypeCode.SByte:
                 case System.TypeCode.Int16:
                 case System.TypeCode.Int32:
-                    return new bki.blf(System.Convert.ToInt32(a));
+                    return new ILStackValues.IntValue(System.Convert.ToInt32(a));
                 case System.TypeCode.UInt64:
-                    return new bki.blg((long)System.Convert.ToUInt64(a));
+                    return new ILStackValues.Int64Constant((long)System.Convert.ToUInt64(a));
                 case System.TypeCode.Int64:
-                    return new bki.blg(System.Convert.ToInt64(a));
+                    return new ILStackValues.Int64Constant(System.Convert.ToInt64(a));
                 default:
                     throw new System.InvalidOperationException();
             }
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.bmf(mcq);
+            return new ILStackValues.EnumAccessor(enumValue);
         }
 
-        public override ulong __ncb534f18951b57212c52264b()
+        public override ulong AsUInt64()
         {
-            return mcp.__ncb534f18951b57212c52264b();
+            return inner.AsUInt64();
         }
     }
 
-    private sealed partial class bmg : bki.blw
+    private sealed partial class PointerAccessor : ILStackValues.BaseHolder
     {
-        private System.Type mcs;
+        private System.Type ElementType;
 
-        private nint mct;
+        private nint Pointer;
 
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
-            return (uint)System.Runtime.InteropServices.Marshal.ReadInt32(mct);
+            return (uint)System.Runtime.InteropServices.Marshal.ReadInt32(Pointer);
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
-            return System.Runtime.InteropServices.Marshal.ReadByte(mct);
+            return System.Runtime.InteropServices.Marshal.ReadByte(Pointer);
         }
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
-            return System.Runtime.InteropServices.Marshal.ReadInt16(mct);
+            return System.Runtime.InteropServices.Marshal.ReadInt16(Pointer);
         }
 
-        public override ulong __ncb534f18951b57212c52264b()
+        public override ulong AsUInt64()
         {
-            return (ulong)System.Runtime.InteropServices.Marshal.ReadInt64(mct);
+            return (ulong)System.Runtime.InteropServices.Marshal.ReadInt64(Pointer);
         }
 
-        public override long __n9da50fdb50ac732b6b5cdcfc()
+        public override long AsInt64()
         {
-            return System.Runtime.InteropServices.Marshal.ReadInt64(mct);
+            return System.Runtime.InteropServices.Marshal.ReadInt64(Pointer);
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
-            byte value = System.Runtime.InteropServices.Marshal.ReadByte(mct);
+            byte value = System.Runtime.InteropServices.Marshal.ReadByte(Pointer);
             return (sbyte)value;
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
-            short value = System.Runtime.InteropServices.Marshal.ReadInt16(mct);
+            short value = System.Runtime.InteropServices.Marshal.ReadInt16(Pointer);
             return (ushort)value;
         }
 
-        public override char __n47973ed5af2ea427de8b5307()
+        public override char AsChar()
         {
-            short value = System.Runtime.InteropServices.Marshal.ReadInt16(mct);
+            short value = System.Runtime.InteropServices.Marshal.ReadInt16(Pointer);
             return (char)value;
         }
 
-        public override System.TypeCode __nb0fd3983c81ef155b47ed1d8()
+        public override System.TypeCode GetTypeCode()
         {
             // A raw memory location reports TypeCode.Empty because the bytes at the address carry
             // no type of their own.
             return System.TypeCode.Empty;
         }
 
-        public override bki.bld __na6b9a5c2d925a48f2c21ce95()
+        public override ILStackValues.ConvertibleValue Dereference()
         {
-            return new bki.bmg(mct, mcs);
+            return new ILStackValues.PointerAccessor(Pointer, ElementType);
         }
 
         /// <summary>
         /// On 32-bit only four bytes are read and zero-extended through uint, so 0xFFFFFFFF becomes
         /// 4294967295 instead of being sign-extended to -1.
         /// </summary>
-        public override nuint __n74194f11f22569500742f21f()
+        public override nuint AsUIntPtr()
         {
             long value;
             if (System.IntPtr.Size == 4)
             {
-                int intValue = System.Runtime.InteropServices.Marshal.ReadInt32(mct);
+                int intValue = System.Runtime.InteropServices.Marshal.ReadInt32(Pointer);
                 value = (uint)intValue;
             }
             else
             {
-                value = System.Runtime.InteropServices.Marshal.ReadInt64(mct);
+                value = System.Runtime.InteropServices.Marshal.ReadInt64(Pointer);
             }
             return new System.UIntPtr((ulong)value);
         }
@@ -563,16 +563,16 @@ public partial class bki
         /// On 32-bit the four bytes read are sign-extended into the long, which IntPtr then accepts
         /// on that platform.
         /// </summary>
-        public override nint __nc20449458f8f79e7cf0bddbd()
+        public override nint AsNativeInt()
         {
             long value;
             if (System.IntPtr.Size != 4)
             {
-                value = System.Runtime.InteropServices.Marshal.ReadInt64(mct);
+                value = System.Runtime.InteropServices.Marshal.ReadInt64(Pointer);
             }
             else
             {
-                value = System.Runtime.InteropServices.Marshal.ReadInt32(mct);
+                value = System.Runtime.InteropServices.Marshal.ReadInt32(Pointer);
             }
             return new System.IntPtr(value);
         }
@@ -581,25 +581,25 @@ public partial class bki
         /// The four bytes are reinterpreted, not converted: reading an int and casting it to float
         /// would turn the bit pattern 0x3F800000 into 1065353216.0 instead of 1.0.
         /// </summary>
-        public override float __nec7a9376f1a603f8a2cbce83()
+        public override float AsSingle()
         {
-            int value = System.Runtime.InteropServices.Marshal.ReadInt32(mct);
+            int value = System.Runtime.InteropServices.Marshal.ReadInt32(Pointer);
             byte[] bytes = System.BitConverter.GetBytes(value);
             return System.BitConverter.ToSingle(bytes, 0);
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
             // PtrToStructure is only reached for value types; a reference type stored here throws
             // instead.
-            if (!mcs.IsValueType)
+            if (!ElementType.IsValueType)
             {
                 throw new System.InvalidOperationException();
             }
-            return System.Runtime.InteropServices.Marshal.PtrToStructure(mct, mcs);
+            return System.Runtime.InteropServices.Marshal.PtrToStructure(Pointer, ElementType);
         }
 
-        public override void __n13f7afff330bebd58ae77284(object a)
+        public override void SetValue(object a)
         {
             if (a == null)
             {
@@ -609,11 +609,11 @@ public partial class bki
             // type. Any other value-type target takes the whole struct via StructureToPtr;
             // fDeleteOld is false, so nothing already at the address is released before it is
             // overwritten.
-            System.TypeCode code = System.Type.GetTypeCode(mcs);
+            System.TypeCode code = System.Type.GetTypeCode(ElementType);
             bool typed = code >= System.TypeCode.Char && code <= System.TypeCode.Double;
-            if (mcs.IsValueType && !typed)
+            if (ElementType.IsValueType && !typed)
             {
-                System.Runtime.InteropServices.Marshal.StructureToPtr(a, mct, false);
+                System.Runtime.InteropServices.Marshal.StructureToPtr(a, Pointer, false);
                 return;
             }
             // For a non-value-type target the width written comes from the runtime type of the
@@ -622,33 +622,33 @@ public partial class bki
             switch (typed ? code : System.Type.GetTypeCode(a.GetType()))
             {
                 case System.TypeCode.Char:
-                    System.Runtime.InteropServices.Marshal.WriteInt16(mct, System.Convert.ToChar(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt16(Pointer, System.Convert.ToChar(a));
                     return;
                 case System.TypeCode.SByte:
-                    System.Runtime.InteropServices.Marshal.WriteByte(mct, (byte)System.Convert.ToSByte(a));
+                    System.Runtime.InteropServices.Marshal.WriteByte(Pointer, (byte)System.Convert.ToSByte(a));
                     return;
                 case System.TypeCode.Byte:
-                    System.Runtime.InteropServices.Marshal.WriteByte(mct, System.Convert.ToByte(a));
+                    System.Runtime.InteropServices.Marshal.WriteByte(Pointer, System.Convert.ToByte(a));
                     return;
                 case System.TypeCode.Int16:
-                    System.Runtime.InteropServices.Marshal.WriteInt16(mct, System.Convert.ToInt16(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt16(Pointer, System.Convert.ToInt16(a));
                     return;
                 case System.TypeCode.UInt16:
                     // Unsigned values are cast to the signed type of the same width so the bits
                     // are kept; 65535 is written as (short)-1.
-                    System.Runtime.InteropServices.Marshal.WriteInt16(mct, (short)System.Convert.ToUInt16(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt16(Pointer, (short)System.Convert.ToUInt16(a));
                     return;
                 case System.TypeCode.Int32:
-                    System.Runtime.InteropServices.Marshal.WriteInt32(mct, System.Convert.ToInt32(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt32(Pointer, System.Convert.ToInt32(a));
                     return;
                 case System.TypeCode.UInt32:
-                    System.Runtime.InteropServices.Marshal.WriteInt32(mct, (int)System.Convert.ToUInt32(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt32(Pointer, (int)System.Convert.ToUInt32(a));
                     return;
                 case System.TypeCode.Int64:
-                    System.Runtime.InteropServices.Marshal.WriteInt64(mct, System.Convert.ToInt64(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt64(Pointer, System.Convert.ToInt64(a));
                     return;
                 case System.TypeCode.UInt64:
-                    System.Runtime.InteropServices.Marshal.WriteInt64(mct, (long)System.Convert.ToUInt64(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt64(Pointer, (long)System.Convert.ToUInt64(a));
                     return;
                 case System.TypeCode.Single:
                 {
@@ -656,13 +656,13 @@ public partial class bki
                     // bytes at the address match what a native float or double write would
                     // produce; Convert.ToInt32 would round the value instead.
                     byte[] bytes = System.BitConverter.GetBytes(System.Convert.ToSingle(a));
-                    System.Runtime.InteropServices.Marshal.WriteInt32(mct, System.BitConverter.ToInt32(bytes, 0));
+                    System.Runtime.InteropServices.Marshal.WriteInt32(Pointer, System.BitConverter.ToInt32(bytes, 0));
                     return;
                 }
                 case System.TypeCode.Double:
                 {
                     byte[] bytes = System.BitConverter.GetBytes(System.Convert.ToDouble(a));
-                    System.Runtime.InteropServices.Marshal.WriteInt64(mct, System.BitConverter.ToInt64(bytes, 0));
+                    System.Runtime.InteropServices.Marshal.WriteInt64(Pointer, System.BitConverter.ToInt64(bytes, 0));
                     return;
                 }
                 // Types outside the listed primitives, such as bool, decimal or string, are
@@ -672,9 +672,9 @@ public partial class bki
             }
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
-            return System.Runtime.InteropServices.Marshal.ReadInt32(mct);
+            return System.Runtime.InteropServices.Marshal.ReadInt32(Pointer);
         }
     }
 }

@@ -1,55 +1,55 @@
 using System;
 
-public partial class bki
+public partial class ILStackValues
 {
-    private sealed partial class blg : ble
+    private sealed partial class Int64Constant : NumericValue
     {
-        public static bld mai(bld operand, bld shift, bool isUnsigned)
+        public static ConvertibleValue ShiftRight(ConvertibleValue operand, ConvertibleValue shift, bool isUnsigned)
         {
             if (isUnsigned)
             {
-                ulong bits = operand.__ncb534f18951b57212c52264b();
-                int count = shift.__n21dc7d8353d73c4b0ce092b4();
+                ulong bits = operand.AsUInt64();
+                int count = shift.AsInt32();
                 // The count is masked to its low six bits, so 65 shifts by 1 and 64 by 0. The
                 // unsigned path shifts in zero bits: ulong.MaxValue >> 60 gives 15.
-                return new blg((long)(bits >> (count & 63)));
+                return new Int64Constant((long)(bits >> (count & 63)));
             }
 
-            long number = operand.__n9da50fdb50ac732b6b5cdcfc();
-            int amount = shift.__n21dc7d8353d73c4b0ce092b4();
+            long number = operand.AsInt64();
+            int amount = shift.AsInt32();
             // The signed shift copies the sign bit, so -16 >> 2 gives -4. The count is masked the
             // same way as in the unsigned path.
-            return new blg(number >> (amount & 63));
+            return new Int64Constant(number >> (amount & 63));
         }
 
-        public override double __n2f3b6023c8231b2b50c5e8ba()
+        public override double AsDouble()
         {
-            return mab;
+            return int64Value;
         }
 
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
             // The narrowing cast keeps only the low 32 bits, so 0x1_0000_0001 gives 1.
-            return (uint)mab;
+            return (uint)int64Value;
         }
 
-        public override TypeCode __nb0fd3983c81ef155b47ed1d8()
+        public override TypeCode GetTypeCode()
         {
             return TypeCode.Int64;
         }
 
-        public override ulong __ncb534f18951b57212c52264b()
+        public override ulong AsUInt64()
         {
-            return (ulong)mab;
+            return (ulong)int64Value;
         }
 
-        public static bld maj(bld left, bld right, bool isUnsigned)
+        public static ConvertibleValue CompareTo(ConvertibleValue left, ConvertibleValue right, bool isUnsigned)
         {
             int result;
             if (isUnsigned)
             {
-                ulong first = left.__ncb534f18951b57212c52264b();
-                ulong second = right.__ncb534f18951b57212c52264b();
+                ulong first = left.AsUInt64();
+                ulong second = right.AsUInt64();
                 if (first == second)
                 {
                     // Comparison results are codes, not booleans: 8 for equal, 2 for less, 16 for
@@ -68,8 +68,8 @@ public partial class bki
             }
             else
             {
-                long first = left.__n9da50fdb50ac732b6b5cdcfc();
-                long second = right.__n9da50fdb50ac732b6b5cdcfc();
+                long first = left.AsInt64();
+                long second = right.AsInt64();
                 if (first == second)
                 {
                     result = 8;
@@ -84,16 +84,16 @@ public partial class bki
                 }
             }
 
-            return new blf(result);
+            return new IntValue(result);
         }
 
-        public static bld mak(bld left, bld right, bool isChecked, bool isUnsigned)
+        public static ConvertibleValue Multiply(ConvertibleValue left, ConvertibleValue right, bool isChecked, bool isUnsigned)
         {
             long product;
             if (isUnsigned)
             {
-                ulong first = left.__ncb534f18951b57212c52264b();
-                ulong second = right.__ncb534f18951b57212c52264b();
+                ulong first = left.AsUInt64();
+                ulong second = right.AsUInt64();
                 // With isChecked, an unsigned product past ulong.MaxValue throws
                 // OverflowException. Without it, the product wraps modulo 2^64.
                 ulong bits = isChecked ? checked(first * second) : first * second;
@@ -103,133 +103,133 @@ public partial class bki
             }
             else
             {
-                long first = left.__n9da50fdb50ac732b6b5cdcfc();
-                long second = right.__n9da50fdb50ac732b6b5cdcfc();
+                long first = left.AsInt64();
+                long second = right.AsInt64();
                 // With isChecked, a signed overflow throws OverflowException. Without it, the
                 // product wraps, so long.MaxValue * 2 gives -2.
                 product = isChecked ? checked(first * second) : first * second;
             }
 
-            return new blg(product);
+            return new Int64Constant(product);
         }
 
-        public static bld mal(bld operand)
+        public static ConvertibleValue BitwiseNot(ConvertibleValue operand)
         {
             // Bitwise complement: ~x equals -x - 1, so 5 becomes -6.
-            return new blg(~operand.__n9da50fdb50ac732b6b5cdcfc());
+            return new Int64Constant(~operand.AsInt64());
         }
 
-        public static bld mam(bld left, bld right, bool isUnsigned)
+        public static ConvertibleValue Divide(ConvertibleValue left, ConvertibleValue right, bool isUnsigned)
         {
             long quotient;
             if (isUnsigned)
             {
-                ulong dividend = left.__ncb534f18951b57212c52264b();
-                ulong divisor = right.__ncb534f18951b57212c52264b();
+                ulong dividend = left.AsUInt64();
+                ulong divisor = right.AsUInt64();
                 // A zero divisor throws DivideByZeroException. A quotient above long.MaxValue
                 // keeps its bits and is stored as a negative long.
                 quotient = (long)(dividend / divisor);
             }
             else
             {
-                long dividend = left.__n9da50fdb50ac732b6b5cdcfc();
-                long divisor = right.__n9da50fdb50ac732b6b5cdcfc();
+                long dividend = left.AsInt64();
+                long divisor = right.AsInt64();
                 // Integer division truncates toward zero, so -7 / 2 gives -3. A zero divisor
                 // throws DivideByZeroException. long.MinValue / -1 throws OverflowException.
                 quotient = dividend / divisor;
             }
 
-            return new blg(quotient);
+            return new Int64Constant(quotient);
         }
 
-        public override float __nec7a9376f1a603f8a2cbce83()
+        public override float AsSingle()
         {
-            return mab;
+            return int64Value;
         }
 
-        public override long __n9da50fdb50ac732b6b5cdcfc()
+        public override long AsInt64()
         {
-            return mab;
+            return int64Value;
         }
 
-        public static bld man(bld left, bld right)
+        public static ConvertibleValue BitwiseXor(ConvertibleValue left, ConvertibleValue right)
         {
-            long first = left.__n9da50fdb50ac732b6b5cdcfc();
-            long second = right.__n9da50fdb50ac732b6b5cdcfc();
-            return new blg(first ^ second);
+            long first = left.AsInt64();
+            long second = right.AsInt64();
+            return new Int64Constant(first ^ second);
         }
 
-        public static bld mao(bld operand)
+        public static ConvertibleValue Negate(ConvertibleValue operand)
         {
-            long number = operand.__n9da50fdb50ac732b6b5cdcfc();
+            long number = operand.AsInt64();
             // Outside a checked context, negating long.MinValue gives long.MinValue again.
-            return new blg(-number);
+            return new Int64Constant(-number);
         }
 
-        public static bld maq(bld operand, bld shift)
+        public static ConvertibleValue ShiftLeft(ConvertibleValue operand, ConvertibleValue shift)
         {
-            long number = operand.__n9da50fdb50ac732b6b5cdcfc();
-            int count = shift.__n21dc7d8353d73c4b0ce092b4();
+            long number = operand.AsInt64();
+            int count = shift.AsInt32();
             // The left shift masks the count to six bits as well. Bits shifted past bit 63 are
             // lost, so 1 << 63 gives long.MinValue.
-            return new blg(number << (count & 63));
+            return new Int64Constant(number << (count & 63));
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
-            return (int)mab;
+            return (int)int64Value;
         }
 
-        public override unsafe void* __n77a358f2ab37243954d1416a()
+        public override unsafe void* AsPointer()
         {
-            nint pointer = __nc20449458f8f79e7cf0bddbd();
+            nint pointer = AsNativeInt();
             return pointer.ToPointer();
         }
 
-        public blg(long value)
+        public Int64Constant(long value)
         {
-            mab = value;
+            int64Value = value;
         }
     }
 
-    private sealed partial class blh : ble
+    private sealed partial class SingleConstant : NumericValue
     {
         private float value;
 
-        public override bld __na6b9a5c2d925a48f2c21ce95()
+        public override ConvertibleValue Dereference()
         {
             // Returns a new holder with the same value, so later writes through
-            // __n13f7afff330bebd58ae77284 on either instance do not affect the other.
-            return new blh(value);
+            // SetValue on either instance do not affect the other.
+            return new SingleConstant(value);
         }
 
-        public override object __nb711421dfc777a0e4a628b70()
+        public override object GetValue()
         {
             return value;
         }
 
-        public static bld mas(bld left, bld right, bool isChecked, bool isUnsigned)
+        public static ConvertibleValue Multiply(ConvertibleValue left, ConvertibleValue right, bool isChecked, bool isUnsigned)
         {
-            bld firstSource = isUnsigned ? left.__n530326616293180a56dab661() : left;
-            float first = firstSource.__nec7a9376f1a603f8a2cbce83();
-            bld secondSource = isUnsigned ? right.__n530326616293180a56dab661() : right;
-            float second = secondSource.__nec7a9376f1a603f8a2cbce83();
+            ConvertibleValue firstSource = isUnsigned ? left.AsValue() : left;
+            float first = firstSource.AsSingle();
+            ConvertibleValue secondSource = isUnsigned ? right.AsValue() : right;
+            float second = secondSource.AsSingle();
             // Float arithmetic never throws on overflow. Results past float.MaxValue become
             // infinity.
-            return new blh(first * second);
+            return new SingleConstant(first * second);
         }
 
-        public static bld mat(bld left, bld right, bool isUnsigned)
+        public static ConvertibleValue Divide(ConvertibleValue left, ConvertibleValue right, bool isUnsigned)
         {
-            bld firstSource = isUnsigned ? left.__n530326616293180a56dab661() : left;
-            float first = firstSource.__nec7a9376f1a603f8a2cbce83();
-            bld secondSource = isUnsigned ? right.__n530326616293180a56dab661() : right;
-            float second = secondSource.__nec7a9376f1a603f8a2cbce83();
+            ConvertibleValue firstSource = isUnsigned ? left.AsValue() : left;
+            float first = firstSource.AsSingle();
+            ConvertibleValue secondSource = isUnsigned ? right.AsValue() : right;
+            float second = secondSource.AsSingle();
             // Float division by zero does not throw. It gives an infinity, or NaN for 0/0.
-            return new blh(first / second);
+            return new SingleConstant(first / second);
         }
 
-        public override nuint __n74194f11f22569500742f21f()
+        public override nuint AsUIntPtr()
         {
             ulong bits;
             // On a 64-bit process the value is converted through ulong. On a 32-bit process it is
@@ -246,55 +246,55 @@ public partial class bki
             return new UIntPtr(bits);
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
             return (ushort)value;
         }
 
-        public static bld mau(bld operand)
+        public static ConvertibleValue Negate(ConvertibleValue operand)
         {
-            float number = operand.__nec7a9376f1a603f8a2cbce83();
-            return new blh(-number);
+            float number = operand.AsSingle();
+            return new SingleConstant(-number);
         }
 
-        public static bld mav(bld left, bld right, bool isChecked, bool isUnsigned)
+        public static ConvertibleValue Subtract(ConvertibleValue left, ConvertibleValue right, bool isChecked, bool isUnsigned)
         {
-            bld firstSource = isUnsigned ? left.__n530326616293180a56dab661() : left;
-            float first = firstSource.__nec7a9376f1a603f8a2cbce83();
-            bld secondSource = isUnsigned ? right.__n530326616293180a56dab661() : right;
-            float second = secondSource.__nec7a9376f1a603f8a2cbce83();
-            return new blh(first - second);
+            ConvertibleValue firstSource = isUnsigned ? left.AsValue() : left;
+            float first = firstSource.AsSingle();
+            ConvertibleValue secondSource = isUnsigned ? right.AsValue() : right;
+            float second = secondSource.AsSingle();
+            return new SingleConstant(first - second);
         }
 
-        public override double __n2f3b6023c8231b2b50c5e8ba()
+        public override double AsDouble()
         {
             return value;
         }
 
-        public override bool __n0a8e76f4d8c0d71c2d98183b()
+        public override bool AsBoolean()
         {
             // Convert.ToBoolean gives true for any nonzero value, and for NaN.
             return Convert.ToBoolean(value);
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
             return (int)value;
         }
 
-        public override char __n47973ed5af2ea427de8b5307()
+        public override char AsChar()
         {
             // Going through ushort first fixes the truncation to 16 bits before the value becomes
             // a UTF-16 code unit.
             return (char)(ushort)value;
         }
 
-        public static bld maw(bld left, bld right, bool isUnsigned)
+        public static ConvertibleValue Compare(ConvertibleValue left, ConvertibleValue right, bool isUnsigned)
         {
-            bld firstSource = isUnsigned ? left.__n530326616293180a56dab661() : left;
-            float first = firstSource.__nec7a9376f1a603f8a2cbce83();
-            bld secondSource = isUnsigned ? right.__n530326616293180a56dab661() : right;
-            float second = secondSource.__nec7a9376f1a603f8a2cbce83();
+            ConvertibleValue firstSource = isUnsigned ? left.AsValue() : left;
+            float first = firstSource.AsSingle();
+            ConvertibleValue secondSource = isUnsigned ? right.AsValue() : right;
+            float second = secondSource.AsSingle();
 
             int result;
             // Every comparison involving NaN is false, so a NaN on either side falls through to 2
@@ -312,15 +312,15 @@ public partial class bki
                 result = 2;
             }
 
-            return new blf(result);
+            return new IntValue(result);
         }
 
-        public override ulong __ncb534f18951b57212c52264b()
+        public override ulong AsUInt64()
         {
             return (ulong)value;
         }
 
-        public override object __n56d3bcdd8eb8b6b654a4fa41(Type targetType, bool isUnsigned)
+        public override object ReadAs(Type targetType, bool isUnsigned)
         {
             if (targetType == typeof(nint))
             {
@@ -383,43 +383,43 @@ public partial class bki
             throw new ArgumentException();
         }
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
             return (short)value;
         }
 
-        public override float __nec7a9376f1a603f8a2cbce83()
+        public override float AsSingle()
         {
             return value;
         }
 
-        public static bld may(bld left, bld right, bool isChecked, bool isUnsigned)
+        public static ConvertibleValue Add(ConvertibleValue left, ConvertibleValue right, bool isChecked, bool isUnsigned)
         {
-            bld firstSource = isUnsigned ? left.__n530326616293180a56dab661() : left;
-            float first = firstSource.__nec7a9376f1a603f8a2cbce83();
-            bld secondSource = isUnsigned ? right.__n530326616293180a56dab661() : right;
-            float second = secondSource.__nec7a9376f1a603f8a2cbce83();
-            return new blh(first + second);
+            ConvertibleValue firstSource = isUnsigned ? left.AsValue() : left;
+            float first = firstSource.AsSingle();
+            ConvertibleValue secondSource = isUnsigned ? right.AsValue() : right;
+            float second = secondSource.AsSingle();
+            return new SingleConstant(first + second);
         }
 
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
             return (uint)value;
         }
 
-        public override TypeCode __nb0fd3983c81ef155b47ed1d8()
+        public override TypeCode GetTypeCode()
         {
             return TypeCode.Single;
         }
 
-        public override void __n13f7afff330bebd58ae77284(object boxed)
+        public override void SetValue(object boxed)
         {
             // Convert.ToSingle accepts any IConvertible, so boxed integers or strings are also
             // converted. A null converts to 0.
             value = Convert.ToSingle(boxed);
         }
 
-        public override nint __nc20449458f8f79e7cf0bddbd()
+        public override nint AsNativeInt()
         {
             long bits;
             if (IntPtr.Size != 4)
@@ -436,139 +436,139 @@ public partial class bki
             return new IntPtr(bits);
         }
 
-        public override byte __n7efe1ce1b8f0da5e538c84af()
+        public override byte AsByte()
         {
             return (byte)value;
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
             return (sbyte)value;
         }
 
-        public override long __n9da50fdb50ac732b6b5cdcfc()
+        public override long AsInt64()
         {
             return (long)value;
         }
     }
 
-    private sealed partial class bli : ble
+    private sealed partial class DoubleConstant : NumericValue
     {
-        private double maz;
+        private double doubleValue;
 
-        public static bld mba(bld left, bld right, bool isChecked, bool isUnsigned)
+        public static ConvertibleValue Multiply(ConvertibleValue left, ConvertibleValue right, bool isChecked, bool isUnsigned)
         {
-            bld firstSource = isUnsigned ? left.__n530326616293180a56dab661() : left;
-            double first = firstSource.__n2f3b6023c8231b2b50c5e8ba();
-            bld secondSource = isUnsigned ? right.__n530326616293180a56dab661() : right;
-            double second = secondSource.__n2f3b6023c8231b2b50c5e8ba();
+            ConvertibleValue firstSource = isUnsigned ? left.AsValue() : left;
+            double first = firstSource.AsDouble();
+            ConvertibleValue secondSource = isUnsigned ? right.AsValue() : right;
+            double second = secondSource.AsDouble();
             // Double arithmetic follows IEEE rules. Overflow gives infinity rather than an
             // exception.
-            return new bli(first * second);
+            return new DoubleConstant(first * second);
         }
 
-        public override int __n21dc7d8353d73c4b0ce092b4()
+        public override int AsInt32()
         {
-            return (int)maz;
+            return (int)doubleValue;
         }
 
-        public override void __n13f7afff330bebd58ae77284(object boxed)
+        public override void SetValue(object boxed)
         {
             // The unboxing cast needs a boxed double exactly. A boxed float or int throws
             // InvalidCastException, and a null throws NullReferenceException.
-            maz = (double)boxed;
+            doubleValue = (double)boxed;
         }
 
-        public override nuint __n74194f11f22569500742f21f()
+        public override nuint AsUIntPtr()
         {
             ulong bits;
             if (IntPtr.Size == 4)
             {
                 // On a 32-bit process the value goes through uint. On a 64-bit process it goes
                 // through ulong.
-                bits = (uint)maz;
+                bits = (uint)doubleValue;
             }
             else
             {
-                bits = (ulong)maz;
+                bits = (ulong)doubleValue;
             }
 
             return new UIntPtr(bits);
         }
 
-        public override ushort __nc6b9e12a8d338e128257f263()
+        public override ushort AsUInt16()
         {
-            return (ushort)maz;
+            return (ushort)doubleValue;
         }
 
-        public override ulong __ncb534f18951b57212c52264b()
+        public override ulong AsUInt64()
         {
-            return (ulong)maz;
+            return (ulong)doubleValue;
         }
 
-        public override double __n2f3b6023c8231b2b50c5e8ba()
+        public override double AsDouble()
         {
-            return maz;
+            return doubleValue;
         }
 
-        public override uint __n00d0cba9f0e21821244397f3()
+        public override uint AsUInt32()
         {
-            return (uint)maz;
+            return (uint)doubleValue;
         }
 
-        public static bld mbb(bld left, bld right, bool isChecked, bool isUnsigned)
+        public static ConvertibleValue Subtract(ConvertibleValue left, ConvertibleValue right, bool isChecked, bool isUnsigned)
         {
-            bld firstSource = isUnsigned ? left.__n530326616293180a56dab661() : left;
-            double first = firstSource.__n2f3b6023c8231b2b50c5e8ba();
-            bld secondSource = isUnsigned ? right.__n530326616293180a56dab661() : right;
-            double second = secondSource.__n2f3b6023c8231b2b50c5e8ba();
-            return new bli(first - second);
+            ConvertibleValue firstSource = isUnsigned ? left.AsValue() : left;
+            double first = firstSource.AsDouble();
+            ConvertibleValue secondSource = isUnsigned ? right.AsValue() : right;
+            double second = secondSource.AsDouble();
+            return new DoubleConstant(first - second);
         }
 
-        public static bld mbc(bld operand)
+        public static ConvertibleValue Negate(ConvertibleValue operand)
         {
-            double number = operand.__n2f3b6023c8231b2b50c5e8ba();
-            return new bli(-number);
+            double number = operand.AsDouble();
+            return new DoubleConstant(-number);
         }
 
-        public override sbyte __nb12be4547dd661bdddfc69d5()
+        public override sbyte AsSByte()
         {
-            return (sbyte)maz;
+            return (sbyte)doubleValue;
         }
 
-        public override bool __n0a8e76f4d8c0d71c2d98183b()
+        public override bool AsBoolean()
         {
-            return Convert.ToBoolean(maz);
+            return Convert.ToBoolean(doubleValue);
         }
 
-        public override TypeCode __nb0fd3983c81ef155b47ed1d8()
+        public override TypeCode GetTypeCode()
         {
             return TypeCode.Double;
         }
 
-        public override short __nbc6ff565f698135608b8d0e0()
+        public override short AsInt16()
         {
-            return (short)maz;
+            return (short)doubleValue;
         }
 
-        public override nint __nc20449458f8f79e7cf0bddbd()
+        public override nint AsNativeInt()
         {
             long bits;
             if (IntPtr.Size != 4)
             {
-                bits = (long)maz;
+                bits = (long)doubleValue;
             }
             else
             {
-                bits = (int)maz;
+                bits = (int)doubleValue;
             }
 
             return new IntPtr(bits);
         }
 
-        public override bld __na6b9a5c2d925a48f2c21ce95()
+        public override ConvertibleValue Dereference()
         {
-            return new bli(maz);
+            return new DoubleConstant(doubleValue);
         }
     }
 }
