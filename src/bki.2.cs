@@ -842,9 +842,9 @@ public partial class ILStackValues
             return Pointer.Unbox(this.boxedValue);
         }
 
-        public override object ReadAs(Type targetType, bool flag)
+        public override object ReadAs(Type targetType, bool isUnsigned)
         {
-            return this.inner.ReadAs(targetType, flag);
+            return this.inner.ReadAs(targetType, isUnsigned);
         }
 
         public override object GetValue()

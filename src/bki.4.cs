@@ -2,7 +2,7 @@ public partial class ILStackValues
 {
     private sealed partial class ArrayElementAccessor : ILStackValues.BaseHolder
     {
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
             // The incoming value is converted to the array's element type because Array.SetValue
             // rejects a boxed value of another type, for example a boxed int stored into a long[].
@@ -12,36 +12,36 @@ public partial class ILStackValues
             switch (System.Type.GetTypeCode(elementType))
             {
                 case System.TypeCode.Char:
-                    a = System.Convert.ToChar(a);
+                    value = System.Convert.ToChar(value);
                     break;
                 case System.TypeCode.SByte:
-                    a = System.Convert.ToSByte(a);
+                    value = System.Convert.ToSByte(value);
                     break;
                 case System.TypeCode.Byte:
-                    a = System.Convert.ToByte(a);
+                    value = System.Convert.ToByte(value);
                     break;
                 case System.TypeCode.Int16:
-                    a = System.Convert.ToInt16(a);
+                    value = System.Convert.ToInt16(value);
                     break;
                 case System.TypeCode.UInt16:
-                    a = System.Convert.ToUInt16(a);
+                    value = System.Convert.ToUInt16(value);
                     break;
                 case System.TypeCode.Int32:
-                    a = System.Convert.ToInt32(a);
+                    value = System.Convert.ToInt32(value);
                     break;
                 case System.TypeCode.UInt32:
-                    a = System.Convert.ToUInt32(a);
+                    value = System.Convert.ToUInt32(value);
                     break;
                 case System.TypeCode.Int64:
-                    a = System.Convert.ToInt64(a);
+                    value = System.Convert.ToInt64(value);
                     break;
                 case System.TypeCode.UInt64:
-                    a = System.Convert.ToUInt64(a);
+                    value = System.Convert.ToUInt64(value);
                     break;
             }
             // Element types not listed, such as float, double, bool or reference types, are passed
             // through unchanged, so they must already match the element type.
-            array.SetValue(a, index);
+            array.SetValue(value, index);
         }
     }
 
@@ -49,9 +49,9 @@ public partial class ILStackValues
     {
         private System.Reflection.MethodBase method;
 
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
-            method = (System.Reflection.MethodBase)a;
+            method = (System.Reflection.MethodBase)value;
         }
 
         public override nint AsNativeInt()
@@ -132,22 +132,22 @@ public partial class ILStackValues
             return inner.AsInt32();
         }
 
-        public override object ReadAs(System.Type a, bool b)
+        public override object ReadAs(System.Type targetType, bool isUnsigned)
         {
-            return inner.ReadAs(a, b);
+            return inner.ReadAs(targetType, isUnsigned);
         }
 
         /// <summary>
         /// The wrapped pointer is kept as a 32-bit or a 64-bit numeric value, matching the pointer
         /// size, so every numeric getter can forward to it.
         /// </summary>
-        private static ILStackValues.ConvertibleValue FromIntPtr(nint a)
+        private static ILStackValues.ConvertibleValue FromIntPtr(nint address)
         {
             if (System.IntPtr.Size == 4)
             {
-                return new ILStackValues.IntValue(a.ToInt32());
+                return new ILStackValues.IntValue(address.ToInt32());
             }
-            return new ILStackValues.Int64Constant(a.ToInt64());
+            return new ILStackValues.Int64Constant(address.ToInt64());
         }
 
         public override unsafe void* AsPointer()
@@ -180,11 +180,11 @@ public partial class ILStackValues
             return inner.AsUInt64();
         }
 
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
             // The cast needs a boxed nint; a boxed int or long throws InvalidCastException. The
             // numeric view is rebuilt on every set so it never goes stale.
-            pointer = (nint)a;
+            pointer = (nint)value;
             inner = FromIntPtr(pointer);
         }
 
@@ -240,9 +240,9 @@ public partial class ILStackValues
             return pointer;
         }
 
-        public override object ReadAs(System.Type a, bool b)
+        public override object ReadAs(System.Type targetType, bool isUnsigned)
         {
-            return inner.ReadAs(a, b);
+            return inner.ReadAs(targetType, isUnsigned);
         }
 
         public override ILStackValues.ConvertibleValue Dereference()
@@ -284,14 +284,14 @@ public partial class ILStackValues
         /// On 32-bit the unsigned value is reinterpreted as int, so 0xFFFFFFFF is held as -1. On
         /// 64-bit the value is reinterpreted as long in the same way.
         /// </summary>
-        private static ILStackValues.ConvertibleValue FromUIntPtr(nuint a)
+        private static ILStackValues.ConvertibleValue FromUIntPtr(nuint address)
         {
             if (System.IntPtr.Size == 4)
             {
-                uint value = a.ToUInt32();
+                uint value = address.ToUInt32();
                 return new ILStackValues.IntValue((int)value);
             }
-            ulong longValue = a.ToUInt64();
+            ulong longValue = address.ToUInt64();
             return new ILStackValues.Int64Constant((long)longValue);
         }
 
@@ -300,11 +300,11 @@ public partial class ILStackValues
             return pointer;
         }
 
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
             // The cast needs a boxed nuint; the numeric view is rebuilt in step with the stored
             // value.
-            pointer = (nuint)a;
+            pointer = (nuint)value;
             inner = FromUIntPtr(pointer);
         }
 
@@ -376,19 +376,19 @@ public partial class ILStackValues
             return inner.AsInt64();
         }
 
-        public override object ReadAs(System.Type a, bool b)
+        public override object ReadAs(System.Type targetType, bool isUnsigned)
         {
-            return inner.ReadAs(a, b);
+            return inner.ReadAs(targetType, isUnsigned);
         }
 
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
             // A null value is rejected before the cast, so enumValue and inner are always set together.
-            if (a == null)
+            if (value == null)
             {
                 throw new System.ArgumentException();
             }
-            enumValue = (System.Enum)a;
+            enumValue = (System.Enum)value;
             inner = FromEnum(enumValue);
         }
 
@@ -447,22 +447,22 @@ public partial class ILStackValues
         /// a uint enum of 0xFFFFFFFF is held as -1. Types of 64 bits go to the 64-bit holder. Any
         /// other underlying code throws.
         /// </summary>
-        private static ILStackValues.ConvertibleValue FromEnum(System.Enum a)
+        private static ILStackValues.ConvertibleValue FromEnum(System.Enum value)
         {
-            switch (a.GetTypeCode())
+            switch (value.GetTypeCode())
             {
                 case System.TypeCode.Byte:
                 case System.TypeCode.UInt16:
                 case System.TypeCode.UInt32:
-                    return new ILStackValues.IntValue((int)System.Convert.ToUInt32(a));
+                    return new ILStackValues.IntValue((int)System.Convert.ToUInt32(value));
                 case System.TypeCode.SByte:
                 case System.TypeCode.Int16:
                 case System.TypeCode.Int32:
-                    return new ILStackValues.IntValue(System.Convert.ToInt32(a));
+                    return new ILStackValues.IntValue(System.Convert.ToInt32(value));
                 case System.TypeCode.UInt64:
-                    return new ILStackValues.Int64Constant((long)System.Convert.ToUInt64(a));
+                    return new ILStackValues.Int64Constant((long)System.Convert.ToUInt64(value));
                 case System.TypeCode.Int64:
-                    return new ILStackValues.Int64Constant(System.Convert.ToInt64(a));
+                    return new ILStackValues.Int64Constant(System.Convert.ToInt64(value));
                 default:
                     throw new System.InvalidOperationException();
             }
@@ -599,9 +599,9 @@ public partial class ILStackValues
             return System.Runtime.InteropServices.Marshal.PtrToStructure(Pointer, ElementType);
         }
 
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
-            if (a == null)
+            if (value == null)
             {
                 throw new System.ArgumentException();
             }
@@ -613,55 +613,55 @@ public partial class ILStackValues
             bool typed = code >= System.TypeCode.Char && code <= System.TypeCode.Double;
             if (ElementType.IsValueType && !typed)
             {
-                System.Runtime.InteropServices.Marshal.StructureToPtr(a, Pointer, false);
+                System.Runtime.InteropServices.Marshal.StructureToPtr(value, Pointer, false);
                 return;
             }
             // For a non-value-type target the width written comes from the runtime type of the
             // argument, not from the stored type: an int writes four bytes and a long writes
             // eight, whatever the location holds.
-            switch (typed ? code : System.Type.GetTypeCode(a.GetType()))
+            switch (typed ? code : System.Type.GetTypeCode(value.GetType()))
             {
                 case System.TypeCode.Char:
-                    System.Runtime.InteropServices.Marshal.WriteInt16(Pointer, System.Convert.ToChar(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt16(Pointer, System.Convert.ToChar(value));
                     return;
                 case System.TypeCode.SByte:
-                    System.Runtime.InteropServices.Marshal.WriteByte(Pointer, (byte)System.Convert.ToSByte(a));
+                    System.Runtime.InteropServices.Marshal.WriteByte(Pointer, (byte)System.Convert.ToSByte(value));
                     return;
                 case System.TypeCode.Byte:
-                    System.Runtime.InteropServices.Marshal.WriteByte(Pointer, System.Convert.ToByte(a));
+                    System.Runtime.InteropServices.Marshal.WriteByte(Pointer, System.Convert.ToByte(value));
                     return;
                 case System.TypeCode.Int16:
-                    System.Runtime.InteropServices.Marshal.WriteInt16(Pointer, System.Convert.ToInt16(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt16(Pointer, System.Convert.ToInt16(value));
                     return;
                 case System.TypeCode.UInt16:
                     // Unsigned values are cast to the signed type of the same width so the bits
                     // are kept; 65535 is written as (short)-1.
-                    System.Runtime.InteropServices.Marshal.WriteInt16(Pointer, (short)System.Convert.ToUInt16(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt16(Pointer, (short)System.Convert.ToUInt16(value));
                     return;
                 case System.TypeCode.Int32:
-                    System.Runtime.InteropServices.Marshal.WriteInt32(Pointer, System.Convert.ToInt32(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt32(Pointer, System.Convert.ToInt32(value));
                     return;
                 case System.TypeCode.UInt32:
-                    System.Runtime.InteropServices.Marshal.WriteInt32(Pointer, (int)System.Convert.ToUInt32(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt32(Pointer, (int)System.Convert.ToUInt32(value));
                     return;
                 case System.TypeCode.Int64:
-                    System.Runtime.InteropServices.Marshal.WriteInt64(Pointer, System.Convert.ToInt64(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt64(Pointer, System.Convert.ToInt64(value));
                     return;
                 case System.TypeCode.UInt64:
-                    System.Runtime.InteropServices.Marshal.WriteInt64(Pointer, (long)System.Convert.ToUInt64(a));
+                    System.Runtime.InteropServices.Marshal.WriteInt64(Pointer, (long)System.Convert.ToUInt64(value));
                     return;
                 case System.TypeCode.Single:
                 {
                     // Single and Double are stored by bit pattern through BitConverter, so the
                     // bytes at the address match what a native float or double write would
                     // produce; Convert.ToInt32 would round the value instead.
-                    byte[] bytes = System.BitConverter.GetBytes(System.Convert.ToSingle(a));
+                    byte[] bytes = System.BitConverter.GetBytes(System.Convert.ToSingle(value));
                     System.Runtime.InteropServices.Marshal.WriteInt32(Pointer, System.BitConverter.ToInt32(bytes, 0));
                     return;
                 }
                 case System.TypeCode.Double:
                 {
-                    byte[] bytes = System.BitConverter.GetBytes(System.Convert.ToDouble(a));
+                    byte[] bytes = System.BitConverter.GetBytes(System.Convert.ToDouble(value));
                     System.Runtime.InteropServices.Marshal.WriteInt64(Pointer, System.BitConverter.ToInt64(bytes, 0));
                     return;
                 }
