@@ -733,7 +733,7 @@ public partial class ILStackValues
 
         public override ILStackValues.ConvertibleValue Dereference()
         {
-            // The copy is built from the same boxedValue object and the same valueType type, so both holders
+            // The copy is built from the same boxedValue object and the same value type, so both holders
             // refer to one boxed pointer.
             return new ILStackValues.BoxedPointer(this.boxedValue, this.valueType);
         }

@@ -350,7 +350,7 @@ public partial class ILStackValues {
         SetValue(element);}
     }
     public override object GetValue() {
-      // Every read fetches the element at index index again, so changes made elsewhere in the array
+      // Every read fetches the element at that index again, so changes made elsewhere in the array
       // are seen.
       return array.GetValue(index);
     }
