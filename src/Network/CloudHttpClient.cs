@@ -138,7 +138,7 @@ namespace ValdeTec.Network
                 SetTokenNull();
                 client = await GetClientAndToken();
 
-                requestUri = $"{offUrl}?devices={deviceids}&uid={uid}&token={token}";
+                requestUri = $"{offUrl}?device={deviceids}&uid={uid}&token={token}";
                 result = await GetData(client, requestUri);
                 openCloundRespon = JsonHelper.ToObject<OpenCloundRespon>(result);
                 if (openCloundRespon.status == -5 || openCloundRespon.status == -6)
@@ -234,15 +234,14 @@ namespace ValdeTec.Network
 
         private static DateTime clientTimeOut = DateTime.Now;
         /// <summary>
-        /// 设置token 为null
+        /// 设置token 过期
         /// </summary>
         public void SetTokenNull()
         {
-            // The client is cleared as well, so the next GetClientAndToken builds a fresh client
-            // and fetches a new token and uid.
-            token = null;
-            client = null;
-            uid= null;
+            // The token is marked expired, so the next GetClientAndToken builds a fresh client
+            // and fetches a new token and uid. The old values stay until then, so a caller
+            // already past its refresh never reads a null client, token or uid.
+            clientTimeOut = DateTime.MinValue;
         }
 
         /// <summary>
