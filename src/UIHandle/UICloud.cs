@@ -450,13 +450,10 @@ public class UICloud
         {
             return listItem.id.ToString();
         }
-        // new Uri throws on a malformed authUrl, and this line is outside the try, so the
-        // exception reaches the caller.
-        Uri uri = new Uri(listItem.authUrl);
-        string query = uri.Query;
-
         try
         {
+            Uri uri = new Uri(listItem.authUrl);
+            string query = uri.Query;
             string deviceId = HttpUtility.ParseQueryString(query)["device"];
             if (string.IsNullOrEmpty(deviceId))
             {

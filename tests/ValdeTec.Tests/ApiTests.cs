@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using Backend;
 using Newtonsoft.Json.Linq;
 using SQLite;
@@ -173,6 +174,11 @@ public class ApiTests : IClassFixture<ApiFixture>
         Assert.Equal("P", info.provider.name);
 
         Assert.Equal(UIResponseCode.Failed, (await Parse("not an address")).Code);
+
+        // Each listed phone is named by its auth address's device, or by its id where that is no address.
+        var deviceId = typeof(UICloud).GetMethod("getAuthDeviceId", BindingFlags.NonPublic | BindingFlags.Static)!;
+        Assert.Equal("9", deviceId.Invoke(null, new object[] { new ListItem { id = 7, authUrl = "http://127.0.0.1:9/open?device=9" } }));
+        Assert.Equal("7", deviceId.Invoke(null, new object[] { new ListItem { id = 7, authUrl = "open?device=9" } }));
     }
 
     [Fact] // The database goes up as UIUpload.backup sends it and comes back as load fetches it.
