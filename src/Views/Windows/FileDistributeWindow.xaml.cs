@@ -100,9 +100,9 @@ namespace ValdeTec.Views.Windows
                 catch (Exception)
                 {
                 }
+                return;
             }
-            // Runs on every pass of this handler, including the one that is about to be cancelled
-            // while the prompt is open.
+            // Runs only on the pass that lets the window close.
             CloseAction?.Invoke();
             Owner?.Activate();
         }
